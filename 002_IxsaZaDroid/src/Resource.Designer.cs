@@ -1,0 +1,17 @@
+#pragma warning disable 1591
+
+namespace IxsaZa.Droid {
+	
+	
+	/// <summary>
+	/// Class containing all references to resources in Resources folder
+	/// </summary>
+	[global::System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
+	public partial class Resource {
+		
+		static Resource() {
+			Android.Runtime.ResourceIdManager.UpdateIdValues();
+		}
+	}
+}
+#pragma warning restore 1591
