@@ -37,7 +37,12 @@ namespace IxsaZa.Controls
         public enum ActionType
         {
             Touch,
-            Clear
+            Clear,
+            Focus = Touch,
+            Down = Touch,
+            EntryTapped = Touch,
+            Pressed = Touch,
+            TextCleared = Clear
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using IxsaZa.Core.StorageService;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections;

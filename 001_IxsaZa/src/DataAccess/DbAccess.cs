@@ -13,7 +13,7 @@ namespace IxsaZa.DataAccess
         public static async Task CreateRequiredTablesAsync()
         {
             await SQLiteConn.CreateTableAsync<UserSync>();
-            await SQLiteConn.CreateTableAsync<UserPermission>();
+            await SQLiteConn.CreateTableAsync<Models.UserPermission>();
             await SQLiteConn.CreateTableAsync<UserForm>();
 
             await SQLiteConn.CreateTableAsync<Models.ItemGroup>();
@@ -26,8 +26,8 @@ namespace IxsaZa.DataAccess
             await SQLiteConn.CreateTableAsync<CustomerSync>();
 
             await SQLiteConn.CreateTableAsync<SaleVoucherSync>();
-            await SQLiteConn.CreateTableAsync<SaleVoucherDetail>();
-            await SQLiteConn.CreateTableAsync<SaleVoucherCashReceive>();
+            await SQLiteConn.CreateTableAsync<Models.SaleVoucherDetail>();
+            await SQLiteConn.CreateTableAsync<Models.SaleVoucherCashReceive>();
 
             await SQLiteConn.CreateTableAsync<Models.DataStore>();
 
@@ -36,7 +36,7 @@ namespace IxsaZa.DataAccess
             await SQLiteConn.CreateTableAsync<Models.Business>();
 
             await SQLiteConn.CreateTableAsync<Models.SalePerson>();
-            await SQLiteConn.CreateTableAsync<SaleVoucherDetailProductCode>();
+            await SQLiteConn.CreateTableAsync<Models.SaleVoucherDetailProductCode>();
             await SQLiteConn.CreateTableAsync<SaleVoucherDetailExpire>();
             await SQLiteConn.CreateTableAsync<Models.SmartPay>();
         }
@@ -47,7 +47,7 @@ namespace IxsaZa.DataAccess
         public static async Task ResetAllDataAsync()
         {
             await SQLiteConn.DeleteAllAsync<UserSync>();
-            await SQLiteConn.DeleteAllAsync<UserPermission>();
+            await SQLiteConn.DeleteAllAsync<Models.UserPermission>();
             await SQLiteConn.DeleteAllAsync<UserForm>();
 
             await SQLiteConn.DeleteAllAsync<Models.ItemGroup>();
@@ -60,14 +60,14 @@ namespace IxsaZa.DataAccess
             await SQLiteConn.DeleteAllAsync<CustomerSync>();
 
             await SQLiteConn.DeleteAllAsync<SaleVoucherSync>();
-            await SQLiteConn.DeleteAllAsync<SaleVoucherDetail>();
-            await SQLiteConn.DeleteAllAsync<SaleVoucherCashReceive>();
+            await SQLiteConn.DeleteAllAsync<Models.SaleVoucherDetail>();
+            await SQLiteConn.DeleteAllAsync<Models.SaleVoucherCashReceive>();
             await SQLiteConn.DeleteAllAsync<Models.DataStore>();
             await SQLiteConn.DeleteAllAsync<Models.ProgramOption>();
             await SQLiteConn.DeleteAllAsync<Models.Business>();
 
             await SQLiteConn.DeleteAllAsync<Models.SalePerson>();
-            await SQLiteConn.DeleteAllAsync<SaleVoucherDetailProductCode>();
+            await SQLiteConn.DeleteAllAsync<Models.SaleVoucherDetailProductCode>();
             await SQLiteConn.DeleteAllAsync<SaleVoucherDetailExpire>();
             await SQLiteConn.DeleteAllAsync<Models.SmartPay>();
         }

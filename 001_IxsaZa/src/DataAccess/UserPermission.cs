@@ -1,8 +1,6 @@
 using IxsaZa.Globals;
-using IxsaZa.Interface;
 using IxsaZa.Models;
 using IxsaZa.Resources;
-using IxsaZa.Serivces;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

@@ -12,7 +12,7 @@ namespace IxsaZa.DataAccess
 	public class WebAPI
 	{
 		public static HttpClient client = new HttpClient() { Timeout = TimeSpan.FromMinutes(30) };
-		public static async Task<T> GetDataAsync<T>(string apiName, object id)
+		public static async Task<T> GetDataAsync<T>(string apiName, object id = null)
 		{
 			var url = (Variables.URL + "/api/" + apiName) + (id != null ? "/" + id?.ToString() : "");
 			var response = await client.GetAsync(url);

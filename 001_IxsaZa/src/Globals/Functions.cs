@@ -104,7 +104,7 @@ namespace IxsaZa.Globals {
             {
                 // A failure to delete the stored id is ignored so that logout always clears the
                 // session and shows the login page.
-                await DataStore.DeleteAsync("UserId");
+                await DataAccess.DataStore.DeleteAsync("UserId");
             }
             catch { }
 
@@ -224,7 +224,7 @@ namespace IxsaZa.Globals {
         {
             // Customers are checked first, and the method returns true as soon as either list has
             // an item.
-            var unsyncCustomers = await Customer.GetUnsync();
+            var unsyncCustomers = await DataAccess.Customer.GetUnsync();
             if (unsyncCustomers != null && unsyncCustomers.Count > 0)
                 return true;
 
@@ -283,7 +283,7 @@ namespace IxsaZa.Globals {
             // CurrentUser as a side effect.
             return Task.Run(async () =>
             {
-                string userid = await DataStore.GetDataAsync("UserId");
+                string userid = await DataAccess.DataStore.GetDataAsync("UserId");
 
                 if (string.IsNullOrWhiteSpace(userid)) return false;
 
@@ -300,7 +300,7 @@ namespace IxsaZa.Globals {
         {
             return Task.Run(async () =>
             {
-                string serverIp = await DataStore.GetDataAsync("ServerIP");
+                string serverIp = await DataAccess.DataStore.GetDataAsync("ServerIP");
 
                 if (string.IsNullOrWhiteSpace(serverIp))
                     return false;
@@ -375,7 +375,7 @@ namespace IxsaZa.Globals {
                         if (PopupNavigation.Instance.PopupStack.Count > 0)
                             await PopupNavigation.Instance.PopAllAsync(true);
 
-                        await RootPage.NavigateFromMenu((int)MenuPages.Setting, null, false);
+                        await RootPage.NavigateFromMenu((int)MenuItemType.Settings, null, false);
                     }
                     return false;
                 }

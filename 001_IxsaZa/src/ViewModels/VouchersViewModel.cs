@@ -258,7 +258,7 @@ namespace IxsaZa.ViewModels
         private async void GetCustomerData()
         {
             DataCustomerList.Clear();
-            var data = await Customer.GetAsync();
+            var data = await DataAccess.Customer.GetAsync();
             DataCustomerList.ReplaceRange(data);
         }
 

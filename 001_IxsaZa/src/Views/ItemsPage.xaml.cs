@@ -8,12 +8,9 @@ using IxsaZa.Models;
 using IxsaZa.Resources;
 using Rg.Plugins.Popup.Extensions;
 using IxsaZa.Globals;
-using IxsaZa.Repositories;
 using Plugin.Messaging;
-using IxsaZa.FormCommand;
 using SmartPay;
 using IxsaZa.Services;
-using IxsaZa.Controllers;
 using IxsaZa.ViewModels;
 
 namespace IxsaZa.Views

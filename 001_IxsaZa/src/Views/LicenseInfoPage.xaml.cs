@@ -2,9 +2,7 @@ using IxsaZa.Resources;
 using DLToolkit.Forms;
 using IxsaZa.Globals;
 using IxsaZa.Helpers;
-using IxsaZa.Http;
 using IxsaZa.Models;
-using IxsaZa.Validation;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -14,7 +12,6 @@ using IxsaZa.Controls;
 using Rg.Plugins.Popup.Pages;
 using System.IO;
 using System.Threading.Tasks;
-using IxsaZa.Data;
 
 namespace IxsaZa.Views
 {

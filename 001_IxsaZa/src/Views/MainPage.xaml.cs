@@ -8,6 +8,9 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using Variables = IxsaZa.Globals.Variables;
+using DataStore = IxsaZa.DataAccess.DataStore;
+using SalePerson = IxsaZa.Models.SalePerson;
+using Business = IxsaZa.DataAccess.Business;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

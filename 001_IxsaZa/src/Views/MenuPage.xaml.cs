@@ -73,8 +73,8 @@ namespace IxsaZa.Views
             {
                 // Non-English languages get 20 extra units of width, presumably for longer menu
                 // labels.
-                this.gridContent.WidthRequest = Variables.Language == LanguageList.EN ? 280 : 300;
-                colMaster.Width = Variables.Language == LanguageList.EN ? 280 : 300;
+                this.gridContent.WidthRequest = Variables.Language == Variables.Lang.English ? 280 : 300;
+                colMaster.Width = Variables.Language == Variables.Lang.English ? 280 : 300;
                 InitializeGestureRecognizer();
             }
             else if (Device.RuntimePlatform == Device.iOS)
@@ -91,7 +91,7 @@ namespace IxsaZa.Views
                 RemainDays = (decimal)Licensing.CalcRemainDays(Variables.DeviceInfo.installedDate, Variables.DeviceInfo.licenseDays);
                 // Only a licence length of exactly 30 days counts as a trial; any other length is
                 // treated as done.
-                Variables.LicenseType = Variables.DeviceInfo.licenseDays == 30 ? Variables.LicType.Trial : Variables.LicType.Done;
+                Variables.LicenseType = Variables.DeviceInfo.licenseDays == 30 ? Variables.LicType.Trial : Variables.LicType.License;
                 if (Variables.LicenseType == Variables.LicType.Trial)
                 {
                     lblRemainDays.IsVisible = true;

@@ -1,4 +1,3 @@
-using IxsaZa.Api;
 using IxsaZa.Controls;
 using IxsaZa.Models;
 using IxsaZa.Resources;
@@ -15,30 +14,6 @@ namespace IxsaZa.Views
 {
     public partial class PaymentDetail : Rg.Plugins.Popup.Pages.PopupPage
     {
-        private void __InitComponentRuntime()
-        {
-            // Each FindByName name must match an x:Name in the page layout, otherwise the field
-            // stays null.
-            Xamarin.Forms.Xaml.Extensions.LoadFromXaml(this, typeof(IxsaZa.Views.PaymentDetail));
-            flAmount = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.FlexLayout>(this, "flAmount");
-            eTotalAmt = Xamarin.Forms.NameScopeExtensions.FindByName<IxsaZa.Controls.NumericEntry>(this, "eTotalAmt");
-            flTotalReceived = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.FlexLayout>(this, "flTotalReceived");
-            eTotalRec = Xamarin.Forms.NameScopeExtensions.FindByName<IxsaZa.Controls.NumericEntry>(this, "eTotalRec");
-            lblTotalDis = Xamarin.Forms.NameScopeExtensions.FindByName<IxsaZa.Controls.NumericLabel>(this, "lblTotalDis");
-            flDiscount = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.FlexLayout>(this, "flDiscount");
-            flReceivable = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.FlexLayout>(this, "flReceivable");
-            lblRecRef = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.Label>(this, "lblRecRef");
-            eReceivable = Xamarin.Forms.NameScopeExtensions.FindByName<IxsaZa.Controls.NumericEntry>(this, "eReceivable");
-            flCashReceipt = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.FlexLayout>(this, "flCashReceipt");
-            lblCashRecRefAmt = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.Label>(this, "lblCashRecRefAmt");
-            eReceive = Xamarin.Forms.NameScopeExtensions.FindByName<IxsaZa.Controls.NumericEntry>(this, "eReceive");
-            flBalance = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.FlexLayout>(this, "flBalance");
-            eBalance = Xamarin.Forms.NameScopeExtensions.FindByName<IxsaZa.Controls.NumericEntry>(this, "eBalance");
-            lblChange = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.Label>(this, "lblChange");
-            slPay = Xamarin.Forms.NameScopeExtensions.FindByName<Xamarin.Forms.StackLayout>(this, "slPay");
-            btnSave = Xamarin.Forms.NameScopeExtensions.FindByName<IxsaZa.Controls.MyButton>(this, "btnSave");
-            btnSavePrint = Xamarin.Forms.NameScopeExtensions.FindByName<IxsaZa.Controls.MyButton>(this, "btnSavePrint");
-        }
         private async void MyScan_Clicked(object sender, EventArgs e)
         {
             // A new scanner and popup are built on every tap; nothing from an earlier scan is

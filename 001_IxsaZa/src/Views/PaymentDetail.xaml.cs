@@ -14,6 +14,7 @@ using SmartPay;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using SaleVoucherCashReceive = IxsaZa.Models.SaleVoucherCashReceive;
 
 namespace IxsaZa.Views
 {

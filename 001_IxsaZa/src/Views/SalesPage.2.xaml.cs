@@ -5,11 +5,9 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using IxsaZa.ViewModels;
 using IxsaZa.Models;
-using IxsaZa.CustomRenderers;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
 using IxsaZa.Globals;
-using Mivoza.Pdf.Graphics;
 using IxsaZa.Controls;
 using ZXing.Net.Mobile.Forms;
 

@@ -1,11 +1,8 @@
 using DLToolkit.Forms.Controls;
 using IxsaZa.Controls;
-using IxsaZa.Database;
 using IxsaZa.Globals;
 using IxsaZa.Helpers;
-using IxsaZa.Helpers.IoC;
 using IxsaZa.Models;
-using IxsaZa.Security;
 using IxsaZa.Services;
 using IxsaZa.ViewModels;
 using Newtonsoft.Json;
@@ -331,7 +328,7 @@ namespace IxsaZa.Views {
             flvItem.SetBinding(ListView.IsRefreshingProperty, new Binding("IsBusy", BindingMode.OneWay));
             flvItem.SetBinding(ListView.RefreshCommandProperty, new Binding("LoadItemsCommand"));
             flvItem.SeparatorColor = Color.White;
-            flvItem.SetValue(FlowListView.FlowColumnTemplateProperty, new DataTemplate(LoadItemTemplate));
+            flvItem.SetValue(FlowListView.FlowColumnTemplateProperty, CreateProductItemTemplate());
             slColView.Children.Add(flvItem);
 
             itemArea.Children.Add(slColView);

@@ -12,9 +12,7 @@ using Newtonsoft.Json;
 
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
-using IxsaZa.Models.Managers;
 using IxsaZa.Models;
-using IxsaZa.Models.Tools;
 using IxsaZa.Controls;
 using static IxsaZa.Controls.ClearEntry;
 using IxsaZa.ViewModels;

@@ -1,15 +1,11 @@
-using IxsaZa.Classes;
 using IxsaZa.Controls;
 using IxsaZa.Globals;
 using IxsaZa.Helpers;
-using IxsaZa.InfrualObjects;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using IxsaZa.Classes.Controllers;
 
 namespace IxsaZa.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SalesPage : ContentPage
     {
         /// <summary>

@@ -4,7 +4,6 @@ using IxsaZa.DataAccess;
 using IxsaZa.Globals;
 using IxsaZa.Helpers;
 using IxsaZa.Models;
-using IxsaZa.PopupPages;
 using IxsaZa.Resources;
 using IxsaZa.Services;
 using IxsaZa.ViewModels;
@@ -16,6 +15,10 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using static IxsaZa.Globals.Functions;
+using SalePerson = IxsaZa.Models.SalePerson;
+using SaleVoucherCashReceive = IxsaZa.Models.SaleVoucherCashReceive;
+using SaleVoucherDetail = IxsaZa.Models.SaleVoucherDetail;
+using PriceType = IxsaZa.Models.PriceType;
 
 namespace IxsaZa.Views
 {

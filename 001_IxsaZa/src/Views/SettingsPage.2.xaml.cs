@@ -1,10 +1,6 @@
 using System;
-using IxsaZa.FuncReport;
 using IxsaZa.Globals;
-using IxsaZa.LocalDataAccess;
 using IxsaZa.Models;
-using IxsaZa.Models.Report;
-using IxsaZa.Resx;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using IxsaZa.DataAccess;
@@ -13,7 +9,6 @@ using Xamarin.Essentials;
 
 namespace IxsaZa.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SettingsPage : ContentPage
     {
 

@@ -1,9 +1,7 @@
 using IxsaZa.Controls;
 using IxsaZa.Globals;
-using IxsaZa.Lang;
 using IxsaZa.Models;
 using IxsaZa.Services;
-using IxsaZa.Utils;
 using IxsaZa.ViewModels;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;

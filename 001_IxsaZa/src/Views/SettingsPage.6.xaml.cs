@@ -1,6 +1,5 @@
 using IxsaZa.Controls;
 using IxsaZa.Globals;
-using SmartPay.Win10Com;
 using System.Collections.Generic;
 using Xamarin.Essentials;
 using Xamarin.Forms;

@@ -321,7 +321,7 @@ namespace IxsaZa.Views
             // On Android 12 and later, listing paired devices needs the Bluetooth permission. If
             // it is refused, the method returns before the device list, selection and copy counts
             // are loaded.
-            if (Device.RuntimePlatform == "Android" && DeviceInfo.Version.Major >= 12 && !await DependencyService.Get<ISystemService>().RequestBluetoothPermission())
+            if (Device.RuntimePlatform == "Android" && Xamarin.Essentials.DeviceInfo.Version.Major >= 12 && !await DependencyService.Get<ISystemService>().RequestBluetoothPermission())
                 return;
 
             var list = DependencyService.Get<IPrintService>().GetPairedDeviceList();

@@ -605,7 +605,7 @@ namespace IxsaZa.Views
             IsTappedIp = true;
             try
             {
-                var result = await AlertDialog.ShowInput(AppResources.ServerIPAddress, Functions.GetShortIP(Variables.URL), displayNotValidIP: true, checkInput: Functions.CheckValidIP, submitingText: AppResources.Connecting + "...");
+                var result = await AlertDialog.ShowInput(AppResources.ServerIPAddress, Functions.GetShortIP(Variables.URL), cancelable: true, validation: Functions.CheckValidIP, validateText: AppResources.Connecting + "...");
 
                 IsTappedIp = false;
                 if (result == null)

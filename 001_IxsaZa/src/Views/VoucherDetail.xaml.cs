@@ -14,6 +14,10 @@ using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using ZXing.Net.Mobile.Forms;
+using SalePerson = IxsaZa.Models.SalePerson;
+using SaleVoucherDetailProductCode = IxsaZa.Models.SaleVoucherDetailProductCode;
+using SaleVoucherDetail = IxsaZa.Models.SaleVoucherDetail;
+using PriceType = IxsaZa.Models.PriceType;
 
 namespace IxsaZa.Views
 {

@@ -1,0 +1,97 @@
+namespace Mivoza.Pdf.Core.Cos
+{
+    /// <summary>
+    /// Names used as dictionary keys and values.
+    /// </summary>
+    public static class PdfNames
+    {
+        public static readonly PdfCosName Ascent = new PdfCosName("/Ascent");
+        public static readonly PdfCosName Background = new PdfCosName("/Background");
+        public static readonly PdfCosName BaseEncoding = new PdfCosName("/BaseEncoding");
+        public static readonly PdfCosName BaseFont = new PdfCosName("/BaseFont");
+        public static readonly PdfCosName BBox = new PdfCosName("/BBox");
+        public static readonly PdfCosName BC = new PdfCosName("/BC");
+        public static readonly PdfCosName BitsPerComponent = new PdfCosName("/BitsPerComponent");
+        public static readonly PdfCosName BitsPerCoordinate = new PdfCosName("/BitsPerCoordinate");
+        public static readonly PdfCosName BitsPerFlag = new PdfCosName("/BitsPerFlag");
+        public static readonly PdfCosName BlackIs1 = new PdfCosName("/BlackIs1");
+        public static readonly PdfCosName BM = new PdfCosName("/BM");
+        public static readonly PdfCosName CA = new PdfCosName("/CA");
+        public static readonly PdfCosName ca = new PdfCosName("/ca");
+        public static readonly PdfCosName CapHeight = new PdfCosName("/CapHeight");
+        public static readonly PdfCosName CharProcs = new PdfCosName("/CharProcs");
+        public static readonly PdfCosName CIDSystemInfo = new PdfCosName("/CIDSystemInfo");
+        public static readonly PdfCosName CIDToGIDMap = new PdfCosName("/CIDToGIDMap");
+        public static readonly PdfCosName CMapName = new PdfCosName("/CMapName");
+        public static readonly PdfCosName Colors = new PdfCosName("/Colors");
+        public static readonly PdfCosName ColorSpace = new PdfCosName("/ColorSpace");
+        public static readonly PdfCosName Columns = new PdfCosName("/Columns");
+        public static readonly PdfCosName Contents = new PdfCosName("/Contents");
+        public static readonly PdfCosName Coords = new PdfCosName("/Coords");
+        public static readonly PdfCosName CropBox = new PdfCosName("/CropBox");
+        public static readonly PdfCosName Decode = new PdfCosName("/Decode");
+        public static readonly PdfCosName DecodeParms = new PdfCosName("/DecodeParms");
+        public static readonly PdfCosName DescendantFonts = new PdfCosName("/DescendantFonts");
+        public static readonly PdfCosName Descent = new PdfCosName("/Descent");
+        public static readonly PdfCosName DeviceCMYK = new PdfCosName("/DeviceCMYK");
+        public static readonly PdfCosName DeviceGray = new PdfCosName("/DeviceGray");
+        public static readonly PdfCosName DeviceRGB = new PdfCosName("/DeviceRGB");
+        public static readonly PdfCosName Differences = new PdfCosName("/Differences");
+        public static readonly PdfCosName Domain = new PdfCosName("/Domain");
+        public static readonly PdfCosName DW = new PdfCosName("/DW");
+        public static readonly PdfCosName EarlyChange = new PdfCosName("/EarlyChange");
+        public static readonly PdfCosName Encoding = new PdfCosName("/Encoding");
+        public static readonly PdfCosName Extend = new PdfCosName("/Extend");
+        public static readonly PdfCosName ExtGState = new PdfCosName("/ExtGState");
+        public static readonly PdfCosName Filter = new PdfCosName("/Filter");
+        public static readonly PdfCosName FirstChar = new PdfCosName("/FirstChar");
+        public static readonly PdfCosName Flags = new PdfCosName("/Flags");
+        public static readonly PdfCosName Font = new PdfCosName("/Font");
+        public static readonly PdfCosName FontBBox = new PdfCosName("/FontBBox");
+        public static readonly PdfCosName FontDescriptor = new PdfCosName("/FontDescriptor");
+        public static readonly PdfCosName FontFile = new PdfCosName("/FontFile");
+        public static readonly PdfCosName FontFile2 = new PdfCosName("/FontFile2");
+        public static readonly PdfCosName FontFile3 = new PdfCosName("/FontFile3");
+        public static readonly PdfCosName FontMatrix = new PdfCosName("/FontMatrix");
+        public static readonly PdfCosName FontName = new PdfCosName("/FontName");
+        public static readonly PdfCosName Function = new PdfCosName("/Function");
+        public static readonly PdfCosName G = new PdfCosName("/G");
+        public static readonly PdfCosName Height = new PdfCosName("/Height");
+        public static readonly PdfCosName ImageMask = new PdfCosName("/ImageMask");
+        public static readonly PdfCosName Interpolate = new PdfCosName("/Interpolate");
+        public static readonly PdfCosName ItalicAngle = new PdfCosName("/ItalicAngle");
+        public static readonly PdfCosName LastChar = new PdfCosName("/LastChar");
+        public static readonly PdfCosName Mask = new PdfCosName("/Mask");
+        public static readonly PdfCosName Matrix = new PdfCosName("/Matrix");
+        public static readonly PdfCosName MediaBox = new PdfCosName("/MediaBox");
+        public static readonly PdfCosName MissingWidth = new PdfCosName("/MissingWidth");
+        public static readonly PdfCosName Ordering = new PdfCosName("/Ordering");
+        public static readonly PdfCosName PaintType = new PdfCosName("/PaintType");
+        public static readonly PdfCosName Parent = new PdfCosName("/Parent");
+        public static readonly PdfCosName Pattern = new PdfCosName("/Pattern");
+        public static readonly PdfCosName PatternType = new PdfCosName("/PatternType");
+        public static readonly PdfCosName Predictor = new PdfCosName("/Predictor");
+        public static readonly PdfCosName Rect = new PdfCosName("/Rect");
+        public static readonly PdfCosName Registry = new PdfCosName("/Registry");
+        public static readonly PdfCosName Resources = new PdfCosName("/Resources");
+        public static readonly PdfCosName Rotate = new PdfCosName("/Rotate");
+        public static readonly PdfCosName S = new PdfCosName("/S");
+        public static readonly PdfCosName Shading = new PdfCosName("/Shading");
+        public static readonly PdfCosName ShadingType = new PdfCosName("/ShadingType");
+        public static readonly PdfCosName SMask = new PdfCosName("/SMask");
+        public static readonly PdfCosName Subtype = new PdfCosName("/Subtype");
+        public static readonly PdfCosName ToUnicode = new PdfCosName("/ToUnicode");
+        public static readonly PdfCosName TR = new PdfCosName("/TR");
+        public static readonly PdfCosName Type = new PdfCosName("/Type");
+        public static readonly PdfCosName Type1 = new PdfCosName("/Type1");
+        public static readonly PdfCosName VerticesPerRow = new PdfCosName("/VerticesPerRow");
+        public static readonly PdfCosName W = new PdfCosName("/W");
+        public static readonly PdfCosName Width = new PdfCosName("/Width");
+        public static readonly PdfCosName Widths = new PdfCosName("/Widths");
+        public static readonly PdfCosName WinAnsiEncoding = new PdfCosName("/WinAnsiEncoding");
+        public static readonly PdfCosName XHeight = new PdfCosName("/XHeight");
+        public static readonly PdfCosName XObject = new PdfCosName("/XObject");
+        public static readonly PdfCosName XStep = new PdfCosName("/XStep");
+        public static readonly PdfCosName YStep = new PdfCosName("/YStep");
+    }
+}
