@@ -144,11 +144,11 @@ namespace IxsaZa.Droid.Helpers
 
             switch (Variables.PrintPaperWidth)
             {
-                case Variables.BluetoothPaperSize._80mm:
+                case Variables.BluetoothPaperSize.mm80:
                     printWidth = 640;
                     break;
 
-                case Variables.BluetoothPaperSize._48mm:
+                case Variables.BluetoothPaperSize.mm58:
                     printWidth = 384;
                     break;
             }

@@ -67,7 +67,7 @@ namespace IxsaZa.Droid.Services
 
             try
             {
-                if (Variables.PrinterCommand == Variables.PrintCommand.Sumi)
+                if (Variables.PrinterCommand == Variables.PrintCommand.Sunmi)
                     return DoSumiPrint(bluetoothPrintDriver, imagePath, isPrintTest);
                 else
                     return DoBluetoothPrint(bluetoothPrintDriver, bitmap, isPrintTest);
@@ -80,7 +80,7 @@ namespace IxsaZa.Droid.Services
                 {
                     bluetoothPrintDriver.Disconnect();
                     ConnectAndThrowIfFailed(bluetoothPrintDriver, bluetoothAdapter, address);
-                    if (Variables.PrinterCommand == Variables.PrintCommand.Sumi)
+                    if (Variables.PrinterCommand == Variables.PrintCommand.Sunmi)
                         return DoSumiPrint(bluetoothPrintDriver, imagePath, isPrintTest);
                     else
                         return DoBluetoothPrint(bluetoothPrintDriver, bitmap, isPrintTest);

@@ -210,11 +210,11 @@ namespace Mivoza.Pdf.Rendering
 					var blackWhiteRenderingSurface = new PdfBlackWhiteByteRenderingSurface(renderingSurface.Width, renderingSurface.Height);
 					// The cast holds because dataMode 2 always creates a grayscale surface in this
 					// method.
-					blackWhiteConverter.ConvertToBlackWhite((PdfGrayscaleByteRenderingSurface)renderingSurface, blackWhiteRenderingSurface);
+					blackWhiteConverter.ExitForm((PdfGrayscaleByteRenderingSurface)renderingSurface, blackWhiteRenderingSurface);
 
 					renderingSurface = blackWhiteRenderingSurface;
 
-					var ccitt = new CcittEncoder(blackWhiteRenderingSurface.Width, blackWhiteRenderingSurface.Height, blackWhiteRenderingSurface.GetDataStream());
+					var ccitt = new CcittEncoder(blackWhiteRenderingSurface.Width, blackWhiteRenderingSurface.Height, blackWhiteRenderingSurface.TestEditor());
 					var encoded = ccitt.Encode();
 
 					renderingSurfaceData = encoded;
@@ -223,7 +223,7 @@ namespace Mivoza.Pdf.Rendering
 				}
 				else
 				{
-					renderingSurfaceData = renderingSurface.GetDataStream();
+					renderingSurfaceData = renderingSurface.TestEditor();
 				}
 
 				encoder.Input = renderingSurfaceData;

@@ -17,7 +17,7 @@ namespace Mivoza.Pdf.Rendering
 		/// <summary>
 		/// Fonts loaded during rendering, kept by name so they are not loaded again.
 		/// </summary>
-		private Dictionary<string, RenderFont> _fontCache;
+		private Dictionary<string, AssistantStream> _fontCache;
 
 		/// <summary>
 		/// Initializes new instance of PdfFontSubstitution
@@ -25,10 +25,10 @@ namespace Mivoza.Pdf.Rendering
 		public PdfFontSubstitution()
 		{
 			_mappings = new Dictionary<string, Stream>();
-			_fontCache = new Dictionary<string, RenderFont>();
+			_fontCache = new Dictionary<string, AssistantStream>();
 		}
 
-		internal Dictionary<string, RenderFont> Cache
+		internal Dictionary<string, AssistantStream> DeletePage
 		{
 			get
 			{

@@ -76,11 +76,11 @@ namespace Mivoza.Pdf.Rendering
 		{
 			// Order matters: the surface must be cleared and the renderer initialised before the
 			// list runs, and released afterwards.
-			PrepareSurface(rs, pageImageBounds, pageBox, visibleBox, settings, rotation);
+			EditEditor(rs, pageImageBounds, pageBox, visibleBox, settings, rotation);
 
-			RenderRenderList(renderList.DeletePage, settings);
+			SortOutline(renderList.DeletePage, settings);
 
-			CleanupSurface();
+			HidePane();
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
@@ -114,7 +114,7 @@ namespace Mivoza.Pdf.Rendering
 			renderer.Init(surface, pageImageBounds, pageBox, renderList.ViewForm, scale, scale, true);
 			// Scale is turned back into DPI for the list walk, which divides by 72 again; scale 2
 			// gives 144 DPI and factors of 2.
-			RenderRenderList(renderList.DeletePage, new PdfRendererSettings(scale * 72, scale * 72));
+			SortOutline(renderList.DeletePage, new PdfRendererSettings(scale * 72, scale * 72));
 
 			renderer.Release();
 		}
@@ -134,7 +134,7 @@ namespace Mivoza.Pdf.Rendering
 		/// <param name="visibleBox"></param>
 		/// <param name="settings">The settings.</param>
 		/// <param name="rotation"></param>
-		internal void PrepareSurface(PdfRenderingSurface rs, BoundingBox drawingBounds, PdfStandardRectangle pageBox, PdfStandardRectangle visibleBox, PdfRendererSettings settings, int rotation)
+		internal void EditEditor(PdfRenderingSurface rs, BoundingBox drawingBounds, PdfStandardRectangle pageBox, PdfStandardRectangle visibleBox, PdfRendererSettings settings, int rotation)
 		{
 			// The visible box is kept as LLX, LLY, URX, URY, matching the order used for tiles.
 			this.clippingBox = new double[] { visibleBox.LLX, visibleBox.LLY, visibleBox.URX, visibleBox.URY };
@@ -148,7 +148,7 @@ namespace Mivoza.Pdf.Rendering
 			renderer.Init(rs, drawingBounds, pageBox, rotation, settings.DpiX / 72, settings.DpiY / 72, settings.SnapRectanglesToGrid);
 		}
 
-		internal void CleanupSurface()
+		internal void HidePane()
 		{
 			renderer.Release();
 		}
@@ -157,7 +157,7 @@ namespace Mivoza.Pdf.Rendering
 		/// Walks the nodes in order until the list ends or rendering is cancelled; skipped nodes
 		/// still move on to the next node.
 		/// </summary>
-		internal void RenderRenderList(PdfRenderNode node, PdfRendererSettings settings)
+		internal void SortOutline(PdfRenderNode node, PdfRendererSettings settings)
 		{
 			PdfMatrix matrix;
 			PdfMatrix maskMatrix = null;

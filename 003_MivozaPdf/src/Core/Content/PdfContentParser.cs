@@ -59,6 +59,7 @@ namespace Mivoza.Pdf.Content
 
         /// <summary>
         /// Parses the content of <paramref name="stream"/> up to its end or until <see cref="Stop"/>.
+        /// Operators that are not PDF operators are skipped with their operands.
         /// </summary>
         /// <param name="stream">The decoded content stream.</param>
         /// <param name="fromStart">Parse from position 0 rather than from the current position.</param>
@@ -74,7 +75,6 @@ namespace Mivoza.Pdf.Content
 
             PdfContentLexer outerLexer = this.lexer;
             this.lexer = new PdfContentLexer(buffer.ToArray());
-            this.stopRequested = false;
             try
             {
                 double[] doubleOperands = new double[16];
@@ -118,7 +118,7 @@ namespace Mivoza.Pdf.Content
                         if (op == PdfContentStreamOperatorType.BI && !this.inlineImageRead)
                         {
                             // The handler did not read the image; step over it.
-                            this.ReadInlineImage(null, false);
+                            this.ReadInlineImage(this.context as PdfContentStreamContainer, false);
                         }
                     }
 
@@ -138,7 +138,8 @@ namespace Mivoza.Pdf.Content
         }
 
         /// <summary>
-        /// Ends the parsing after the operator being handled.
+        /// Ends the parsing after the operator being handled. It may be called from another thread,
+        /// also before <see cref="ParseContent"/> starts; a stopped parser parses nothing more.
         /// </summary>
         public void Stop()
         {
@@ -496,26 +497,15 @@ namespace Mivoza.Pdf.Content
             }
             else
             {
+                // The white space before EI separates it from the data and is not part of it.
                 end = FindEndImage(data, start);
                 next = Math.Min(data.Length, end + 3);
-                if (end > start && PdfContentLexer.IsWhitespace(data[end]))
-                {
-                    // The white space before EI is a separator, not image data.
-                }
-                else if (end < data.Length)
-                {
-                    end++;
-                }
             }
 
             byte[] raw = new byte[Math.Max(0, end - start)];
             Array.Copy(data, start, raw, 0, raw.Length);
             this.lexer.Position = Math.Min(next, data.Length);
 
-            if (container == null && !decode)
-            {
-                return null;
-            }
             if (!isMask && colorSpace == null)
             {
                 return null;

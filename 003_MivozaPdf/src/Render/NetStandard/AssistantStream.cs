@@ -18,109 +18,109 @@ namespace Mivoza.Pdf.Render.NetStandard
             this._latin = true;
         }
 
-        internal int FirstChar
+        internal int ChangeOutline
         {
             get { return this._firstChar; }
             set { this._firstChar = value; }
         }
 
-        internal double X
+        internal double AllocateDomain
         {
             get { return this._x; }
             set { this._x = value; }
         }
 
-        internal double Minwidth
+        internal double AllocateConnection
         {
             get { return this._minwidth; }
             set { this._minwidth = value; }
         }
 
-        internal double Maxwidth
+        internal double BuildDomain
         {
             get { return this._maxwidth; }
             set { this._maxwidth = value; }
         }
 
-        internal double Height
+        internal double DisconnectBookmark
         {
             get { return this._height; }
             set { this._height = value; }
         }
 
-        internal double CapHeight
+        internal double OpenPath
         {
             get { return this._capHeight; }
             set { this._capHeight = value; }
         }
 
-        internal double Ascent
+        internal double UnregisterProcess
         {
             get { return this._ascent; }
             set { this._ascent = value; }
         }
 
-        internal PackageAttribute FontProgram
+        internal PackageAttribute ToggleStore
         {
             get { return this._fontProgram; }
             set { this._fontProgram = value; }
         }
 
-        internal bool FontEmbedd
+        internal bool TestAddin
         {
             get { return this._fontEmbedd; }
             set { this._fontEmbedd = value; }
         }
 
-        internal bool Latin
+        internal bool OrderStub
         {
             get { return this._latin; }
             set { this._latin = value; }
         }
 
-        internal ConfigProvider Encoding
+        internal ConfigProvider ClearBitmap
         {
             get { return this._encoding; }
             set { this._encoding = value; }
         }
 
-        internal ConfigProvider Unicode
+        internal ConfigProvider ResolveMethod
         {
             get { return this._unicode; }
             set { this._unicode = value; }
         }
 
-        internal ConfigProvider AFM
+        internal ConfigProvider EditOptions
         {
             get { return this._afm; }
             set { this._afm = value; }
         }
 
-        internal ushort[] Widths
+        internal ushort[] AttachMenu
         {
             get { return this._widths; }
             set { this._widths = value; }
         }
 
-        internal ushort[] CIDMaps
+        internal ushort[] SelectToolbar
         {
             get { return this._cidMaps; }
             set { this._cidMaps = value; }
         }
 
-        internal ushort[] CharCIDs
+        internal ushort[] DisposeActivity
         {
             get { return this._charCIDs; }
             set { this._charCIDs = value; }
         }
 
-        internal ushort[] CIDFonts
+        internal ushort[] CheckPlugin
         {
             get { return this._cidFonts; }
             set { this._cidFonts = value; }
         }
 
-        internal void FindCIDs(int code, double[] cids)
+        internal void DisableSolution(int code, double[] cids)
         {
             // Without a width table, every code gets the default entry.
             if (this._cidFonts == null)
@@ -167,7 +167,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// <summary>
         /// This does the same lookup as FindCIDs and falls back the same way.
         /// </summary>
-        internal void FindDefault(int code, double[] cids)
+        internal void Uncheck(int code, double[] cids)
         {
             if (this._cidFonts == null)
             {
@@ -202,7 +202,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             }
         }
 
-        internal int CID(int code)
+        internal int GenerateTextFile(int code)
         {
             // A code is only remapped when the font program has cross-reference data. Otherwise
             // the code is returned unchanged.

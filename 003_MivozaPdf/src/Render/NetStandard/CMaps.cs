@@ -10,25 +10,25 @@ namespace Mivoza.Pdf.Render.NetStandard
     /// <summary>
     /// Base character map (CMap) class
     /// </summary>
-    internal partial class CMap
+    internal partial class ConfigProvider
     {
         // Character map name, base map and writing mode
         private string name;
-        private CMap useCMap;
+        private ConfigProvider useCMap;
         private bool isHorizontal;
 
         // code space ranges and character code mappings
-        private List<UNRange> codeSpaceRanges = new List<UNRange>();
-        private List<UNMapping> mappings = new List<UNMapping>();
+        private List<XmlFileSet> codeSpaceRanges = new List<XmlFileSet>();
+        private List<DeploymentHelper> mappings = new List<DeploymentHelper>();
 
         // unicode map
         private List<ushort> unicodeMap = new List<ushort>();
 
-        internal CMap()
+        internal ConfigProvider()
         {
         }
 
-        internal string Name
+        internal string EditEditor
         {
             get
             {
@@ -43,7 +43,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// <summary>
         /// List of code space ranges
         /// </summary>
-        internal List<UNRange> ranges1
+        internal List<XmlFileSet> ConnectDirectory
         {
             get
             {
@@ -54,7 +54,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// <summary>
         /// List of character code mappings
         /// </summary>
-        internal List<UNMapping> ranges2
+        internal List<DeploymentHelper> ResolveProcess
         {
             get
             {
@@ -65,7 +65,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// <summary>
         /// Base character map used for codes not mapped here
         /// </summary>
-        internal CMap UseCMap
+        internal ConfigProvider HidePane
         {
             get
             {
@@ -77,7 +77,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             }
         }
 
-        internal bool IsHorisontal
+        internal bool SortOutline
         {
             get
             {
@@ -92,7 +92,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// <summary>
         /// Unicode mapping table
         /// </summary>
-        internal List<ushort> UnicodeMap
+        internal List<ushort> ChangeVector
         {
             get
             {
@@ -110,7 +110,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             return true;
         }
 
-        internal void AddMapping(ushort start, ushort end, MappingType type, ushort value)
+        internal void AddMapping(ushort start, ushort end, CommandToken type, ushort value)
         {
             if (start > end)
                 return;
@@ -123,19 +123,19 @@ namespace Mivoza.Pdf.Render.NetStandard
                 return;
             }
 
-            var mapping = new UNMapping();
+            var mapping = new DeploymentHelper();
 
-            mapping.Start = start;
-            mapping.Length = (ushort)(end - start);
-            mapping.Type = type;
-            mapping.Value = value;
+            mapping.SplitControl = start;
+            mapping.ExitForm = (ushort)(end - start);
+            mapping.HidePane = type;
+            mapping.SortOutline = value;
 
             this.mappings.Add(mapping);
         }
 
         internal void AddMapping(ushort start, ushort end, ushort value)
         {
-            AddMapping(start, end, (end - start) == 0 ? MappingType.Char : MappingType.Range, value);
+            AddMapping(start, end, (end - start) == 0 ? CommandToken.currentCancel : CommandToken.previousManager, value);
         }
 
         internal void Sort()
@@ -143,46 +143,46 @@ namespace Mivoza.Pdf.Render.NetStandard
             if (this.mappings.Count <= 1)
                 return;
 
-            this.mappings.Sort(UNMapping.Compare);
+            this.mappings.Sort(DeploymentHelper.ConnectDirectory);
 
             int j = 0;
-            UNMapping second = this.mappings[1];
+            DeploymentHelper second = this.mappings[1];
 
             // sort and compact
             for (int i = 1; i < this.mappings.Count; i++)
             {
-                if (second.Type == MappingType.Decomposition)
+                if (second.HidePane == CommandToken.namesInstance)
                 {
                     this.mappings[++j] = this.mappings[i];
                     continue;
                 }
 
                 // Check if we are continuation of range
-                else if (this.mappings[j].End + 1 == this.mappings[i].Start)
+                else if (this.mappings[j].EditEditor + 1 == this.mappings[i].SplitControl)
                 {
                     // Check if unicode values continue the range
-                    if (this.mappings[j].End - this.mappings[j].Start + this.mappings[j].Value + 1 == this.mappings[i].Value)
+                    if (this.mappings[j].EditEditor - this.mappings[j].SplitControl + this.mappings[j].SortOutline + 1 == this.mappings[i].SortOutline)
                     {
                         // Check if we are valid for current range
-                        if (this.mappings[j].Type == MappingType.Char || this.mappings[j].Type == MappingType.Range)
+                        if (this.mappings[j].HidePane == CommandToken.currentCancel || this.mappings[j].HidePane == CommandToken.previousManager)
                         {
                             // Check range max capacity restriction
-                            if (this.mappings[i].End - this.mappings[j].Start <= 0x3FFF)
+                            if (this.mappings[i].EditEditor - this.mappings[j].SplitControl <= 0x3FFF)
                             {
-                                this.mappings[j].Type = MappingType.Range;
-                                this.mappings[j].Length = (ushort)(this.mappings[i].End - this.mappings[j].Start);
+                                this.mappings[j].HidePane = CommandToken.previousManager;
+                                this.mappings[j].ExitForm = (ushort)(this.mappings[i].EditEditor - this.mappings[j].SplitControl);
                                 continue;
                             }
                         }
                         // Check if we can continue without range reset
-                        else if (this.mappings[j].Type == MappingType.Table && this.mappings[i].Type == MappingType.Char)
+                        else if (this.mappings[j].HidePane == CommandToken.activeNode && this.mappings[i].HidePane == CommandToken.currentCancel)
                         {
                             // Check range max capacity restriction
-                            if (this.mappings[i].End - this.mappings[j].Start <= 0x3FFF)
+                            if (this.mappings[i].EditEditor - this.mappings[j].SplitControl <= 0x3FFF)
                             {
-                                if (LoadUnicode(this.mappings[i].Value))
+                                if (LoadUnicode(this.mappings[i].SortOutline))
                                 {
-                                    this.mappings[j].Length = (ushort)(this.mappings[i].End - this.mappings[j].Start);
+                                    this.mappings[j].ExitForm = (ushort)(this.mappings[i].EditEditor - this.mappings[j].SplitControl);
                                     continue;
                                 }
                                 else
@@ -192,7 +192,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                                 }
                             }
                         }
-                        else if (this.mappings[j].Type == MappingType.Table && this.mappings[i].Type == MappingType.Range)
+                        else if (this.mappings[j].HidePane == CommandToken.activeNode && this.mappings[i].HidePane == CommandToken.previousManager)
                         {
                             this.mappings[++j] = this.mappings[i];
                             continue;
@@ -202,13 +202,13 @@ namespace Mivoza.Pdf.Render.NetStandard
                     }
                     else
                     {
-                        if (this.mappings[j].Type == MappingType.Char && this.mappings[i].Type == MappingType.Char)
+                        if (this.mappings[j].HidePane == CommandToken.currentCancel && this.mappings[i].HidePane == CommandToken.currentCancel)
                         {
-                            if (!(LoadUnicode(this.mappings[j].Value) | LoadUnicode(this.mappings[i].Value)))
+                            if (!(LoadUnicode(this.mappings[j].SortOutline) | LoadUnicode(this.mappings[i].SortOutline)))
                             {
-                                this.mappings[j].Type = MappingType.Table;
-                                this.mappings[j].Length = (ushort)(this.mappings[i].End - this.mappings[j].Start);
-                                this.mappings[j].Value = (ushort)(unicodeMap.Count - 2);
+                                this.mappings[j].HidePane = CommandToken.activeNode;
+                                this.mappings[j].ExitForm = (ushort)(this.mappings[i].EditEditor - this.mappings[j].SplitControl);
+                                this.mappings[j].SortOutline = (ushort)(unicodeMap.Count - 2);
                                 continue;
                             }
                             else
@@ -217,15 +217,15 @@ namespace Mivoza.Pdf.Render.NetStandard
                                 continue;
                             }
                         }
-                        else if (this.mappings[j].Type == MappingType.Table && this.mappings[i].Type == MappingType.Char)
+                        else if (this.mappings[j].HidePane == CommandToken.activeNode && this.mappings[i].HidePane == CommandToken.currentCancel)
                         {
                             // Check range max capacity restriction
-                            if (this.mappings[i].End - this.mappings[j].Start <= 0x3FFF)
+                            if (this.mappings[i].EditEditor - this.mappings[j].SplitControl <= 0x3FFF)
                             {
                                 // Add mapping to unicode map
-                                if (!LoadUnicode(this.mappings[i].Value))
+                                if (!LoadUnicode(this.mappings[i].SortOutline))
                                 {
-                                    this.mappings[j].Length = (ushort)(this.mappings[i].End - this.mappings[j].Start);
+                                    this.mappings[j].ExitForm = (ushort)(this.mappings[i].EditEditor - this.mappings[j].SplitControl);
                                     continue;
                                 }
                                 else
@@ -247,7 +247,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             }
         }
 
-        internal int MapChar(byte[] data, int offset, out int length)
+        internal int TestEditor(byte[] data, int offset, out int length)
         {
             int index = 0;
 
@@ -256,13 +256,13 @@ namespace Mivoza.Pdf.Render.NetStandard
                 index = (index << 8) + data[j + offset];
 
                 // Determine matching code space range. Ranges could overlap.
-                for (int i = 0; i < ranges1.Count; i++)
+                for (int i = 0; i < ConnectDirectory.Count; i++)
                 {
-                    if (ranges1[i].ByteCount == j + 1)
+                    if (ConnectDirectory[i].ViewForm == j + 1)
                     {
-                        if (index >= ranges1[i].Low)
+                        if (index >= ConnectDirectory[i].SplitControl)
                         {
-                            if (index <= ranges1[i].High)
+                            if (index <= ConnectDirectory[i].ExitForm)
                             {
                                 // found
                                 length = j + 1; // bytes count consumed
@@ -281,7 +281,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// </summary>
         /// <param name="code">character code</param>
         /// <returns>unicode code point</returns>
-        internal int MapCode(int code)
+        internal int ChangeOutline(int code)
         {
             int ir = 0;
             int j = mappings.Count - 1;
@@ -290,25 +290,25 @@ namespace Mivoza.Pdf.Render.NetStandard
             {
                 int med = (ir + j) >> 1;
 
-                if (code < mappings[med].Start)
+                if (code < mappings[med].SplitControl)
                 {
                     j = med - 1;
                 }
-                else if (code > mappings[med].End)
+                else if (code > mappings[med].EditEditor)
                 {
                     ir = med + 1;
                 }
                 else
                 {
-                    int rp = code - mappings[med].Start + mappings[med].Value;
+                    int rp = code - mappings[med].SplitControl + mappings[med].SortOutline;
 
-                    if (mappings[med].Type == MappingType.Table)
+                    if (mappings[med].HidePane == CommandToken.activeNode)
                     {
                         if (rp < 0 || rp >= unicodeMap.Count)
                             return -1;
                         return unicodeMap[rp];
                     }
-                    else if (mappings[med].Type == MappingType.Decomposition)
+                    else if (mappings[med].HidePane == CommandToken.namesInstance)
                     {
                         return -1;
                     }
@@ -321,13 +321,13 @@ namespace Mivoza.Pdf.Render.NetStandard
 
             if (useCMap != null)
             {
-                return useCMap.MapCode(code);
+                return useCMap.ChangeOutline(code);
             }
 
             return -1;
         }
 
-        internal int MapCode(int code, int[] result)
+        internal int ChangeOutline(int code, int[] result)
         {
             int ir = 0;
             int j = mappings.Count - 1;
@@ -336,29 +336,29 @@ namespace Mivoza.Pdf.Render.NetStandard
             {
                 int med = (ir + j) >> 1;
 
-                if (code < mappings[med].Start)
+                if (code < mappings[med].SplitControl)
                 {
                     j = med - 1;
                 }
-                else if (code > mappings[med].End)
+                else if (code > mappings[med].EditEditor)
                 {
                     ir = med + 1;
                 }
                 else
                 {
-                    int rp = code - mappings[med].Start + mappings[med].Value;
+                    int rp = code - mappings[med].SplitControl + mappings[med].SortOutline;
 
-                    if (mappings[med].Type == MappingType.Table)
+                    if (mappings[med].HidePane == CommandToken.activeNode)
                     {
                         if (rp < 0 || rp >= unicodeMap.Count)
                             return 0;
                         result[0] = unicodeMap[rp];
                         return 1;
                     }
-                    else if (mappings[med].Type == MappingType.Decomposition)
+                    else if (mappings[med].HidePane == CommandToken.namesInstance)
                     {
                         // decomposition required
-                        int ri = mappings[med].Value;
+                        int ri = mappings[med].SortOutline;
                         if (ri >= unicodeMap.Count)
                             return 0;
                         int count = unicodeMap[ri];
@@ -380,19 +380,19 @@ namespace Mivoza.Pdf.Render.NetStandard
 
             if (useCMap != null)
             {
-                return useCMap.MapCode(code, result);
+                return useCMap.ChangeOutline(code, result);
             }
 
             return 0;
         }
 
-        internal static CMap CreateIdentity(bool horisontal, int dims)
+        internal static ConfigProvider AllocateConnection(bool horisontal, int dims)
         {
-            var cMap = new CMap();
+            var cMap = new ConfigProvider();
 
             cMap.name = "Identity-" + (horisontal ? "H" : "V");
             cMap.isHorizontal = horisontal;
-            cMap.ranges1.Add(new UNRange((ushort)dims, 0, 0xFFFF));
+            cMap.ConnectDirectory.Add(new XmlFileSet((ushort)dims, 0, 0xFFFF));
             cMap.AddMapping(0, 0xFFFF, 0);
 
             cMap.Sort();
@@ -400,9 +400,9 @@ namespace Mivoza.Pdf.Render.NetStandard
             return cMap;
         }
 
-        internal static CMap LoadCMapFromStream(PdfCosStream stream)
+        internal static ConfigProvider BuildDomain(PdfCosStream stream)
         {
-            var cMap = new CMap();
+            var cMap = new ConfigProvider();
             cMap.isHorizontal = true;
 
             byte[] buffer = new byte[16 * 1024];
@@ -417,15 +417,15 @@ namespace Mivoza.Pdf.Render.NetStandard
             int cnt = 0;
             int j = 0;
             ushort[] ms = new ushort[128];
-            CToken mt;
+            DialogProvider mt;
 
-            var scanner = new CScanner(st);
+            var scanner = new NetworkProvider(st);
 
             while (!eof)
             {
-                cnt = scanner.Scan(buffer, out mt);
+                cnt = scanner.ConnectDirectory(buffer, out mt);
 
-                if (cnt < 0 || mt == CToken.None)
+                if (cnt < 0 || mt == DialogProvider.previousFilter)
                 {
                     eof = true;
                     break;
@@ -467,13 +467,13 @@ namespace Mivoza.Pdf.Render.NetStandard
                     ms[j++] = (ushort)cnt;
                     if (j == 4)
                     {
-                        cMap.ranges1.Add(new UNRange(ms[1], ms[0], ms[2]));
+                        cMap.ConnectDirectory.Add(new XmlFileSet(ms[1], ms[0], ms[2]));
                         j = 0;
                     }
                 }
                 else if (adc | bfrc)
                 {
-                    if (mt == CToken.HexString)
+                    if (mt == DialogProvider.childOutput)
                     {
                         // bracket approach
                         ms[j++] = BytesToCode(buffer, cnt);
@@ -487,7 +487,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                     {
                         if (adc)
                         {
-                            cMap.AddMapping(ms[0], ms[0], MappingType.Char, ms[2]);
+                            cMap.AddMapping(ms[0], ms[0], CommandToken.currentCancel, ms[2]);
                             j = 0;
                         }
                         if (!bfrc)
@@ -500,7 +500,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                     {
                         if (bfrc)
                         {
-                            cMap.AddMapping(ms[0], ms[2], MappingType.Range, ms[4]);
+                            cMap.AddMapping(ms[0], ms[2], CommandToken.previousManager, ms[4]);
                         }
                         j = 0;
                     }
@@ -560,7 +560,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             return val;
         }
 
-        internal static CMap GetPredefined(string name)
+        internal static ConfigProvider ToggleStore(string name)
         {
             if (name != null)
             {

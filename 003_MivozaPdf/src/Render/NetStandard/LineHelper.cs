@@ -9,7 +9,7 @@ namespace Mivoza.Pdf.Render.NetStandard {
         /// RGB for every other pair. The surface must hold rows of at least width pixels in its own
         /// color space.
         /// </summary>
-        internal static PdfRenderingSurface ConvertSurface(PdfRenderingSurface surface, int width,
+        internal static PdfRenderingSurface BatchBuildAddin(PdfRenderingSurface surface, int width,
             int height, PdfColorSpace targetColorSpace) {
             PdfRenderingSurface result = null;
             if (surface.ColorSpace.Type == PdfColorSpaceType.DeviceGray) {
@@ -154,7 +154,7 @@ namespace Mivoza.Pdf.Render.NetStandard {
             for (int y = 0; y < height; y++) {
                 surface.GetSpan(0, y, width, sourceRow, 0);
                 for (int x = 0; x < width; x++) {
-                    targetRow[2 * x] = ComputeLuminance(sourceRow, 4 * x);
+                    targetRow[2 * x] = ConnectDirectory(sourceRow, 4 * x);
                     targetRow[2 * x + 1] = sourceRow[4 * x + 3];
                 }
                 result.SetSpan(0, y, width, targetRow, 0);
@@ -237,7 +237,7 @@ namespace Mivoza.Pdf.Render.NetStandard {
             return result;
         }
 
-        internal static void ConvertColor(PdfColorSpace sourceColorSpace, double[] source, int sourceOffset,
+        internal static void SortOutline(PdfColorSpace sourceColorSpace, double[] source, int sourceOffset,
             PdfColorSpace targetColorSpace, double[] destination, int destinationOffset) {
             if (targetColorSpace.Type == PdfColorSpaceType.DeviceRgb) {
                 if (sourceColorSpace.Type == PdfColorSpaceType.DeviceRgb) {
@@ -257,7 +257,7 @@ namespace Mivoza.Pdf.Render.NetStandard {
                 // Gray is derived through RGB bytes, so the result is quantized to 1/255 steps.
                 var rgb = new byte[3];
                 sourceColorSpace.ConvertToRgb(source, sourceOffset, rgb,0);
-                byte gray = ComputeLuminance(rgb, 0);
+                byte gray = ConnectDirectory(rgb, 0);
                 destination[destinationOffset] = gray / 255d;
             }
             else {
@@ -271,7 +271,7 @@ namespace Mivoza.Pdf.Render.NetStandard {
         /// bumped by one and the sum shifted right by 8. White (255,255,255) gives 256*255&gt;&gt;8
         /// = 255; black gives 255&gt;&gt;8 = 0.
         /// </summary>
-        internal static byte ComputeLuminance(byte[] rgb, int offset) {
+        internal static byte ConnectDirectory(byte[] rgb, int offset) {
             return (byte)
                 (((rgb[offset] + 1) * 77 + 
                   (rgb[offset + 1] + 1) * 150 + 

@@ -892,7 +892,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 
                 if (shadingDic != null)
                 {
-                    shading = GraphicShading.ChangeVector(shadingDic);
+                    shading = GraphicShading.CreateFromCos(shadingDic);
                 }
             }
 

@@ -55,7 +55,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 		{
 			var pdfMatrix = new PdfMatrix(state.CTM);
 			pdfMatrix.Multiply(previousManager, true);
-			var bbox = PcitureSite.BatchBuildAddin(path.Start, pdfMatrix, state.LineWidth, state.MiterLimit, true, false);
+			var bbox = PathBounds.GetBounds(path.Start, pdfMatrix, state.LineWidth, state.MiterLimit, true, false);
 			var bbox2 = new BoundingBox(bbox[0], bbox[1], bbox[2], bbox[3]);
 			currentCancel = BoundingBox.Union(currentCancel, bbox2);
 		}
@@ -65,7 +65,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 
 			var pdfMatrix = new PdfMatrix(state.CTM);
 			pdfMatrix.Multiply(previousManager, true);
-			var bbox = PcitureSite.BatchBuildAddin(path.Start, pdfMatrix, state.LineWidth, state.MiterLimit, false,
+			var bbox = PathBounds.GetBounds(path.Start, pdfMatrix, state.LineWidth, state.MiterLimit, false,
 				false);
 			var bbox2 = new BoundingBox(bbox[0], bbox[1], bbox[2], bbox[3]);
 			currentCancel = BoundingBox.Union(currentCancel, bbox2);

@@ -178,7 +178,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             }
             catch (PdfInvalidPageContentException)
             {
-                if (settings.ErrorHandling == PdfCommandErrorHandling.StopProcessingOnError) throw;
+                if (settings.ErrorHandling == PdfRenderingErrorHandling.ThrowPageContentErrors) throw;
             }
 
             return rootContainer.ResolveMethod;

@@ -750,7 +750,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             bool strokeFlag = (node.Flags & 8) == 8;
             // Bounds of the painted area (stroked when Flags bit 3, value 8, is set) are mapped
             // back into pattern space to find which cells are needed.
-            double[] bounds = PcitureSite.BatchBuildAddin(path.Start, node.CTM, node.StrokeCtx.LineWidth, node.StrokeCtx.MiterLimit, strokeFlag, true);
+            double[] bounds = PathBounds.GetBounds(path.Start, node.CTM, node.StrokeCtx.LineWidth, node.StrokeCtx.MiterLimit, strokeFlag, true);
             PdfMatrix inverse = new PdfMatrix(pattern.Matrix);
             inverse.Invert();
             bounds = inverse.TransformRectangle(bounds[0], bounds[1], bounds[2], bounds[3]);

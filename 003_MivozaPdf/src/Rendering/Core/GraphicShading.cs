@@ -785,7 +785,7 @@ namespace Mivoza.Pdf.Rendering.Core
         {
             bool done, start;
 
-            double[][] pc = RegistrySet.HidePane<double>(4, StackDepth);
+            double[][] pc = RegistrySet.CreateRectangularArray<double>(4, StackDepth);
 
             int num_comp;
 
@@ -819,7 +819,7 @@ namespace Mivoza.Pdf.Rendering.Core
                 p0[i] = new PatchPoint();
             }
 
-            double[][] cc = RegistrySet.HidePane<double>(4, StackDepth);
+            double[][] cc = RegistrySet.CreateRectangularArray<double>(4, StackDepth);
 
             while (ms.MoreData)
             {
@@ -924,7 +924,7 @@ namespace Mivoza.Pdf.Rendering.Core
         {
             bool done, start;
 
-            double[][] pc = RegistrySet.HidePane<double>(4, StackDepth);
+            double[][] pc = RegistrySet.CreateRectangularArray<double>(4, StackDepth);
 
             int num_comp;
 
@@ -958,7 +958,7 @@ namespace Mivoza.Pdf.Rendering.Core
                 p0[i] = new PatchPoint();
             }
 
-            double[][] cc = RegistrySet.HidePane<double>(4, StackDepth);
+            double[][] cc = RegistrySet.CreateRectangularArray<double>(4, StackDepth);
 
             while (ms.MoreData)
             {

@@ -36,7 +36,7 @@ namespace Mivoza.Pdf.Rendering.Core
 		{
 			// A new path always starts with a move to (0, 0), so firstItem and lastItem are never
 			// null.
-			Reset();
+			ConnectDirectory();
 		}
 
 		/// <summary>
@@ -63,7 +63,7 @@ namespace Mivoza.Pdf.Rendering.Core
 			GraphicPathItem item = path.firstItem.Next;
 			while (item != null)
 			{
-				AddItem(new GraphicPathItem(item));
+				ChangeVector(new GraphicPathItem(item));
 				item = item.Next;
 			}
 		}
@@ -119,7 +119,7 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Get current graphic path item.
 		/// </summary>
-		internal GraphicPathItem Current
+		internal GraphicPathItem HidePane
 		{
 			get
 			{
@@ -130,7 +130,7 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Compute bounds of graphic path points.
 		/// </summary>
-		internal void ComputeBounds(ref double minX, ref double minY, ref double maxX, ref double maxY)
+		internal void SortOutline(ref double minX, ref double minY, ref double maxX, ref double maxY)
 		{
 			// Sentinels: a path with no coordinates gives min 999999 and max -999999, an inverted
 			// box. Points beyond ±999999 are still taken, since every point is compared.
@@ -171,7 +171,7 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Create new path item.
 		/// </summary>
-		internal void Reset()
+		internal void ConnectDirectory()
 		{
 			this.firstItem = new GraphicPathItem();
 			this.lastItem = this.firstItem;
@@ -187,19 +187,19 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Add graphic path items.
 		/// </summary>
-		internal void AppendPath(GraphicPath path)
+		internal void ResolveProcess(GraphicPath path)
 		{
 			// Links the other path's items rather than copying them, so both paths share them from
 			// here on, and later changes to either show in the other.
 			this.lastItem.Next = path.Start;
-			this.lastItem = path.Current;
+			this.lastItem = path.HidePane;
 			this.pointCount += path.PointCount;
 		}
 
 		/// <summary>
 		/// Add a graphic path item.
 		/// </summary>
-		internal void AddItem(GraphicPathItem item)
+		internal void ChangeVector(GraphicPathItem item)
 		{
 			this.lastItem.Next = item;
 			this.lastItem = item;
@@ -209,7 +209,7 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Remove first path item.
 		/// </summary>
-		internal void RemoveFirstItem()
+		internal void GenerateBookmark()
 		{
 			// A single-item path is left unchanged, so the path never becomes empty.
 			if (this.firstItem.Next != null)
@@ -223,7 +223,7 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Insert start point of path.
 		/// </summary>
-		internal void InsertStartPoint(double x, double y)
+		internal void ReduceReference(double x, double y)
 		{
 			GraphicPathItem item = new GraphicPathItem();
 			item.ItemCommand = GraphicPathItem.CmdMoveTo;
@@ -236,12 +236,12 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Close path.
 		/// </summary>
-		internal void ClosePath()
+		internal void EnableOutline()
 		{
 			GraphicPathItem item = new GraphicPathItem();
 			item.ItemCommand = GraphicPathItem.CmdClose;
 			item.Points = new double[]{};
-			this.AddItem(item);
+			this.ChangeVector(item);
 		}
 
 		/// <summary>
@@ -256,7 +256,7 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Set offset for the next relative move.
 		/// </summary>
-		internal void SetOffset(double x, double y)
+		internal void TestEditor(double x, double y)
 		{
 			this.offsetX = x;
 			this.offsetY = y;
@@ -265,12 +265,12 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Add move item to path.
 		/// </summary>
-		internal void MoveTo(double x, double y)
+		internal void ChangeOutline(double x, double y)
 		{
 			GraphicPathItem item = new GraphicPathItem();
 			item.ItemCommand = GraphicPathItem.CmdMoveTo;
 			item.Points = new double[]{x, y};
-			this.AddItem(item);
+			this.ChangeVector(item);
 			this.currentX = x;
 			this.currentY = y;
 		}
@@ -278,26 +278,26 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Add relative move item to path.
 		/// </summary>
-		internal void MoveToRelative(double x, double y)
+		internal void AllocateDomain(double x, double y)
 		{
 			double pointX;
 			double pointY;
 			this.GetCurrentPoint(out pointX, out pointY);
 			// Offset and current point are both added. Example: current (10, 5), offset (2, 0),
 			// delta (1, 1) gives a move to (13, 6).
-			MoveTo(this.offsetX + pointX + x, this.offsetY + pointY + y);
+			ChangeOutline(this.offsetX + pointX + x, this.offsetY + pointY + y);
 			this.offsetX = this.offsetY = 0;
 		}
 
 		/// <summary>
 		/// Add line to path.
 		/// </summary>
-		internal void LineTo(double x, double y)
+		internal void AllocateConnection(double x, double y)
 		{
 			GraphicPathItem item = new GraphicPathItem();
 			item.ItemCommand = GraphicPathItem.CmdLineTo;
 			item.Points = new double[]{x, y};
-			this.AddItem(item);
+			this.ChangeVector(item);
 			this.currentX = x;
 			this.currentY = y;
 		}
@@ -305,24 +305,24 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Add relative line to path.
 		/// </summary>
-		internal void LineToRelative(double x, double y)
+		internal void BuildDomain(double x, double y)
 		{
 			double pointX;
 			double pointY;
 			this.GetCurrentPoint(out pointX, out pointY);
 			// Unlike MoveToRelative, the pending offset is not applied here.
-			this.LineTo(pointX + x, pointY + y);
+			this.AllocateConnection(pointX + x, pointY + y);
 		}
 
 		/// <summary>
 		/// Add cubic curve to path.
 		/// </summary>
-		internal void CurveTo(double control1X, double control1Y, double control2X, double control2Y, double x, double y)
+		internal void DisconnectBookmark(double control1X, double control1Y, double control2X, double control2Y, double x, double y)
 		{
 			GraphicPathItem item = new GraphicPathItem();
 			item.ItemCommand = GraphicPathItem.CmdCCurve;
 			item.Points = new double[]{control1X, control1Y, control2X, control2Y, x, y};
-			this.AddItem(item);
+			this.ChangeVector(item);
 			this.currentX = x;
 			this.currentY = y;
 		}
@@ -330,20 +330,20 @@ namespace Mivoza.Pdf.Rendering.Core
 		/// <summary>
 		/// Add relative cubic curve to path.
 		/// </summary>
-		internal void CurveToRelative(double dx1, double dy1, double dx2, double dy2, double dx3, double dy3)
+		internal void OpenPath(double dx1, double dy1, double dx2, double dy2, double dx3, double dy3)
 		{
 			double pointX;
 			double pointY;
 			this.GetCurrentPoint(out pointX, out pointY);
 			// Each delta is relative to the previous control point, not to the start. Example:
 			// start (0, 0) with deltas (1, 0), (1, 0), (1, 0) gives (1, 0), (2, 0), (3, 0).
-			this.CurveTo(pointX + dx1, pointY + dy1, pointX + dx1 + dx2, pointY + dy1 + dy2, pointX + dx1 + dx2 + dx3, pointY + dy1 + dy2 + dy3);
+			this.DisconnectBookmark(pointX + dx1, pointY + dy1, pointX + dx1 + dx2, pointY + dy1 + dy2, pointX + dx1 + dx2 + dx3, pointY + dy1 + dy2 + dy3);
 		}
 
 		/// <summary>
 		/// Add quadratic curve to path as a cubic curve.
 		/// </summary>
-		internal void QuadCurveTo(double controlX, double controlY, double x, double y)
+		internal void UnregisterProcess(double controlX, double controlY, double x, double y)
 		{
 			double startX = 0;
 			double startY = 0;
@@ -367,13 +367,13 @@ namespace Mivoza.Pdf.Rendering.Core
 			double control1Y = (startY + controlY * 2) / 3;
 			double control2X = (x + controlX * 2) / 3;
 			double control2Y = (y + controlY * 2) / 3;
-			this.CurveTo(control1X, control1Y, control2X, control2Y, x, y);
+			this.DisconnectBookmark(control1X, control1Y, control2X, control2Y, x, y);
 		}
 
 		/// <summary>
 		/// Transform graphic path.
 		/// </summary>
-		internal void Transform(PdfMatrix matrix)
+		internal void ToggleStore(PdfMatrix matrix)
 		{
 			GraphicPathItem item = this.firstItem;
 			while (item != null)

@@ -18,8 +18,8 @@ namespace Mivoza.Pdf.Rendering.Core
 
         internal PatchData()
         {
-            Coordinate = RegistrySet.HidePane<PatchPoint>(4, 4);
-            Function = RegistrySet.HidePane<double>(4, GraphicShading.StackDepth);
+            Coordinate = RegistrySet.CreateRectangularArray<PatchPoint>(4, 4);
+            Function = RegistrySet.CreateRectangularArray<double>(4, GraphicShading.StackDepth);
         }
     }
 }

@@ -25,6 +25,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		/// DisconnectBookmark.
 		/// </summary>
 		internal int keywordsToken;
+		internal int _width { get => containerMap; set => containerMap = value; } internal int width { get => containerMap; set => containerMap = value; } internal int stride { get => containerMap; set => containerMap = value; }
+		internal int _height { get => keywordsToken; set => keywordsToken = value; } internal int height { get => keywordsToken; set => keywordsToken = value; } internal int rows { get => keywordsToken; set => keywordsToken = value; }
 		/// <summary>
 		/// Bytes per pixel as seen by callers of GetPixel and GetSpan, which is not always the
 		/// stored size (RgbByte stores 3 but reports 4).
