@@ -56,7 +56,9 @@ namespace IxsaZa.Views
                 {
                     foreach (UnicastIPAddressInformation ip in item.GetIPProperties().UnicastAddresses)
                     {
-                        if (ip.Address.AddressFamily == AddressFamily.InterNetwork && ip.IsDnsEligible)
+                        // IsDnsEligible means "not link-local (169.254.x.x)"; .NET on Linux doesn't
+                        // implement it, so the address is tested directly.
+                        if (ip.Address.AddressFamily == AddressFamily.InterNetwork && !ip.Address.ToString().StartsWith("169.254."))
                         {
                             return ip.Address.ToString();
                         }

@@ -10,7 +10,8 @@ if (args.Length > 0)
 Console.WriteLine("[device] " + AndroidDevice.DeviceDirectory);
 try
 {
-    var activity = AndroidDevice.Boot();
+    // The app's own HTTP calls may take up to their 30-minute timeout.
+    var activity = AndroidDevice.Boot(timeout: TimeSpan.FromMinutes(31));
     Console.WriteLine(activity.IsFinishing ? "[device] the app closed" : "[device] the app is idle");
     return 0;
 }

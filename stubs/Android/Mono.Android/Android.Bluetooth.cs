@@ -86,7 +86,7 @@ namespace Android.Bluetooth
                 throw new Java.IO.IOException("read failed, socket might closed or timeout, read ret: -1");
             var path = settings.OutputPath(RemoteDevice.Address);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            _stream = new LinkStream(new FileStream(path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite), settings.TakeBrokenPipe());
+            _stream = new LinkStream(path, settings.TakeBrokenPipe());
             IsConnected = true;
         }
 
@@ -103,12 +103,12 @@ namespace Android.Bluetooth
         // writes from that write on with the error Android reports for a dropped link.
         sealed class LinkStream : Stream
         {
-            readonly FileStream _file;
+            readonly string _path;
             int? _writesBeforeBreak;
 
-            public LinkStream(FileStream file, int? writesBeforeBreak)
+            public LinkStream(string path, int? writesBeforeBreak)
             {
-                _file = file;
+                _path = path;
                 _writesBeforeBreak = writesBeforeBreak;
             }
 
@@ -118,8 +118,8 @@ namespace Android.Bluetooth
                     throw new Java.IO.IOException("Broken pipe");
                 if (_writesBeforeBreak.HasValue)
                     _writesBeforeBreak--;
-                _file.Write(buffer, offset, count);
-                _file.Flush();
+                using (var file = new FileStream(_path, FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
+                    file.Write(buffer, offset, count);
             }
 
             public override bool CanRead => false;
@@ -127,17 +127,10 @@ namespace Android.Bluetooth
             public override bool CanWrite => true;
             public override long Length => throw new NotSupportedException();
             public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-            public override void Flush() => _file.Flush();
+            public override void Flush() { }
             public override int Read(byte[] buffer, int offset, int count) => throw new NotSupportedException();
             public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
             public override void SetLength(long value) => throw new NotSupportedException();
-
-            protected override void Dispose(bool disposing)
-            {
-                if (disposing)
-                    _file.Dispose();
-                base.Dispose(disposing);
-            }
         }
     }
 }

@@ -350,7 +350,12 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnElementPropertyChanged(sender, e);
             if (e.PropertyName == NavigationPage.CurrentPageProperty.PropertyName)
+            {
+                // A push or pop: the page left behind disappears, the new top page appears.
+                _current?.SendDisappearing();
                 UpdateCurrentPage();
+                _current?.SendAppearing();
+            }
         }
 
         void UpdateCurrentPage()
@@ -398,10 +403,10 @@ namespace Xamarin.Forms.Platform.Android
             SetRenderer(element, renderer);
             element.IsPlatformEnabled = true;
             renderer.SetElement(element);
-            foreach (var child in ((IElementController)element).LogicalChildren.OfType<VisualElement>())
-                AddChild(renderer, CreateRendererWithContext(child, context));
             if (element is Page page)
                 AndroidDevice.RecordPage(page);
+            foreach (var child in ((IElementController)element).LogicalChildren.OfType<VisualElement>())
+                AddChild(renderer, CreateRendererWithContext(child, context));
             return renderer;
         }
 
@@ -446,8 +451,8 @@ namespace Xamarin.Forms.Platform.Android
                 if (e.Element is VisualElement element && element.Parent is VisualElement parent && GetRenderer(parent) is IVisualElementRenderer parentRenderer)
                 {
                     AddChild(parentRenderer, CreateRendererWithContext(element, activity));
-                    if (element is Page page && parent is NavigationPage navigation && navigation.CurrentPage == page)
-                        page.SendAppearing();
+                    if (element is Page page && parent is FlyoutPage)
+                        Appear(page);
                 }
             };
             application.DescendantRemoved += (sender, e) =>
@@ -477,7 +482,21 @@ namespace Xamarin.Forms.Platform.Android
             var renderer = CreateRendererWithContext(page, _activity);
             _activity.SetContentView(renderer.View);
             LayoutPage(page);
+            Appear(page);
+        }
+
+        // A shown page appears, and so do the pages a flyout page shows beside it (a navigation
+        // page passes it on to its top page itself).
+        static void Appear(Page page)
+        {
             page.SendAppearing();
+            if (page is FlyoutPage flyout)
+            {
+                if (flyout.Flyout != null)
+                    Appear(flyout.Flyout);
+                if (flyout.Detail != null)
+                    Appear(flyout.Detail);
+            }
         }
 
         static void ShowOnTop(Page page)

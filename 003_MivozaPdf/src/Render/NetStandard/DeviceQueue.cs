@@ -5,8 +5,8 @@ namespace Mivoza.Pdf.Render.NetStandard
     internal partial class DeviceQueue : GroupOptions
     {
         /// <summary>
-        /// These static tables are shared by every DeviceQueue instance and stay null until
-        /// something assigns them, so code reading them must not assume they are populated.
+        /// These static tables are shared by every DeviceQueue instance and are filled once by
+        /// the static constructor in DeviceQueue.Data.cs.
         /// </summary>
         private static Dictionary<string, int> namesPosition;
         private static ushort[] uriCollection;
