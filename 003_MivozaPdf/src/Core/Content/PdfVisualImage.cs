@@ -62,9 +62,9 @@ namespace Mivoza.Pdf.Content
 
         /// <summary>
         /// Builds an image from an image dictionary (full key names) and its raw data: the generic
-        /// filters are undone and /Decode applied. When an image codec filter (DCTDecode,
-        /// CCITTFaxDecode, JBIG2Decode, JPXDecode) remains, the image is returned without
-        /// <see cref="ImageStream"/> (those codecs belong to the image decoder).
+        /// filters are undone, the image codec filters (DCTDecode, CCITTFaxDecode, JBIG2Decode) are
+        /// handed to the image decoder, and /Decode is applied. When the codec is not supported
+        /// (JPXDecode) the image is returned without <see cref="ImageStream"/>.
         /// </summary>
         internal static PdfVisualImage Create(PdfCosDictionary imageDictionary, byte[] rawData, PdfColorSpace colorSpace, bool decode)
         {
@@ -95,7 +95,11 @@ namespace Mivoza.Pdf.Content
             byte[] samples = PdfStreamDecoder.Decode(rawData, imageDictionary[PdfNames.Filter], imageDictionary[PdfNames.DecodeParms], true, out imageFilter, out imageParms);
             if (imageFilter != null)
             {
-                return image;
+                samples = Mivoza.Pdf.Imaging.PdfImageDecoder.DecodeCodec(imageFilter, imageParms, samples, image, components);
+                if (samples == null)
+                {
+                    return image;
+                }
             }
 
             int rowLength = (image.Width * components * image.BitsPerComponent + 7) / 8;

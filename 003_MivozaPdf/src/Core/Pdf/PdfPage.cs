@@ -14,6 +14,8 @@ namespace Mivoza.Pdf
     public class PdfPage : PdfContentStreamContainer
     {
         private readonly List<PdfAnnotation> annotations = new List<PdfAnnotation>();
+        private PdfCosArray annotationsSource;
+        private int annotationsSourceLength;
 
         /// <summary>
         /// Creates a page over <paramref name="pageDictionary"/> (its /Contents, /Resources, boxes).
@@ -36,11 +38,32 @@ namespace Mivoza.Pdf
         }
 
         /// <summary>
-        /// The annotations drawn on the page, in drawing order.
+        /// The annotations drawn on the page, in drawing order, read from /Annots (read again when
+        /// /Annots is replaced or changes its length).
         /// </summary>
         public List<PdfAnnotation> Annotations
         {
-            get { return this.annotations; }
+            get
+            {
+                PdfCosArray annots = this.CosDictionary["/Annots"] as PdfCosArray;
+                if (annots != this.annotationsSource || (annots != null && annots.Length != this.annotationsSourceLength))
+                {
+                    this.annotations.Clear();
+                    for (int i = 0; annots != null && i < annots.Length; i++)
+                    {
+                        PdfCosDictionary annotationDictionary = annots[i] as PdfCosDictionary;
+                        if (annotationDictionary != null)
+                        {
+                            PdfAnnotation annotation = PdfAnnotation.Create(annotationDictionary);
+                            annotation.Page = this;
+                            this.annotations.Add(annotation);
+                        }
+                    }
+                    this.annotationsSource = annots;
+                    this.annotationsSourceLength = annots != null ? annots.Length : 0;
+                }
+                return this.annotations;
+            }
         }
 
         public PdfStandardRectangle MediaBox

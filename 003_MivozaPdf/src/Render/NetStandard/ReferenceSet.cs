@@ -4,7 +4,6 @@ using Mivoza.Pdf.Annotations;
 using Mivoza.Pdf.Core;
 using Mivoza.Pdf.Core.Cos;
 using Mivoza.Pdf.Core.Exceptions;
-using Mivoza.Pdf.Core.Security;
 using Mivoza.Pdf.Forms;
 using Mivoza.Pdf.Graphics;
 using Mivoza.Pdf.Graphics.Text;
