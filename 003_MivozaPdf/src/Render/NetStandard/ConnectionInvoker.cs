@@ -86,7 +86,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                 {
                     for (int i = 0; i < count; i++)
                     {
-                        buffer[offset + 2 * i] = (byte)(((data[i / 4] >> 2 * (3 - x % 4)) & 3) * 85);
+                        buffer[offset + 2 * i] = (byte)(((data[(x % 4 + i) / 4] >> 2 * (3 - (x + i) % 4)) & 3) * 85);
                         buffer[offset + 2 * i + 1] = byte.MaxValue;
                     }
                 }
@@ -94,7 +94,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                 {
                     for (int i = 0; i < count; i++)
                     {
-                        buffer[offset + i] = (byte)(((data[i / 4] >> 2 * (3 - x % 4)) & 3) * 85);
+                        buffer[offset + i] = (byte)(((data[(x % 4 + i) / 4] >> 2 * (3 - (x + i) % 4)) & 3) * 85);
                     }
                 }
             }
@@ -109,7 +109,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                 {
                     for (int i = 0; i < count; i++)
                     {
-                        buffer[offset + 2 * i] = (byte)(data[i / 2] >> 4 * (1 - i % 2) & 0xF);
+                        buffer[offset + 2 * i] = (byte)(data[(x % 2 + i) / 2] >> 4 * (1 - (x + i) % 2) & 0xF);
                         buffer[offset + 2 * i] = (byte)(buffer[offset + 2 * i] + (buffer[offset + 2 * i] << 4));
                         buffer[offset + 2 * i + 1] = byte.MaxValue;
                     }
@@ -118,7 +118,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                 {
                     for (int i = 0; i < count; i++)
                     {
-                        buffer[offset + i] = (byte)(data[i / 2] >> 4 * (1 - i % 2) & 0xF);
+                        buffer[offset + i] = (byte)(data[(x % 2 + i) / 2] >> 4 * (1 - (x + i) % 2) & 0xF);
                         buffer[offset + i] = (byte)(buffer[offset + i] + (buffer[offset + i] << 4));
                     }
                 }
