@@ -114,6 +114,20 @@ namespace IxsaZa.Tests
         }
 
         [Fact]
+        public void ColourKeyMaskLeavesKeyedPixelsTransparent()
+        {
+            // Two RGB pixels, red and green; the /Mask ranges key out pure green.
+            PdfCosStream image = Image(new byte[] { 255, 0, 0, 0, 255, 0 }, 2, 1, "/DeviceRGB", 8);
+            image[PdfNames.Mask] = new PdfCosArray(0, 0, 255, 255, 0, 0);
+            PdfPage page = MakePage("0 0 1 rg 0 0 40 10 re f q 40 0 0 10 0 0 cm /Im1 Do Q", Resources("/XObject", "/Im1", image), 40, 10);
+            using (SKBitmap bitmap = RenderPng(page))
+            {
+                Assert.True(Near(bitmap.GetPixel(10, 5), 255, 0, 0));
+                Assert.True(Near(bitmap.GetPixel(30, 5), 0, 0, 255));
+            }
+        }
+
+        [Fact]
         public void RgbJpegAndStencilImagesAreDrawn()
         {
             // A 16 x 16 JPEG: blue left half, yellow right half.
