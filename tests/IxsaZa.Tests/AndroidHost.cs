@@ -17,6 +17,9 @@ namespace IxsaZa.Tests
     {
         private static readonly object Gate = new object();
 
+        /// <summary>The activity of the first start, whatever later tests reopen.</summary>
+        public static Activity FirstActivity { get; private set; }
+
         public static Activity Boot()
         {
             lock (Gate)
@@ -25,7 +28,7 @@ namespace IxsaZa.Tests
                     return AndroidDevice.Activity;
                 AndroidDevice.DeviceDirectory = Path.Combine(Path.GetTempPath(), "ixsaza-device-" + Guid.NewGuid().ToString("N"));
                 Variables.LicURL = "http://127.0.0.1:" + UnusedLoopbackPort() + "/api/device";
-                return AndroidDevice.Boot(typeof(IxsaZa.Droid.MainActivity).Assembly);
+                return FirstActivity = AndroidDevice.Boot(typeof(IxsaZa.Droid.MainActivity).Assembly);
             }
         }
 

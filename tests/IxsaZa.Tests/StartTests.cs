@@ -17,12 +17,13 @@ namespace IxsaZa.Tests
         [Fact]
         public void StartReachesTheLicenceStepShowsTheUnreachableServerAlertAndClosesTheApp()
         {
-            var activity = AndroidHost.Boot();
+            AndroidHost.Boot();
+            var activity = AndroidHost.FirstActivity;
 
             // App.OnStart's blank page, then the alert with the app version (from the manifest)
             // and the OS version (the SDK name), then the app closes itself.
             Assert.IsType<Xamarin.Forms.ContentPage>(AndroidDevice.Pages.First());
-            var alert = Assert.Single(AndroidDevice.Alerts, a => a.Title.StartsWith("VALNOTEC Mobile v"));
+            var alert = AndroidDevice.Alerts.First(a => a.Title.StartsWith("VALNOTEC Mobile v"));
             Assert.Equal("VALNOTEC Mobile v1.0.0", alert.Title);
             Assert.Equal(AppResources.NotConnectServer + "\nOS Version: Tiramisu", alert.Message);
             Assert.True(activity.IsFinishing);

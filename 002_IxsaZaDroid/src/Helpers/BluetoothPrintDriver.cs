@@ -181,8 +181,15 @@ namespace IxsaZa.Droid.Helpers
 
                     // A band starts at index × 30 rows × bytes per row. With 80 bytes a row, band
                     // 2 starts at 4800.
-                    byte[] b1 = Arrays.CopyOfRange(data, nBytesOnLine * index * heightForSplit, nBytesOnLine * heightForSplit * (index + 1) - 1);
+                    byte[] b1 = Arrays.CopyOfRange(data, nBytesOnLine * index * heightForSplit, nBytesOnLine * heightForSplit * (index + 1));
                     BT_Write(b1);
+                    BT_Write(new byte[] { 0x0A });
+                }
+                else
+                {
+                    // The last band carries the remaining rows: 100 rows leave 10, 90 rows a full 30.
+                    BT_Write(new byte[] { 0x1D, 0x76, 0x30, 0x00, nL, nH, (byte)(bitmap.Height - index * heightForSplit), 0x00 });
+                    BT_Write(Arrays.CopyOfRange(data, nBytesOnLine * index * heightForSplit, data.Length));
                     BT_Write(new byte[] { 0x0A });
                 }
             }
@@ -216,9 +223,9 @@ namespace IxsaZa.Droid.Helpers
 
                     BT_Write(new byte[] { 0x1D, 0x76, 0x30, 0x00, nL, nH, hHeight, lHeight });
 
-                    byte[] b1 = Arrays.CopyOfRange(data, nBytesOnLine * index * heightForSplit, nBytesOnLine * heightForSplit * (index + 1) - 1);
+                    byte[] b1 = Arrays.CopyOfRange(data, nBytesOnLine * index * heightForSplit, nBytesOnLine * heightForSplit * (index + 1));
                     BT_Write(b1);
-                    mBluetoothPrintDriver.BT_Write(new byte[] { 0x0A });
+                    BT_Write(new byte[] { 0x0A });
                 }
                 else
                 {

@@ -133,12 +133,15 @@ namespace Android.StandIn
         // Installs and starts the app: the [Activity(MainLauncher = true)] of the app package
         // (found among the loaded assemblies and those beside the program) is created and run
         // through OnCreate, OnStart and OnResume; the main thread then runs until the activity
-        // finishes or the app goes idle. Booting again returns the running activity.
+        // finishes or the app goes idle. Booting again returns the running activity; once it has
+        // finished, booting again launches the app anew (the user opening it again), in the same
+        // process.
         public static Activity Boot(Assembly appAssembly = null, TimeSpan? timeout = null)
         {
+            Activity activity;
             lock (Gate)
             {
-                if (Activity != null)
+                if (Activity != null && !Activity.IsFinishing)
                     return Activity;
                 var activityType = FindLauncherActivity(appAssembly);
                 AppAssembly = activityType.Assembly;
@@ -149,26 +152,26 @@ namespace Android.StandIn
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", filesDir);
                 var appContext = new Android.App.Application(new DeviceContext());
                 Android.App.Application.Context = appContext;
-                Activity = (Activity)Activator.CreateInstance(activityType);
-                Activity.Attach(appContext);
-                Activity.Title = activityType.GetCustomAttribute<ActivityAttribute>().Label;
-                Activity.Finishing += (sender, e) => Post(() =>
+                Activity = activity = (Activity)Activator.CreateInstance(activityType);
+                activity.Attach(appContext);
+                activity.Title = activityType.GetCustomAttribute<ActivityAttribute>().Label;
+                activity.Finishing += (sender, e) => Post(() =>
                 {
-                    Print("[finish] " + Activity.Title + " finished" + (Activity.IsTaskRemoved ? " and removed its task" : ""));
-                    Activity.PerformPause();
-                    Activity.PerformStop();
-                    Activity.PerformDestroy();
+                    Print("[finish] " + activity.Title + " finished" + (activity.IsTaskRemoved ? " and removed its task" : ""));
+                    activity.PerformPause();
+                    activity.PerformStop();
+                    activity.PerformDestroy();
                 });
             }
             Print("[start] " + Manifest.Package + " " + Manifest.VersionName + " (" + Manifest.VersionCode + ") on Android API " + (int)SdkInt);
             Post(() =>
             {
-                Activity.PerformCreate(null);
-                Activity.PerformStart();
-                Activity.PerformResume();
+                activity.PerformCreate(null);
+                activity.PerformStart();
+                activity.PerformResume();
             });
             RunUntilIdle(timeout);
-            return Activity;
+            return activity;
         }
 
         static Type FindLauncherActivity(Assembly appAssembly)
