@@ -29,9 +29,11 @@ namespace WebApi
         /// </summary>
         public static WebApplication Create(string[] args, string seedPath = null)
         {
+            // No watching of config files: a test process starts several servers, and each
+            // watcher takes one of the machine's few inotify instances.
             var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions
             {
-                Args = args,
+                Args = args.Append("--hostBuilder:reloadConfigOnChange=false").ToArray(),
                 ApplicationName = typeof(BackOffice).Assembly.GetName().Name,
                 ContentRootPath = AppContext.BaseDirectory
             });

@@ -41,8 +41,12 @@ namespace IxsaZa.DataAccess
 		public static async Task<(string dbname, string err)> GetDatabaseNameWithError(string ip)
 		{
 			var url = $"{ip}/api/database";
-			var dbname = await client.GetStringAsync(url);
-			return (dbname, null);
+			try
+			{
+				var dbname = await client.GetStringAsync(url);
+				return (dbname, null);
+			}
+			catch (Exception e) { return (null, Helpers.Logger.GetInnerMessage(e)); }
 		}
 		public static async Task<decimal?> GetStockBalance(int itemid)
 		{

@@ -133,6 +133,7 @@ namespace IxsaZa.Views
                 return;
 
             IsSyncing = true;
+            IsFail = false;
             SetTextAndDisableSyncBtn();
 
             #region GetDatabaseName
@@ -439,7 +440,6 @@ namespace IxsaZa.Views
 
                         fItem.Status = Status.Success;
                     }
-                    fItem.Status = Status.NotRunning;
                 }
                 catch (Exception ex)
                 {
@@ -447,6 +447,7 @@ namespace IxsaZa.Views
                     fItem.Status = Status.Fail;
                     IsFail = true;
                 }
+                fItem.Status = Status.NotRunning;
             }
             #endregion
 
