@@ -32,6 +32,24 @@ namespace IxsaZa.Tests
             }
         }
 
+        /// <summary>
+        /// A fresh phone for the next session: the pages of an earlier session and their message
+        /// listeners are gone, as after the app was closed and opened again.
+        /// </summary>
+        public static void FreshSession()
+        {
+            while (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
+                AndroidDevice.RunOnMainThread(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync());
+            // The app's own messages only; the host's alert and action-sheet listeners stay.
+            var subscriptions = (System.Collections.IDictionary)typeof(Xamarin.Forms.MessagingCenter)
+                .GetField("_subscriptions", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(Xamarin.Forms.MessagingCenter.Instance);
+            foreach (var key in new System.Collections.ArrayList(subscriptions.Keys))
+                if (!((string)key.GetType().GetProperty("Item1").GetValue(key)).StartsWith("Xamarin."))
+                    subscriptions.Remove(key);
+            IxsaZa.Views.SalesPage.ClearInstance();
+        }
+
         private static int UnusedLoopbackPort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);

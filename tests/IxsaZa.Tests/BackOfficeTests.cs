@@ -169,6 +169,7 @@ namespace IxsaZa.Tests
         {
             while (PopupNavigation.Instance.PopupStack.Count > 0)
                 AndroidDevice.RunOnMainThread(() => PopupNavigation.Instance.PopAsync());
+            AndroidHost.FreshSession();
             DbAccess.ResetAllDataAsync().GetAwaiter().GetResult();
             LoginPage page = null;
             AndroidDevice.RunOnMainThread(() => Application.Current.MainPage = page = new LoginPage());

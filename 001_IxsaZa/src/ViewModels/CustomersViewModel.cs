@@ -56,10 +56,10 @@ namespace IxsaZa.ViewModels
             LoadItemsCommand = new Command(async () => await ExecuteLoadItemsCommand());
 
 
-            // Receives saves and deletes from CustomerDetail under the "Customer" key; the
-            // subscription keeps this view model alive until it unsubscribes.
-            MessagingCenter.Subscribe<CustomerDetail, MessageInfo>(
-                this, "Customer", async (type, obj) =>
+            // Receives saves and deletes from CustomerDetail (sent by "Customer" as "CustomerPicker");
+            // the subscription keeps this view model alive until it unsubscribes.
+            MessagingCenter.Subscribe<string, MessageInfo>(
+                this, "CustomerPicker", async (type, obj) =>
                 {
                     var newData = obj.Obj as CustomerSync;
                     if (newData is null) return;

@@ -200,8 +200,8 @@ namespace IxsaZa.Views
         {
             base.OnDisappearing();
             // Messages sent while the page is hidden are no longer delivered to the view model,
-            // because its "Customer" subscription is removed here.
-            MessagingCenter.Unsubscribe<CustomerDetail,MessageInfo>(viewModel, "Customer");
+            // because its "CustomerPicker" subscription is removed here.
+            MessagingCenter.Unsubscribe<string,MessageInfo>(viewModel, "CustomerPicker");
         }
 
     }

@@ -183,6 +183,8 @@ namespace IxsaZa.Views
         }
         void PmpGroup_SelectedItemChanged(object sender, SelectedItemChangedEventArgs e)
         {
+            viewModel.SelectedItemGroup = pmpGroup.SelectedItem as ItemGroup;
+            viewModel.SelectedItemSubGroup = pmpGroup.SelectedSubItem as ItemSubGroup;
             viewModel.FilterData();
         }
         void ChangedItemPriceType(object sender, EventArgs args)

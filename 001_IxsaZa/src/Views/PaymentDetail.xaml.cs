@@ -263,7 +263,7 @@ namespace IxsaZa.Views
             SmartPays = await DataAccess.SmartPay.GetAsync();
             if (SmartPays != null && SmartPays.Count > 0)
             {
-                var smartPay = SmartPays.Find(msp => msp.payname == "MSP");
+                var smartPay = SmartPay = SmartPays.Find(msp => msp.payname == "MSP");
                 if (smartPay != null)
                 {
                     MSP = new MSP(smartPay.receiverId, Variables.BaseSecret);

@@ -8,6 +8,7 @@ using IxsaZa.Models;
 using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Pages;
 using IxsaZa.Globals;
+using Mivoza.Pdf.Graphics;
 using IxsaZa.Controls;
 using ZXing.Net.Mobile.Forms;
 
@@ -93,10 +94,12 @@ namespace IxsaZa.Views
             popupPage.Appearing += (sender1, e1) =>
             {
                 Xamarin.Forms.Application.Current.MainPage.Navigation.PopModalAsync();
+                VoucherDetailPopup_Appearing(popupPage, sender1, e1);
             };
 
             popupPage.Disappearing += (sender1, e1) =>
             {
+                VoucherDetailPopup_Disappearing(popupPage, sender1, e1);
             };
 
             await PopupNavigation.Instance.PushAsync(popupPage);

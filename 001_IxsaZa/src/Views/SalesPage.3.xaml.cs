@@ -214,7 +214,6 @@ namespace IxsaZa.Views {
                 IsPopup = false
             };
             fVdetail.Children.Add(vd);
-            gLayout.Children.Add(fVdetail);
 
             bvline = new BoxView {
                 Margin = new Thickness(0),
@@ -222,7 +221,6 @@ namespace IxsaZa.Views {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 Color = Color.FromHex("#CFCFCF")
             };
-            gLayout.Children.Add(bvline);
 
             slItems = new StackLayout {
                 Padding = new Thickness(5, 0, 5, 0),
@@ -333,7 +331,6 @@ namespace IxsaZa.Views {
 
             itemArea.Children.Add(slColView);
             slItems.Children.Add(itemArea);
-            gLayout.Children.Add(slItems);
 
             Content = gLayout;
         }

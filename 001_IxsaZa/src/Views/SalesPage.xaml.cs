@@ -411,8 +411,8 @@ namespace IxsaZa.Views
             PopupPrintPreview page;
 
             page = new PopupPrintPreview(imgPath, VoucherObj);
-            page.Appearing += (sender, e) => { MessagingCenter.Send("PreviewDetail", "PreviewOpenClose", true); };
-            page.Disappearing += (sender, e) => { MessagingCenter.Send("PreviewDetail", "PreviewOpenClose", false); };
+            page.Appearing += (sender, e) => { MessagingCenter.Send("PreviewDetail", "PreviewOpenClose", true); PrintPreviewPopup_Appearing(page, sender, e); };
+            page.Disappearing += (sender, e) => { MessagingCenter.Send("PreviewDetail", "PreviewOpenClose", false); PrintPreviewPopup_Disappearing(page, sender, e); };
             await PopupNavigation.Instance.PushAsync(page, true);
             IsTappedPreview = false;
         }
@@ -684,6 +684,8 @@ namespace IxsaZa.Views
 
         private void PmpGroup_SelectedItemChanged(object sender, SelectedItemChangedEventArgs args)
         {
+            viewModel.SelectedItemGroup = pmpGroup.SelectedItem as Models.ItemGroup;
+            viewModel.SelectedItemSubGroup = pmpGroup.SelectedSubItem as Models.ItemSubGroup;
             viewModel.FilterData(false);
         }
 
