@@ -1,7 +1,13 @@
 using Android.App;
 using Android.StandIn;
 using IxsaZa.Globals;
+using Rg.Plugins.Popup.Services;
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Xamarin.Forms;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -49,6 +55,44 @@ namespace IxsaZa.Tests
                     subscriptions.Remove(key);
             IxsaZa.Views.SalesPage.ClearInstance();
         }
+
+        /// <summary>Runs a call on the main thread and waits for its result.</summary>
+        public static T Ui<T>(Func<Task<T>> call)
+        {
+            T result = default;
+            var done = false;
+            AndroidDevice.Post(async () => { result = await call(); done = true; });
+            WaitFor(() => done);
+            return result;
+        }
+
+        /// <summary>Runs the main thread until the condition holds (the app's async work goes on meanwhile).</summary>
+        public static void WaitFor(Func<bool> condition, int seconds = 60)
+        {
+            var deadline = DateTime.UtcNow.AddSeconds(seconds);
+            while (true)
+            {
+                AndroidDevice.RunUntilIdle();
+                if (condition())
+                    return;
+                if (DateTime.UtcNow > deadline)
+                    throw new TimeoutException("The app did not get there in time; last alert: " + AndroidDevice.Alerts.LastOrDefault()?.Message
+                        + "; last toast: " + AndroidDevice.Toasts.LastOrDefault()?.Text + "; popups: " + string.Join(",", PopupNavigation.Instance.PopupStack.Select(p => p.GetType().Name)));
+                Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>An element and all its logical descendants.</summary>
+        public static IEnumerable<Element> Tree(Element root)
+        {
+            yield return root;
+            foreach (var child in ((IElementController)root).LogicalChildren)
+                foreach (var e in Tree(child))
+                    yield return e;
+        }
+
+        /// <summary>The popup on top of the popup stack, if any.</summary>
+        public static Rg.Plugins.Popup.Pages.PopupPage TopPopup => PopupNavigation.Instance.PopupStack.LastOrDefault();
 
         private static int UnusedLoopbackPort()
         {

@@ -16,6 +16,8 @@ using WebApi;
 using Xamarin.Forms;
 using Xunit;
 
+using static IxsaZa.Tests.AndroidHost;
+
 namespace IxsaZa.Tests
 {
     /// <summary>
@@ -222,21 +224,6 @@ namespace IxsaZa.Tests
                     refusals.Add(error.Text);
             }
             return refusals;
-        }
-
-        /// <summary>Runs the main thread until the condition holds (the app's async work goes on meanwhile).</summary>
-        private static void WaitFor(Func<bool> condition)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(60);
-            while (true)
-            {
-                AndroidDevice.RunUntilIdle();
-                if (condition())
-                    return;
-                if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException("The app did not get there in time.");
-                Thread.Sleep(20);
-            }
         }
 
         private static IEnumerable<Element> Descendants(Element element)

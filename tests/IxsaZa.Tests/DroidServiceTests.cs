@@ -13,6 +13,8 @@ using System.Threading;
 using Xamarin.Forms;
 using Xunit;
 
+using static IxsaZa.Tests.AndroidHost;
+
 namespace IxsaZa.Tests
 {
     /// <summary>
@@ -407,13 +409,6 @@ namespace IxsaZa.Tests
             view.DispatchTouchEvent(Android.Views.MotionEvent.Obtain(0, 50, Android.Views.MotionEventActions.Up, x, 5, Android.Views.MetaKeyStates.None));
         }
 
-        private static IEnumerable<Element> Tree(Element element)
-        {
-            yield return element;
-            foreach (var child in ((IElementController)element).LogicalChildren)
-                foreach (var descendant in Tree(child))
-                    yield return descendant;
-        }
 
         private static void ClosePopups()
         {

@@ -21,6 +21,8 @@ using WebApi;
 using Xamarin.Forms;
 using Xunit;
 
+using static IxsaZa.Tests.AndroidHost;
+
 namespace IxsaZa.Tests
 {
     /// <summary>
@@ -267,38 +269,8 @@ namespace IxsaZa.Tests
             }
         }
 
-        static T Ui<T>(Func<Task<T>> call)
-        {
-            T result = default;
-            var done = false;
-            AndroidDevice.Post(async () => { result = await call(); done = true; });
-            WaitFor(() => done);
-            return result;
-        }
 
-        static void WaitFor(Func<bool> condition, int seconds = 60)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (true)
-            {
-                AndroidDevice.RunUntilIdle();
-                if (condition())
-                    return;
-                if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException("The app did not get there in time; last alert: " + AndroidDevice.Alerts.LastOrDefault()?.Message
-                        + "; last toast: " + AndroidDevice.Toasts.LastOrDefault()?.Text + "; popups: " + string.Join(",", PopupNavigation.Instance.PopupStack.Select(p => p.GetType().Name)));
-                Thread.Sleep(20);
-            }
-        }
 
-        static IEnumerable<Element> Tree(Element root)
-        {
-            yield return root;
-            foreach (var child in ((IElementController)root).LogicalChildren)
-                foreach (var e in Tree(child))
-                    yield return e;
-        }
 
-        static Rg.Plugins.Popup.Pages.PopupPage TopPopup => PopupNavigation.Instance.PopupStack.LastOrDefault();
     }
 }

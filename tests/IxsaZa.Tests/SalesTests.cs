@@ -19,6 +19,8 @@ using WebApi;
 using Xamarin.Forms;
 using Xunit;
 
+using static IxsaZa.Tests.AndroidHost;
+
 namespace IxsaZa.Tests
 {
     /// <summary>
@@ -784,37 +786,8 @@ namespace IxsaZa.Tests
             }
         }
 
-        static T Ui<T>(Func<Task<T>> call)
-        {
-            T result = default;
-            var done = false;
-            AndroidDevice.Post(async () => { result = await call(); done = true; });
-            WaitFor(() => done);
-            return result;
-        }
 
-        static void WaitFor(Func<bool> condition, int seconds = 60)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (true)
-            {
-                AndroidDevice.RunUntilIdle();
-                if (condition())
-                    return;
-                if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException("The app did not get there in time.");
-                Thread.Sleep(20);
-            }
-        }
 
-        static IEnumerable<Element> Tree(Element root)
-        {
-            yield return root;
-            foreach (var child in ((IElementController)root).LogicalChildren)
-                foreach (var e in Tree(child))
-                    yield return e;
-        }
 
-        static Rg.Plugins.Popup.Pages.PopupPage TopPopup => PopupNavigation.Instance.PopupStack.LastOrDefault();
     }
 }
