@@ -44,6 +44,9 @@ namespace IxsaZa.Tests
         /// </summary>
         public static void FreshSession()
         {
+            // What the last session set going (its voucher saves) ends first.
+            for (var end = DateTime.UtcNow.AddMilliseconds(700); DateTime.UtcNow < end; Thread.Sleep(10))
+                AndroidDevice.RunUntilIdle();
             while (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
                 AndroidDevice.RunOnMainThread(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync());
             // The app's own messages only; the host's alert and action-sheet listeners stay.

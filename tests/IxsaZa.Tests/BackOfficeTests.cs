@@ -88,7 +88,7 @@ namespace IxsaZa.Tests
             var menu = Assert.IsType<MenuPage>(main.Master);
             Assert.Equal("Cashier One", menu.UserName);
             var items = menu.FindByName<ListView>("ListViewMenu").ItemsSource.Cast<HomeMenuItem>().ToList();
-            Assert.Equal(new[] { AppResources.DashboardPage, AppResources.ItemList, AppResources.VoucherEntry, AppResources.SaleVoucher, AppResources.SaleReturnVoucher, AppResources.VoucherList, AppResources.Sync, AppResources.Settings },
+            Assert.Equal(new[] { AppResources.DashboardPage, AppResources.ItemList, AppResources.VoucherEntry, AppResources.SaleVoucher, AppResources.SaleReturnVoucher, AppResources.VoucherList, AppResources.Sync, AppResources.Settings, AppResources.Customer },
                 items.Select(i => i.Title));
             Assert.IsType<DashboardPage>(((NavigationPage)main.Detail).CurrentPage);
         }
@@ -160,6 +160,43 @@ namespace IxsaZa.Tests
             WaitFor(() => !sync.IsSyncing && AndroidDevice.Sounds.Count > sounds);
             Assert.Equal("success.mp3", AndroidDevice.Sounds.Last());
             Assert.Equal("Demo Mini Mart", (await DataAccess.Business.GetAsync()).business_name);
+        }
+
+        [Fact]
+        public async Task SyncWithTheServerDownKeepsTheStoredDatabaseNameAndUploadsOnceItIsBack()
+        {
+            AndroidHost.Boot();
+            var app = BackOffice.Start("http://127.0.0.1:7100");
+            LogIn(FirstStart("127.0.0.1"), "admin", "admin123");
+            var main = (MainPage)Application.Current.MainPage;
+            var sync = TapMenu<SyncPage>(main, MenuItemType.Sync);
+            var button = sync.FindByName<Button>("btnSync");
+            WaitFor(() => button.IsEnabled);
+
+            // Nothing pending, and the server down: the refusal is shown and the sync ends.
+            await app.StopAsync();
+            await app.DisposeAsync();
+            var alerts = AndroidDevice.Alerts.Count;
+            AndroidDevice.RunOnMainThread(() => button.SendClicked());
+            WaitFor(() => !sync.IsSyncing && button.IsEnabled && AndroidDevice.Alerts.Count > alerts);
+            Assert.Equal("IXSAZA_DEMO", await DataAccess.DataStore.GetDataAsync("DbName"));
+
+            // A sale made meanwhile goes up with the next Sync once the server is back.
+            var voucherid = await SaleVoucher.GetNewVoucherId();
+            Assert.True(await SaleVoucher.InsertAsync(new SaleVoucherSync
+            {
+                voucherid = voucherid, invdate = DateTime.Today, invtype = "s", userid = "admin", priceid = 2,
+                voucherDetail = new[] { new Models.SaleVoucherDetail { voucherid = voucherid, detailno = 1, itemid = 1, priceid = 2, item_name = "Cola 330ml", price = 600, qty = 1, lineamount = 600 } },
+                cashReceive = new Models.SaleVoucherCashReceive[0],
+            }));
+            TapMenu<DashboardPage>(main, MenuItemType.Dashboard);
+            TapMenu<SyncPage>(main, MenuItemType.Sync);
+            WaitFor(() => sync.SvouCount == "1" && button.IsEnabled);
+            await using var back = BackOffice.Start("http://127.0.0.1:7100");
+            var sounds = AndroidDevice.Sounds.Count;
+            AndroidDevice.RunOnMainThread(() => button.SendClicked());
+            WaitFor(() => !sync.IsSyncing && AndroidDevice.Sounds.Count > sounds);
+            Assert.Equal(voucherid, Assert.Single(BackOffice.Store.ReceivedVouchers).PostedId);
         }
 
         // ---- the user's hands ----

@@ -15,8 +15,13 @@ namespace IxsaZa.Tests
     /// The app's DataAccess layer on a real SQLite file, with the tables created as App's
     /// constructor creates them.
     /// </summary>
-    public class DataAccessTests
+    public class DataAccessTests : IDisposable
     {
+        // The app's own database comes back after each test, for the tests of the booted app.
+        private readonly SQLite.SQLiteAsyncConnection appDatabase = Variables.SQLiteConn;
+
+        public void Dispose() => Variables.SQLiteConn = appDatabase;
+
         private static async Task OpenFreshDatabase()
         {
             var path = Path.Combine(Path.GetTempPath(), "ixsaza-" + Guid.NewGuid().ToString("N") + ".db3");

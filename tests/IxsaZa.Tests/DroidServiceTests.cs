@@ -296,10 +296,10 @@ namespace IxsaZa.Tests
                 var toolbar = AndroidDevice.Activity.FindViewById<AndroidX.AppCompat.Widget.Toolbar>(IxsaZa.Droid.Resource.Id.toolbar);
                 Android.Views.IMenuItem Item() => Enumerable.Range(0, toolbar.Menu.Size()).Select(toolbar.Menu.GetItem).FirstOrDefault(i => i.TitleFormatted == "Voucher Detail");
                 // On a phone the voucher's detail opens over the page as well.
-                RunUntil(() => Item()?.Icon is IxsaZa.Droid.BadgeDrawable && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 1);
+                // (A sales page shown before may still badge the toolbar until this one sets it.)
+                RunUntil(() => Item()?.Icon is IxsaZa.Droid.BadgeDrawable shown && shown.Text == "5" && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 1);
 
                 var badge = (IxsaZa.Droid.BadgeDrawable)Item().Icon;
-                Assert.Equal("5", badge.Text);
                 Assert.Equal(unchecked((int)0xFFFF0000), badge.BackgroundColor.ToArgb());
                 Assert.Equal(unchecked((int)0xFFFFFFFF), badge.TextColor.ToArgb());
             }
@@ -373,6 +373,36 @@ namespace IxsaZa.Tests
             var keyboard = (Android.Views.InputMethods.InputMethodManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.InputMethodService);
             Assert.True(keyboard.IsKeyboardShown);
             Ui(() => { keyboard.HideSoftInputFromWindow(edit.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None); edit.ClearFocus(); });
+        }
+
+        [Fact]
+        public void SearchBoxOfTheSalesPageInTheMainPageClearsOnlyOnItsIcon()
+        {
+            AndroidHost.Boot();
+            var main = SignIn();
+            SalesPage.ClearInstance();
+            try
+            {
+                Ui(async () => await main.NavigateFromMenu((int)MenuItemType.Sales));
+                var page = (SalesPage)((NavigationPage)main.Detail).CurrentPage;
+                var search = (Controls.ClearEntry)typeof(SalesPage).GetField("sbSearch", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(page);
+                var edit = NativeOf(search);
+                Ui(() => edit.Text = "cola");
+                var icon = edit.GetCompoundDrawables()[2];
+
+                // Away from the icon the tap is the box's own; on the icon it clears the box.
+                Ui(() => Tap(edit, 5));
+                Assert.Equal("cola", search.Text);
+                Ui(() => Tap(edit, edit.Width - icon.Bounds.Width() / 2));
+                Assert.Equal("", search.Text);
+                var keyboard = (Android.Views.InputMethods.InputMethodManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.InputMethodService);
+                Ui(() => { keyboard.HideSoftInputFromWindow(edit.WindowToken, Android.Views.InputMethods.HideSoftInputFlags.None); edit.ClearFocus(); });
+            }
+            finally
+            {
+                ClosePopups();
+                SalesPage.ClearInstance();
+            }
         }
 
         [Fact]
@@ -450,6 +480,7 @@ namespace IxsaZa.Tests
             var saved = false;
             Ui(async () =>
             {
+                await DataAccess.User.DeleteAsync("C9");
                 await DataAccess.User.InsertAsync(new[] { new UserSync { userid = "C9", username = "Cashier Nine", password = Functions.GenerateHash("9999") } });
                 await DataAccess.DataStore.SaveAsync(new DataStore { dataId = "UserId", data = "C9" });
                 saved = true;

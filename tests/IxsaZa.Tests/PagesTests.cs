@@ -126,6 +126,28 @@ namespace IxsaZa.Tests
         }
 
         [Fact]
+        public void ItemsPageOpensTheDetailOfEachRowTappedInTurn()
+        {
+            using (var session = Session.Start())
+            {
+                var page = (ItemsPage)session.Menu(MenuItemType.Items);
+                var vm = (ItemsViewModel)page.BindingContext;
+                WaitFor(() => vm.DataItemList.Count > 1);
+                var list = Tree(page).OfType<ListView>().First();
+                var rows = ((IEnumerable<ItemListVir>)list.ItemsSource).ToList();
+                foreach (var row in rows.Take(2))
+                {
+                    AndroidDevice.RunOnMainThread(() => list.NotifyRowTapped(rows.IndexOf(row), null));
+                    WaitFor(() => TopPopup is ItemDetail);
+                    var detail = (ItemDetail)TopPopup;
+                    Assert.Same(row, detail.data);
+                    AndroidDevice.RunOnMainThread(() => Tree(detail).OfType<MyButton>().Single().SendClicked());
+                    WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+                }
+            }
+        }
+
+        [Fact]
         public void VouchersPageFiltersRefreshesShowsAVoucherReadOnlyAndEditsItInSalesPage()
         {
             using (var session = Session.Start())
@@ -370,6 +392,50 @@ namespace IxsaZa.Tests
         }
 
         [Fact]
+        public void MyanmarChosenInSettingsShowsMyanmarTextFromTheNextStartAndEnglishAgainAfterEnglish()
+        {
+            var font = Variables.SystemFont;
+            using (var session = Session.Start())
+            {
+                try
+                {
+                    var dashboard = ChooseLanguageAndOpenAgain(session, "Myanmar Unicode");
+                    Assert.Equal("ဘောက်ချာ အရေအတွက်", Tree(dashboard).OfType<Label>().First().Text);
+                    Assert.Equal("ဆက်တင်များ", MenuPage.menuItems.Single(i => i.Id == MenuItemType.Settings).Title);
+
+                    dashboard = ChooseLanguageAndOpenAgain(session, "English");
+                    Assert.Equal("Number of Vouchers", Tree(dashboard).OfType<Label>().First().Text);
+                    Assert.Equal("Settings", MenuPage.menuItems.Single(i => i.Id == MenuItemType.Settings).Title);
+                }
+                finally
+                {
+                    Variables.Language = Variables.Lang.English;
+                    Variables.SystemFont = font;
+                    AppResources.Culture = IxsaZa.Helpers.TranslateExtension.GetCurrentCultureInfo();
+                }
+            }
+        }
+
+        // Settings > language > OK, then the user opens the app again (it stops at the licence
+        // step); the signed-in cashier's main page, as the app shows it behind that step.
+        static DashboardPage ChooseLanguageAndOpenAgain(Session session, string language)
+        {
+            var page = (SettingsPage)session.Menu(MenuItemType.Settings);
+            Tap(page.FindByName<StackLayout>("slSysLanguage"));
+            WaitFor(() => TopPopup != null);
+            var popup = TopPopup;
+            PickInPopup(Tree(popup).OfType<MyPicker>().First(), o => (string)o == language);
+            AndroidDevice.AlertAnswers.Enqueue(true);
+            AndroidDevice.RunOnMainThread(() => Tree(popup).OfType<MyButton>().Single(b => b.Text == AppResources.OK).SendClicked());
+            WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0);
+
+            AndroidDevice.Boot(typeof(IxsaZa.Droid.MainActivity).Assembly);
+            AndroidDevice.RunOnMainThread(() => Application.Current.MainPage = session.Main = new MainPage());
+            WaitFor(() => ((NavigationPage)session.Main.Detail).CurrentPage is DashboardPage);
+            return (DashboardPage)((NavigationPage)session.Main.Detail).CurrentPage;
+        }
+
+        [Fact]
         public void MenuOpensEveryScreenAndLogoutReturnsToLoginPage()
         {
             using (var session = Session.Start())
@@ -383,6 +449,7 @@ namespace IxsaZa.Tests
                     { MenuItemType.Vouchers, typeof(VouchersPage) },
                     { MenuItemType.Sync, typeof(SyncPage) },
                     { MenuItemType.Settings, typeof(SettingsPage) },
+                    { MenuItemType.Customers, typeof(CustomersPage) },
                     { MenuItemType.Dashboard, typeof(DashboardPage) },
                 };
                 foreach (var entry in expected)

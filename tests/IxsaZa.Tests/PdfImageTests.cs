@@ -128,6 +128,25 @@ namespace IxsaZa.Tests
         }
 
         [Fact]
+        public void IndexedColourKeyMasksEveryIndexInItsRange()
+        {
+            // Indexes 0, 1, 2, 3 of a black, white, green, blue palette over a red page; /Mask [0 1]
+            // keys out the first two.
+            PdfCosStream image = Image(new byte[] { 0, 1, 2, 3 }, 4, 1, "/DeviceRGB", 8);
+            image[PdfNames.ColorSpace] = new PdfCosArray(new PdfCosName("/Indexed"), new PdfCosName("/DeviceRGB"), new PdfCosNumber(3),
+                new PdfCosString(new byte[] { 0, 0, 0, 255, 255, 255, 0, 255, 0, 0, 0, 255 }));
+            image[PdfNames.Mask] = new PdfCosArray(0, 1);
+            PdfPage page = MakePage("1 0 0 rg 0 0 40 10 re f q 40 0 0 10 0 0 cm /Im1 Do Q", Resources("/XObject", "/Im1", image), 40, 10);
+            using (SKBitmap bitmap = RenderPng(page))
+            {
+                Assert.True(Near(bitmap.GetPixel(5, 5), 255, 0, 0));
+                Assert.True(Near(bitmap.GetPixel(15, 5), 255, 0, 0));
+                Assert.True(Near(bitmap.GetPixel(25, 5), 0, 255, 0));
+                Assert.True(Near(bitmap.GetPixel(35, 5), 0, 0, 255));
+            }
+        }
+
+        [Fact]
         public void RgbJpegAndStencilImagesAreDrawn()
         {
             // A 16 x 16 JPEG: blue left half, yellow right half.

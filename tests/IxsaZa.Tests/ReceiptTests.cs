@@ -81,6 +81,21 @@ namespace IxsaZa.Tests
         }
 
         [Fact]
+        public void SunmiPrintOn80mmPaperSendsRowsOfThePapersWidth()
+        {
+            using (var s = Session.Start(Variables.BluetoothPaperSize.mm80))
+            {
+                Variables.PrinterCommand = Variables.PrintCommand.Sunmi;
+                s.Command("print");
+                // GS v 0, bytes a row and rows (low byte first), then the raster.
+                byte[] job = null;
+                WaitFor(() => File.Exists(s.PrinterFile) && (job = File.ReadAllBytes(s.PrinterFile)).Length > 8
+                    && job.Length == 8 + (job[4] + job[5] * 256) * (job[6] + job[7] * 256));
+                Assert.Equal(new byte[] { 0x1D, 0x76, 0x30, 0x00, 80, 0 }, job.Take(6));
+            }
+        }
+
+        [Fact]
         public void PrintThroughTheServerPrinterReachesItsPrintEndpoint()
         {
             using (var s = Session.Start(Variables.BluetoothPaperSize.mm80))
@@ -260,6 +275,7 @@ namespace IxsaZa.Tests
                 Variables.IsTappedPage = false;
                 Variables.PrintByBluetooth = false;
                 Variables.BluetoothPrinter = null;
+                Variables.PrinterCommand = Variables.PrintCommand.POS;
                 Variables.PrintPaperWidth = Variables.BluetoothPaperSize.mm80;
                 Variables.IsShowNoColumnInPrintOn = Variables.IsShowUnit = Variables.IsShowPaymentColumnInPrintOn = false;
                 Variables.DefaultCustomer = null;

@@ -309,7 +309,7 @@ namespace IxsaZa.Tests
         }
 
         [Fact]
-        public void PreviousNextAndNewVoucher()
+        public void PreviousNextSwipesAndNewVoucher()
         {
             using (var s = SalesSession.Start())
             {
@@ -338,6 +338,17 @@ namespace IxsaZa.Tests
                 Assert.NotEqual(second, detail.Data.voucherid);
                 Assert.Empty(detail.Data.voucherDetail);
                 Assert.Equal(2, Ui(() => SaleVoucher.GetAsync()).Count);
+
+                // Swipes on the items (SwipeEvent): right goes to the previous voucher, left to the next.
+                Do(() => PopupNavigation.Instance.PopAllAsync());
+                var itemArea = Tree(page.Page).OfType<StackLayout>().Single(l => l.GestureRecognizers.Count == 2);
+                void Swipe(SwipeDirection direction) =>
+                    Do(() => itemArea.GestureRecognizers.OfType<SwipeGestureRecognizer>().Single(g => g.Direction == direction).SendSwiped(itemArea, direction));
+                Swipe(SwipeDirection.Right);
+                Assert.Equal(second, page.Page.VoucherObj.voucherid);
+                Swipe(SwipeDirection.Left);
+                Assert.NotEqual(second, page.Page.VoucherObj.voucherid);
+                Assert.Empty(page.Page.VoucherObj.voucherDetail);
             }
         }
 
@@ -436,6 +447,27 @@ namespace IxsaZa.Tests
         }
 
         [Fact]
+        public void SaveAndPrintOnTheServerPrinterKeepsTheCashReceiptUnderTheServersVoucherId()
+        {
+            using (var s = SalesSession.Start(beforeLogin: ServerPrinting))
+            {
+                var page = s.Open(3);
+                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
+                page.TapItem(1);
+                var payment = OpenPayment(page);
+                var tick = Tree(payment).OfType<Image>().Single();
+                Do(() => ((TapGestureRecognizer)tick.GestureRecognizers[0]).SendTapped(tick));
+                Do(() => payment.FindByName<MyButton>("btnSavePrint").SendClicked());
+
+                WaitFor(() => BackOffice.Store.ReceivedVouchers.Count == 1);
+                var saved = Db(BackOffice.Store.ReceivedVouchers.Single().VoucherId, v => v.cashReceive.Length == 1);
+                Assert.Equal(600m, saved.cashReceive.Single().receive);
+                var dashboard = s.Menu<DashboardPage>(MenuItemType.Dashboard);
+                Assert.Equal((1m, 0m), (dashboard.VoucherCount, dashboard.RecAmt));
+            }
+        }
+
+        [Fact]
         public void ThePrintPreviewsPrintSendsTheVoucherToTheBluetoothPrinter()
         {
             const string address = "00:11:22:33:44:70";
@@ -502,31 +534,48 @@ namespace IxsaZa.Tests
         }
 
         [Fact]
-        public void CustomersPageAddsAndEditsCustomers()
+        public void CustomersPageFromTheMenuAddsAndEditsCustomersThatSyncReachesTheBackOffice()
         {
-            using (var s = SalesSession.Start(beforeLogin: ServerPrinting))
+            using (var s = SalesSession.Start())
             {
-                var nav = (NavigationPage)s.Main.Detail;
-                var page = new CustomersPage();
-                Do(() => nav.PushAsync(page));
+                var page = s.Menu<CustomersPage>(MenuItemType.Customers);
                 var vm = (CustomersViewModel)page.BindingContext;
                 WaitFor(() => vm.DataList.Count == 3);
 
                 Do(() => ((IMenuItemController)page.ToolbarItems.Single()).Activate());
                 FillCustomer((CustomerDetail)TopPopup, "C0200", "Ma Hla", "09777888999");
                 WaitFor(() => vm.DataList.Any(c => c.customerid == "C0200"));
-                Assert.True(Ui(() => DataAccess.Customer.GetAsync("C0200")).sync);
-                Assert.Equal("Ma Hla", (string)BackOffice.Store.ReceivedCustomers.Last()["name"]);
-
-                var list = Tree(page).OfType<ListView>().Single();
-                Do(() => list.SelectedItem = vm.DataList.Single(c => c.customerid == "C0002"));
-                var edit = (CustomerDetail)TopPopup;
-                Do(() => edit.FindByName<MyEntry>("CusPhone").Text = "09111222333");
-                Do(() => Tree(edit).OfType<MyButton>().Single(b => b.Style == (Style)Application.Current.Resources["SaveButton"]).SendClicked());
-                WaitFor(() => Ui(() => DataAccess.Customer.GetAsync("C0002")).phone == "09111222333");
+                Assert.Equal("Ma Hla", Ui(() => DataAccess.Customer.GetAsync("C0200")).name);
+                EditPhone(page, "C0002", "09111222333");
                 Assert.Equal("09111222333", vm.DataList.Single(c => c.customerid == "C0002").phone);
                 Assert.Equal(4, Ui(() => DataAccess.Customer.GetAsync()).Count);
-                Do(() => nav.PopAsync());
+
+                var sync = s.Menu<SyncPage>(MenuItemType.Sync);
+                var button = sync.FindByName<Button>("btnSync");
+                WaitFor(() => button.IsEnabled);
+                var sounds = AndroidDevice.Sounds.Count;
+                Do(() => button.SendClicked());
+                WaitFor(() => !sync.IsSyncing && AndroidDevice.Sounds.Count > sounds);
+                Assert.Equal("success.mp3", AndroidDevice.Sounds.Last());
+                Assert.Equal("Ma Hla", (string)BackOffice.Store.Customers.Single(c => (string)c["customerid"] == "C0200")["name"]);
+                Assert.Equal("09111222333", (string)BackOffice.Store.Customers.Single(c => (string)c["customerid"] == "C0002")["phone"]);
+
+                // Chosen again, the row shows a new page, whose edits are saved as well.
+                var again = s.Menu<CustomersPage>(MenuItemType.Customers);
+                Assert.NotSame(page, again);
+                WaitFor(() => ((CustomersViewModel)again.BindingContext).DataList.Count == 4);
+                EditPhone(again, "C0001", "09444555666");
+            }
+
+            // Opens a customer's row, changes the phone and saves; the phone stores the change.
+            static void EditPhone(CustomersPage page, string customerid, string phone)
+            {
+                var list = Tree(page).OfType<ListView>().Single();
+                Do(() => list.SelectedItem = ((CustomersViewModel)page.BindingContext).DataList.Single(c => c.customerid == customerid));
+                var edit = (CustomerDetail)TopPopup;
+                Do(() => edit.FindByName<MyEntry>("CusPhone").Text = phone);
+                Do(() => Tree(edit).OfType<MyButton>().Single(b => b.Style == (Style)Application.Current.Resources["SaveButton"]).SendClicked());
+                WaitFor(() => Ui(() => DataAccess.Customer.GetAsync(customerid)).phone == phone);
             }
         }
 
@@ -607,15 +656,21 @@ namespace IxsaZa.Tests
                 return session;
             }
 
-            // Taps the menu row (3 sale voucher, 4 sale return) and returns the sales page shown.
-            public SalesPageHandle Open(int id)
+            // Taps a menu row and returns the page it shows.
+            public T Menu<T>(MenuItemType id) where T : Page
             {
                 var list = ((MenuPage)Main.Master).FindByName<ListView>("ListViewMenu");
                 var items = (List<HomeMenuItem>)list.ItemsSource;
-                AndroidDevice.RunOnMainThread(() => list.NotifyRowTapped(items.FindIndex(i => (int)i.Id == id), null));
-                WaitFor(() => Main.Detail is NavigationPage nav && nav.CurrentPage is SalesPage && !Main.IsPresented);
+                AndroidDevice.RunOnMainThread(() => list.NotifyRowTapped(items.FindIndex(i => i.Id == id), null));
+                WaitFor(() => Main.Detail is NavigationPage nav && nav.CurrentPage is T && !Main.IsPresented);
                 Settle();
-                var page = new SalesPageHandle { Page = (SalesPage)((NavigationPage)Main.Detail).CurrentPage };
+                return (T)((NavigationPage)Main.Detail).CurrentPage;
+            }
+
+            // Taps the menu row (3 sale voucher, 4 sale return) and returns the sales page shown.
+            public SalesPageHandle Open(int id)
+            {
+                var page = new SalesPageHandle { Page = Menu<SalesPage>((MenuItemType)id) };
                 opened.Add(page.ViewModel);
                 return page;
             }

@@ -500,26 +500,37 @@ namespace IxsaZa.Globals {
                 string response = await WebAPI.PostDataAsync<string>("salevoucher/singlewithoutoldvoucherid", saleVoucher);
                 if (response != null)
                 {
-                    // The server returns the new voucher id as a JSON string, so the surrounding
-                    // quotes are trimmed. Every detail, product code and expiry row is then given
-                    // the new id so that local rows stay linked.
-                    saleVoucher.voucherid = response.Trim('"');
-                    saleVoucher.sync = true;
-
-                    foreach (var voucherDetail in saleVoucher.voucherDetail)
+                    // The voucher's own save (the "SaleVoucher" message) may be writing the same
+                    // rows meanwhile; the renaming waits for it, so each row ends up once, under
+                    // the new id.
+                    await Variables.semaphore.WaitAsync();
+                    try
                     {
-                        voucherDetail.voucherid = saleVoucher.voucherid;
+                        // The server returns the new voucher id as a JSON string, so the surrounding
+                        // quotes are trimmed. Every detail, product code, expiry row and cash receipt
+                        // is then given the new id so that local rows stay linked.
+                        saleVoucher.voucherid = response.Trim('"');
+                        saleVoucher.sync = true;
 
-                        foreach (var product in voucherDetail.productCodes)
-                            product.voucherid = saleVoucher.voucherid;
+                        foreach (var cash in saleVoucher.cashReceive)
+                            cash.voucherid = saleVoucher.voucherid;
 
-                        foreach (var exp in voucherDetail.expires)
-                            exp.voucherid = saleVoucher.voucherid;
+                        foreach (var voucherDetail in saleVoucher.voucherDetail)
+                        {
+                            voucherDetail.voucherid = saleVoucher.voucherid;
+
+                            foreach (var product in voucherDetail.productCodes)
+                                product.voucherid = saleVoucher.voucherid;
+
+                            foreach (var exp in voucherDetail.expires)
+                                exp.voucherid = saleVoucher.voucherid;
+                        }
+
+                        // The old id is passed because the local rows are still stored under it and
+                        // must be found before they are rewritten with the new id.
+                        await SaleVoucher.UpdateDataAfterSyncAsync(oldVoucherId, saleVoucher);
                     }
-
-                    // The old id is passed because the local rows are still stored under it and
-                    // must be found before they are rewritten with the new id.
-                    await SaleVoucher.UpdateDataAfterSyncAsync(oldVoucherId, saleVoucher);
+                    finally { Variables.semaphore.Release(); }
                     MessagingCenter.Send("SalePage", "SyncVoucher", new MessageInfo() { MsgType = "UpdateVoucher", Obj = saleVoucher });
 
                     return saleVoucher.voucherid;

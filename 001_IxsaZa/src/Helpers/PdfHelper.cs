@@ -29,8 +29,9 @@ namespace IxsaZa.Helpers
         /// <summary>
         /// Lays the voucher out as a receipt page as wide as the Bluetooth paper and as tall as its
         /// content, renders it to PrintImage.png in the app's data folder at the printer's dots
-        /// (640 across 80 mm, 384 across 58 mm, as BluetoothPrintDriver prints them) and returns its
-        /// path. PrintImageHeight is the page height at the preview's scale (96 per inch).
+        /// (640 across 80 mm, 384 across 58 mm, as BluetoothPrintDriver prints them; half that for
+        /// Sunmi, whose driver doubles each pixel) and returns its path. PrintImageHeight is the
+        /// page height at the preview's scale (96 per inch).
         /// </summary>
         public static Task<string> InitPrintImage(SaleVoucherSync voucher, Business business)
         {
@@ -38,7 +39,7 @@ namespace IxsaZa.Helpers
             {
                 var is80mm = Variables.PrintPaperWidth != Variables.BluetoothPaperSize.mm58;
                 // The renderer takes the page box in whole points: 227 across 80 mm, 164 across 58 mm.
-                double dots = is80mm ? 640 : 384, size = is80mm ? 8 : 7;
+                double dots = (is80mm ? 640 : 384) / (Variables.PrinterCommand == Variables.PrintCommand.Sunmi ? 2 : 1), size = is80mm ? 8 : 7;
                 double width = Math.Round((is80mm ? 80 : 58) / 25.4 * 72), margin = 6, gap = size * 0.8, y = margin;
                 // Text at a baseline measured from the top; a null text is a rule across the page.
                 var marks = new List<(double x, double y, double size, string text)>();

@@ -12,6 +12,7 @@ namespace IxsaZa.Models
         SalesReturn,
         Vouchers,
         Sync,
-        Settings
+        Settings,
+        Customers
     }
 }

@@ -16,6 +16,7 @@ namespace IxsaZa.ViewModels
     {
         public IAudioPlayerService AudioPlayer;
         Command secondaryToolbarCommand;
+        Command<SwipeDirection> swipeCommand;
         string searchText;
         bool showPayment;
         bool showDetail;
@@ -38,7 +39,11 @@ namespace IxsaZa.ViewModels
         public ObservableRangeCollection<PriceType> DataPriceTypeList { get; set; }
         public List<ItemMultiBarcode> AllDataItemMultiBarcode { get; set; }
         public Command LoadItemsCommand { get; set; }
-        public Command<SwipeDirection> SwipeCommand { get; set; }
+        public Command<SwipeDirection> SwipeCommand
+        {
+            get => swipeCommand;
+            set => SetProperty(ref swipeCommand, value);
+        }
         public Command SecondaryToolbarCommand
         {
             get => secondaryToolbarCommand;

@@ -63,6 +63,11 @@ namespace IxsaZa.Views
             if (id == 4)
                 salesPage = SalesPage.GetInstance(saleVoucher, "r", IsFromVoucherList);
 
+            // The customers page drops its view model's messages when it disappears, so it is
+            // built anew each time.
+            if (id == 8)
+                MenuPages.Remove(id);
+
             if (!MenuPages.ContainsKey(id))
             {
                 switch (id)
@@ -87,6 +92,9 @@ namespace IxsaZa.Views
                         break;
                     case 7:
                         MenuPages.Add(id, new NavigationPage(new SettingsPage()));
+                        break;
+                    case 8:
+                        MenuPages.Add(id, new NavigationPage(new CustomersPage()));
                         break;
                     default:
                         break;

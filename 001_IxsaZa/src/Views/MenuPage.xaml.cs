@@ -30,6 +30,7 @@ namespace IxsaZa.Views
             { MenuItemType.Settings, "settings.png"},
             { MenuItemType.Sync, "sync.png"},
             { MenuItemType.Vouchers, "vouchers.png"},
+            { MenuItemType.Customers, "customers.png"},
         };
 
         Dictionary<MenuItemType, string> lblDict = new Dictionary<MenuItemType, string>
@@ -42,6 +43,7 @@ namespace IxsaZa.Views
             { MenuItemType.Vouchers, AppResources.VoucherList },
             { MenuItemType.Sync, AppResources.Sync},
             { MenuItemType.Settings, AppResources.Settings},
+            { MenuItemType.Customers, AppResources.Customer},
         };
 
         /// <summary>
@@ -58,6 +60,7 @@ namespace IxsaZa.Views
             { MenuItemType.Settings, Color.FromHex("#ffffff")},
             { MenuItemType.Sync, Color.FromHex("#ffffff")},
             { MenuItemType.Vouchers, Color.FromHex("#ffffff")},
+            { MenuItemType.Customers, Color.FromHex("#ffffff")},
         };
         public static List<HomeMenuItem> menuItems;
 

@@ -330,6 +330,13 @@ namespace IxsaZa.Views {
             slColView.Children.Add(flvItem);
 
             itemArea.Children.Add(slColView);
+            // Swiping the items pages through the vouchers, as Previous and Next do.
+            foreach (var direction in new[] { SwipeDirection.Left, SwipeDirection.Right })
+            {
+                var swipe = new SwipeGestureRecognizer { Direction = direction, CommandParameter = direction };
+                swipe.SetBinding(SwipeGestureRecognizer.CommandProperty, new Binding("SwipeCommand"));
+                itemArea.GestureRecognizers.Add(swipe);
+            }
             slItems.Children.Add(itemArea);
 
             Content = gLayout;

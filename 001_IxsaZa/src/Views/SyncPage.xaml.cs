@@ -141,8 +141,7 @@ namespace IxsaZa.Views
             try
             {
                 serverDbName = await DataAccess.WebAPI.GetDatabaseName(Variables.URL);
-                // A null name aborts the sync, while an exception only shows its message and
-                // carries on with an empty server name.
+                // A null name or an exception aborts the sync, so the stored name is kept.
                 if (serverDbName == null)
                 {
                     await DisplayAlert($"VALNOTEC Mobile", $"{AppResources.DatabaseError}", AppResources.OK);
@@ -151,7 +150,13 @@ namespace IxsaZa.Views
                     return;
                 }
             }
-            catch (Exception ex) { await DisplayAlert($"VALNOTEC Mobile", Logger.GetInnerMessage(ex), AppResources.OK); }
+            catch (Exception ex)
+            {
+                await DisplayAlert($"VALNOTEC Mobile", Logger.GetInnerMessage(ex), AppResources.OK);
+                SetTextAndEnableSyncBtn();
+                IsSyncing = false;
+                return;
+            }
             #endregion
 
             #region Compare DatabaseName

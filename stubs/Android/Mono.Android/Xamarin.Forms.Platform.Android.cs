@@ -451,8 +451,11 @@ namespace Xamarin.Forms.Platform.Android
                 if (e.Element is VisualElement element && element.Parent is VisualElement parent && GetRenderer(parent) is IVisualElementRenderer parentRenderer)
                 {
                     AddChild(parentRenderer, CreateRendererWithContext(element, activity));
-                    if (element is Page page && parent is FlyoutPage)
+                    if (element is Page page && parent is FlyoutPage flyout)
+                    {
                         Appear(page);
+                        flyout.ForceLayout();
+                    }
                 }
             };
             application.DescendantRemoved += (sender, e) =>
@@ -506,7 +509,15 @@ namespace Xamarin.Forms.Platform.Android
             LayoutPage(page);
         }
 
-        static void LayoutPage(Page page) => page.Layout(new Rectangle(0, 0, AndroidDevice.ScreenWidthDp, AndroidDevice.ScreenHeightDp));
+        // A flyout page lays its pages out in the bounds its renderer gives them: on a phone the
+        // flyout and the detail each take the screen.
+        static void LayoutPage(Page page)
+        {
+            var screen = new Rectangle(0, 0, AndroidDevice.ScreenWidthDp, AndroidDevice.ScreenHeightDp);
+            if (page is FlyoutPage flyout)
+                ((IFlyoutPageController)flyout).FlyoutBounds = ((IFlyoutPageController)flyout).DetailBounds = screen;
+            page.Layout(screen);
+        }
     }
 
     internal sealed class AndroidPlatformServices : IPlatformServices

@@ -55,7 +55,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                 for (int i = 0; i < count; i++)
                 {
                     buffer[offset + 2 * i] = (byte)(data[i / 8] >> 7 - i % 8 & 1);
-                    buffer[offset + 2 * i + 1] = ((buffer[offset + 2 * i] >= chromaKeyMask[0] && buffer[offset + 2 * i] <= chromaKeyMask[0]) ? ((byte)0) : byte.MaxValue);
+                    buffer[offset + 2 * i + 1] = ((buffer[offset + 2 * i] >= chromaKeyMask[0] && buffer[offset + 2 * i] <= chromaKeyMask[1]) ? ((byte)0) : byte.MaxValue);
                 }
             }
             else if (base.image.BitsPerComponent == 2)
@@ -68,7 +68,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                 for (int i = 0; i < count; i++)
                 {
                     buffer[offset + 2 * i] = (byte)(data[i / 4] >> 2 * (3 - (i + x) % 4) & 3);
-                    buffer[offset + 2 * i + 1] = ((buffer[offset + 2 * i] >= chromaKeyMask[0] && buffer[offset + 2 * i] <= chromaKeyMask[0]) ? ((byte)0) : byte.MaxValue);
+                    buffer[offset + 2 * i + 1] = ((buffer[offset + 2 * i] >= chromaKeyMask[0] && buffer[offset + 2 * i] <= chromaKeyMask[1]) ? ((byte)0) : byte.MaxValue);
                 }
             }
             else if (base.image.BitsPerComponent == 4)
@@ -81,7 +81,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                 for (int i = 0; i < count; i++)
                 {
                     buffer[offset + 2 * i] = (byte)(data[i / 2] >> 4 * (1 - i % 2) & 0xF);
-                    buffer[offset + 2 * i + 1] = ((buffer[offset + 2 * i] >= chromaKeyMask[0] && buffer[offset + 2 * i] <= chromaKeyMask[0]) ? ((byte)0) : byte.MaxValue);
+                    buffer[offset + 2 * i + 1] = ((buffer[offset + 2 * i] >= chromaKeyMask[0] && buffer[offset + 2 * i] <= chromaKeyMask[1]) ? ((byte)0) : byte.MaxValue);
                 }
             }
             else if (base.image.BitsPerComponent == 8)
@@ -94,7 +94,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                 for (int i = 0; i < count; i++)
                 {
                     buffer[offset + 2 * i] = data[i];
-                    buffer[offset + 2 * i + 1] = ((buffer[offset + 2 * i] >= chromaKeyMask[0] && buffer[offset + 2 * i] <= chromaKeyMask[0]) ? ((byte)0) : byte.MaxValue);
+                    buffer[offset + 2 * i + 1] = ((buffer[offset + 2 * i] >= chromaKeyMask[0] && buffer[offset + 2 * i] <= chromaKeyMask[1]) ? ((byte)0) : byte.MaxValue);
                 }
             }
         }
