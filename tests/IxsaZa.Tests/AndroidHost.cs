@@ -1,6 +1,12 @@
 using Android.App;
 using Android.StandIn;
+using IxsaZa.Controls;
+using IxsaZa.DataAccess;
 using IxsaZa.Globals;
+using IxsaZa.Models;
+using IxsaZa.Resources;
+using IxsaZa.Views;
+using Microsoft.AspNetCore.Builder;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
@@ -11,6 +17,7 @@ using Xamarin.Forms;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using WebApi;
 
 namespace IxsaZa.Tests
 {
@@ -45,8 +52,7 @@ namespace IxsaZa.Tests
         public static void FreshSession()
         {
             // What the last session set going (its voucher saves) ends first.
-            for (var end = DateTime.UtcNow.AddMilliseconds(700); DateTime.UtcNow < end; Thread.Sleep(10))
-                AndroidDevice.RunUntilIdle();
+            Settle();
             while (Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count > 0)
                 AndroidDevice.RunOnMainThread(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAsync());
             // The app's own messages only; the host's alert and action-sheet listeners stay.
@@ -67,6 +73,65 @@ namespace IxsaZa.Tests
             AndroidDevice.Post(async () => { result = await call(); done = true; });
             WaitFor(() => done);
             return result;
+        }
+
+        /// <summary>
+        /// The back-office stand-in on the app's own port; another test run on this machine may
+        /// hold the port for a while, so it waits for it.
+        /// </summary>
+        public static WebApplication StartBackOffice()
+        {
+            for (var deadline = DateTime.UtcNow.AddMinutes(10); ; Thread.Sleep(1000))
+            {
+                try { return BackOffice.Start("http://127.0.0.1:7100"); }
+                catch (IOException) when (DateTime.UtcNow < deadline) { }
+            }
+        }
+
+        /// <summary>
+        /// A fresh phone's first start on the back-office stand-in: the server prompt answered
+        /// with 127.0.0.1, the download done, then a login; the MainPage the app then shows.
+        /// </summary>
+        public static MainPage FirstStartAndLogIn(string user = "admin", string password = "admin123", Action beforeLogin = null)
+        {
+            FreshSession();
+            Ui(async () => { await DbAccess.ResetAllDataAsync(); return true; });
+            Variables.IsTappedPage = false;
+            LoginPage login = null;
+            AndroidDevice.RunOnMainThread(() => Xamarin.Forms.Application.Current.MainPage = login = new LoginPage());
+            WaitFor(() => TopPopup != null && Tree(TopPopup).OfType<Entry>().Any());
+            AndroidDevice.RunOnMainThread(() =>
+            {
+                Tree(TopPopup).OfType<Entry>().First().Text = "127.0.0.1";
+                Tree(TopPopup).OfType<MyButton>().First(b => b.Text == AppResources.OK).SendClicked();
+            });
+            WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 && Ui(() => DataAccess.DataStore.GetDataAsync("SyncedAt")) != null);
+            beforeLogin?.Invoke();
+            AndroidDevice.RunOnMainThread(() =>
+            {
+                login.FindByName<Entry>("entUserId").Text = user;
+                login.FindByName<Entry>("entPassword").Text = password;
+                login.FindByName<MyButton>("btnLogin").SendClicked();
+            });
+            WaitFor(() => Xamarin.Forms.Application.Current.MainPage is MainPage);
+            return (MainPage)Xamarin.Forms.Application.Current.MainPage;
+        }
+
+        /// <summary>Taps a row of the side menu and returns the page it shows.</summary>
+        public static T Menu<T>(MainPage main, MenuItemType id) where T : Page
+        {
+            var list = ((MenuPage)main.Master).FindByName<ListView>("ListViewMenu");
+            var items = (List<HomeMenuItem>)list.ItemsSource;
+            AndroidDevice.RunOnMainThread(() => list.NotifyRowTapped(items.FindIndex(i => i.Id == id), null));
+            WaitFor(() => main.Detail is NavigationPage nav && nav.CurrentPage is T && !main.IsPresented);
+            return (T)((NavigationPage)main.Detail).CurrentPage;
+        }
+
+        /// <summary>Runs the main thread for a while, so that what an action set going gets done.</summary>
+        public static void Settle(int milliseconds = 700)
+        {
+            for (var end = DateTime.UtcNow.AddMilliseconds(milliseconds); DateTime.UtcNow < end; Thread.Sleep(10))
+                AndroidDevice.RunUntilIdle();
         }
 
         /// <summary>Runs the main thread until the condition holds (the app's async work goes on meanwhile).</summary>

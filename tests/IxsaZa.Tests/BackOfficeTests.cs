@@ -119,7 +119,7 @@ namespace IxsaZa.Tests
             store.Tables["businessinfo"] = null;
 
             var sounds = AndroidDevice.Sounds.Count;
-            var sync = TapMenu<SyncPage>(main, MenuItemType.Sync);
+            var sync = Menu<SyncPage>(main, MenuItemType.Sync);
             WaitFor(() => sync.CusCount != null && sync.SvouCount != null);
             Assert.Equal("1", sync.CusCount);
             Assert.Equal("1", sync.SvouCount);
@@ -169,7 +169,7 @@ namespace IxsaZa.Tests
             var app = BackOffice.Start("http://127.0.0.1:7100");
             LogIn(FirstStart("127.0.0.1"), "admin", "admin123");
             var main = (MainPage)Application.Current.MainPage;
-            var sync = TapMenu<SyncPage>(main, MenuItemType.Sync);
+            var sync = Menu<SyncPage>(main, MenuItemType.Sync);
             var button = sync.FindByName<Button>("btnSync");
             WaitFor(() => button.IsEnabled);
 
@@ -189,8 +189,8 @@ namespace IxsaZa.Tests
                 voucherDetail = new[] { new Models.SaleVoucherDetail { voucherid = voucherid, detailno = 1, itemid = 1, priceid = 2, item_name = "Cola 330ml", price = 600, qty = 1, lineamount = 600 } },
                 cashReceive = new Models.SaleVoucherCashReceive[0],
             }));
-            TapMenu<DashboardPage>(main, MenuItemType.Dashboard);
-            TapMenu<SyncPage>(main, MenuItemType.Sync);
+            Menu<DashboardPage>(main, MenuItemType.Dashboard);
+            Menu<SyncPage>(main, MenuItemType.Sync);
             WaitFor(() => sync.SvouCount == "1" && button.IsEnabled);
             await using var back = BackOffice.Start("http://127.0.0.1:7100");
             var sounds = AndroidDevice.Sounds.Count;
@@ -227,15 +227,6 @@ namespace IxsaZa.Tests
                 page.FindByName<Button>("btnLogin").SendClicked();
             });
             WaitFor(() => Application.Current.MainPage is MainPage || AndroidDevice.Alerts.Count > alerts);
-        }
-
-        private static T TapMenu<T>(MainPage main, MenuItemType id) where T : Page
-        {
-            var list = ((MenuPage)main.Master).FindByName<ListView>("ListViewMenu");
-            var items = list.ItemsSource.Cast<HomeMenuItem>().ToList();
-            AndroidDevice.RunOnMainThread(() => list.NotifyRowTapped(items.FindIndex(i => i.Id == id), null));
-            WaitFor(() => ((NavigationPage)main.Detail).CurrentPage is T);
-            return (T)((NavigationPage)main.Detail).CurrentPage;
         }
 
         /// <summary>

@@ -167,7 +167,7 @@ namespace IxsaZa.Tests
                 Xamarin.Essentials.Permissions.DeniedByUser.Add(Android.Manifest.Permission.BluetoothConnect);
                 SettingsPage page = null;
                 Ui(() => Application.Current.MainPage = page = new SettingsPage());
-                RunUntil(() => Xamarin.Essentials.Permissions.Requested.Count > requested);
+                WaitFor(() => Xamarin.Essentials.Permissions.Requested.Count > requested, 20);
                 Assert.Equal(new[] { Android.Manifest.Permission.BluetoothScan, Android.Manifest.Permission.BluetoothConnect, Android.Manifest.Permission.BluetoothAdvertise },
                     Xamarin.Essentials.Permissions.Requested.Skip(requested));
                 Assert.Empty(page.DeviceList);
@@ -177,7 +177,7 @@ namespace IxsaZa.Tests
                 Xamarin.Essentials.Permissions.DeniedByUser.Clear();
                 requested = Xamarin.Essentials.Permissions.Requested.Count;
                 Ui(async () => await page.LoadPrinterInfo());
-                RunUntil(() => page.SelectedBluetoothPrinter != null);
+                WaitFor(() => page.SelectedBluetoothPrinter != null, 20);
                 Assert.Equal(requested, Xamarin.Essentials.Permissions.Requested.Count);
                 Assert.Equal(AndroidDevice.Bluetooth.Paired.OrderBy(p => p.Name).Select(p => p.Address), page.DeviceList.Select(d => d.Address));
                 Assert.Equal(printer.Address, page.SelectedBluetoothPrinter.Address);
@@ -297,7 +297,7 @@ namespace IxsaZa.Tests
                 Android.Views.IMenuItem Item() => Enumerable.Range(0, toolbar.Menu.Size()).Select(toolbar.Menu.GetItem).FirstOrDefault(i => i.TitleFormatted == "Voucher Detail");
                 // On a phone the voucher's detail opens over the page as well.
                 // (A sales page shown before may still badge the toolbar until this one sets it.)
-                RunUntil(() => Item()?.Icon is IxsaZa.Droid.BadgeDrawable shown && shown.Text == "5" && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 1);
+                WaitFor(() => Item()?.Icon is IxsaZa.Droid.BadgeDrawable shown && shown.Text == "5" && Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 1, 20);
 
                 var badge = (IxsaZa.Droid.BadgeDrawable)Item().Icon;
                 Assert.Equal(unchecked((int)0xFFFF0000), badge.BackgroundColor.ToArgb());
@@ -331,7 +331,7 @@ namespace IxsaZa.Tests
                     Assert.Equal(Android.Text.InputTypes.Null, edit.InputType);
 
                     Ui(() => Tap(edit, 10));
-                    RunUntil(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 1);
+                    WaitFor(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Count == 1, 20);
                     Assert.False(edit.IsFocused);
                     ClosePopups();
                 }
@@ -460,7 +460,7 @@ namespace IxsaZa.Tests
         {
             var alerts = AndroidDevice.Alerts.Count;
             Ui(() => Application.Current.SendStart());
-            RunUntil(() => AndroidDevice.Alerts.Skip(alerts).Any(a => a.Title.StartsWith("VALNOTEC Mobile v")));
+            WaitFor(() => AndroidDevice.Alerts.Skip(alerts).Any(a => a.Title.StartsWith("VALNOTEC Mobile v")), 20);
             return AndroidDevice.Alerts.Skip(alerts).Single(a => a.Title.StartsWith("VALNOTEC Mobile v"));
         }
 
@@ -485,25 +485,10 @@ namespace IxsaZa.Tests
                 await DataAccess.DataStore.SaveAsync(new DataStore { dataId = "UserId", data = "C9" });
                 saved = true;
             });
-            RunUntil(() => saved);
+            WaitFor(() => saved, 20);
             Assert.True(Functions.IsUserLoggedIn());
             Ui(() => Application.Current.MainPage = main = new MainPage());
             return main;
-        }
-
-        // Runs the main thread until the condition holds (async work of the app included).
-        private static void RunUntil(Func<bool> condition, int seconds = 20)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(seconds);
-            while (true)
-            {
-                AndroidDevice.RunUntilIdle();
-                if (condition())
-                    return;
-                if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException("The condition did not come true in time.");
-                Thread.Sleep(20);
-            }
         }
 
         // A printer paired with the phone and switched on, with nothing printed yet.
@@ -548,7 +533,7 @@ namespace IxsaZa.Tests
         {
             SettingsPage page = null;
             Ui(() => Application.Current.MainPage = page = new SettingsPage());
-            RunUntil(() => page.SelectedBluetoothPrinter != null || page.DeviceList.Count > 0);
+            WaitFor(() => page.SelectedBluetoothPrinter != null || page.DeviceList.Count > 0, 20);
             return page;
         }
 
@@ -558,7 +543,7 @@ namespace IxsaZa.Tests
             bool? printed = null;
             var voucher = new SaleVoucherSync { voucherid = "@P" + Guid.NewGuid().ToString("N").Substring(0, 8), invtype = "s", invdate = DateTime.Today };
             Ui(async () => printed = await Functions.Print(voucher, imagePath));
-            RunUntil(() => printed != null);
+            WaitFor(() => printed != null, 20);
             return printed.Value;
         }
 

@@ -17,6 +17,8 @@ using System.Threading;
 using Xamarin.Forms;
 using Xunit;
 
+using static IxsaZa.Tests.AndroidHost;
+
 namespace IxsaZa.Tests
 {
     /// <summary>
@@ -35,7 +37,7 @@ namespace IxsaZa.Tests
 
                 // The activity's start runs the application's OnStart again.
                 Ui(() => Application.Current.SendStart());
-                RunUntil(() => (Application.Current.MainPage as ContentPage)?.Content is BusinessInfo);
+                WaitFor(() => (Application.Current.MainPage as ContentPage)?.Content is BusinessInfo, 30);
 
                 var page = (ContentPage)Application.Current.MainPage;
                 Assert.Same(page, AndroidDevice.Pages.Last());
@@ -72,7 +74,7 @@ namespace IxsaZa.Tests
                 });
                 Assert.Null(ErrorShown(info, "myenName"));
                 Ui(() => register.SendClicked());
-                RunUntil(() => AndroidDevice.Alerts.Count > alerts);
+                WaitFor(() => AndroidDevice.Alerts.Count > alerts, 30);
 
                 Assert.Equal(AppResources.ErrorRegisterDevice, AndroidDevice.Alerts.Last().Message);
                 Assert.Same(info, ((ContentPage)Application.Current.MainPage).Content);
@@ -110,7 +112,7 @@ namespace IxsaZa.Tests
 
                 var alerts = AndroidDevice.Alerts.Count;
                 Ui(() => activate.SendClicked());
-                RunUntil(() => AndroidDevice.Alerts.Count > alerts && activate.IsEnabled);
+                WaitFor(() => AndroidDevice.Alerts.Count > alerts && activate.IsEnabled, 30);
                 Assert.Equal($"Licence key AB12-CD34-EF56-GH78 is not valid for device {Variables.DeviceId}.", AndroidDevice.Alerts.Last().Message);
 
                 var right = page.FindByName<Frame>("fRight");
@@ -123,7 +125,7 @@ namespace IxsaZa.Tests
 
                 alerts = AndroidDevice.Alerts.Count;
                 Ui(() => transfer.SendClicked());
-                RunUntil(() => AndroidDevice.Alerts.Count > alerts && transfer.IsEnabled);
+                WaitFor(() => AndroidDevice.Alerts.Count > alerts && transfer.IsEnabled, 30);
                 Assert.Equal($"No uninstalled licence has the code WX12-YZ34; the transfer to device {Variables.DeviceId} is refused.", AndroidDevice.Alerts.Last().Message);
                 Assert.Same(page, Application.Current.MainPage);
                 Assert.False(File.Exists(Variables.LicFilePath));
@@ -163,7 +165,7 @@ namespace IxsaZa.Tests
                 Assert.Equal("Shwe Store", info.BusinessName);
                 var alerts = AndroidDevice.Alerts.Count;
                 Ui(() => { Type(info, "myenName", "Shwe Store 2"); info.FindByName<MyButton>("btnSave").SendClicked(); });
-                RunUntil(() => AndroidDevice.Alerts.Count > alerts);
+                WaitFor(() => AndroidDevice.Alerts.Count > alerts, 30);
                 Assert.Equal(AppResources.ErrorSaveBusInfo, AndroidDevice.Alerts.Last().Message);
                 Assert.Equal("Shwe Store", Variables.DeviceInfo.businessName);
                 Ui(() => info.FindByName<MyButton>("btnCancel").SendClicked());
@@ -175,16 +177,16 @@ namespace IxsaZa.Tests
                 Assert.True(uninstall.IsVisible);
                 alerts = AndroidDevice.Alerts.Count;
                 Ui(() => uninstall.SendClicked());
-                RunUntil(() => PopupNavigation.Instance.PopupStack.Count == 1);
+                WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 1, 30);
                 Assert.Equal(AppResources.UninstallLicense, AndroidDevice.Alerts.Last().Message);
                 var prompt = PopupNavigation.Instance.PopupStack[0];
                 var password = Below(prompt).OfType<Entry>().Single();
                 var ok = Below(prompt).OfType<MyButton>().Single(b => b.Text == AppResources.OK);
                 Ui(() => { password.Text = "1234"; ok.SendClicked(); });
-                RunUntil(() => ok.IsEnabled);
+                WaitFor(() => ok.IsEnabled, 30);
                 Assert.Contains(AppResources.InvalidPassword, Below(prompt).OfType<Label>().Where(l => l.IsVisible).Select(l => l.Text));
                 Ui(() => { password.Text = "0000"; ok.SendClicked(); });
-                RunUntil(() => AndroidDevice.Alerts.Count > alerts + 1 && uninstall.IsEnabled);
+                WaitFor(() => AndroidDevice.Alerts.Count > alerts + 1 && uninstall.IsEnabled, 30);
                 Assert.Empty(PopupNavigation.Instance.PopupStack);
                 Assert.Equal("The request carries no device data.", AndroidDevice.Alerts.Last().Message);
                 Assert.True(uninstall.IsEnabled);
@@ -250,21 +252,6 @@ namespace IxsaZa.Tests
         }
 
         static void Ui(Action action) => AndroidDevice.RunOnMainThread(action);
-
-        // The main thread runs until the condition holds (async work of the app is awaited).
-        static void RunUntil(Func<bool> condition)
-        {
-            var deadline = DateTime.UtcNow.AddSeconds(30);
-            while (true)
-            {
-                AndroidDevice.RunUntilIdle();
-                if (condition())
-                    return;
-                if (DateTime.UtcNow > deadline)
-                    throw new TimeoutException("The app did not get there in time.");
-                Thread.Sleep(20);
-            }
-        }
 
         static System.Collections.Generic.IEnumerable<Element> Below(Element element)
             => ((IElementController)element).LogicalChildren.SelectMany(c => new[] { c }.Concat(Below(c)));

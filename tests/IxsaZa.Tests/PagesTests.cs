@@ -528,60 +528,14 @@ namespace IxsaZa.Tests
             {
                 AndroidHost.Boot();
                 var session = new Session { Server = StartBackOffice() };
-                // A first start: no data on the phone yet.
-                AndroidHost.FreshSession();
-                Ui(async () => { await DbAccess.ResetAllDataAsync(); return true; });
-                Variables.IsTappedPage = false;
-                ClosePopups();
-                LoginPage login = null;
-                AndroidDevice.RunOnMainThread(() => Application.Current.MainPage = login = new LoginPage());
-                // The server prompt: the address typed, then OK.
-                Func<Rg.Plugins.Popup.Pages.PopupPage> prompt = () => PopupNavigation.Instance.PopupStack.LastOrDefault(p => p is Popup && Tree(p).OfType<Entry>().Any());
-                WaitFor(() => prompt() != null);
-                AndroidDevice.RunOnMainThread(() =>
-                {
-                    Tree(prompt()).OfType<Entry>().First().Text = "127.0.0.1";
-                    Tree(prompt()).OfType<MyButton>().First(b => b.Text == AppResources.OK).SendClicked();
-                });
-                WaitFor(() => !PopupNavigation.Instance.PopupStack.Any(p => p is Popup) && Ui(() => DataAccess.DataStore.GetDataAsync("SyncedAt")) != null);
-                AndroidDevice.RunOnMainThread(() =>
-                {
-                    login.FindByName<Entry>("entUserId").Text = user;
-                    login.FindByName<Entry>("entPassword").Text = password;
-                    login.FindByName<MyButton>("btnLogin").SendClicked();
-                });
-                WaitFor(() => Application.Current.MainPage is MainPage);
-                session.Main = (MainPage)Application.Current.MainPage;
+                session.Main = FirstStartAndLogIn(user, password);
                 return session;
-            }
-
-            // Port 7100 is the app's own; another test run may hold it for a while.
-            static WebApplication StartBackOffice()
-            {
-                for (var tries = 0; ; tries++)
-                {
-                    try
-                    {
-                        return BackOffice.Start("http://127.0.0.1:7100");
-                    }
-                    catch (System.IO.IOException) when (tries < 600)
-                    {
-                        Thread.Sleep(1000);
-                    }
-                }
             }
 
             public MenuPage MenuPage => (MenuPage)Main.Master;
 
             // Taps the menu row of a screen and returns the page it shows.
-            public Page Menu(MenuItemType id)
-            {
-                var list = MenuPage.FindByName<ListView>("ListViewMenu");
-                var items = (List<HomeMenuItem>)list.ItemsSource;
-                AndroidDevice.RunOnMainThread(() => list.NotifyRowTapped(items.FindIndex(i => i.Id == id), null));
-                WaitFor(() => Main.Detail is NavigationPage nav && nav.CurrentPage != null && !Main.IsPresented);
-                return ((NavigationPage)Main.Detail).CurrentPage;
-            }
+            public Page Menu(MenuItemType id) => AndroidHost.Menu<Page>(Main, id);
 
             public SaleVoucherSync SaveVoucher(string type, decimal lineAmount, decimal received, string customerId = null, string salePersonId = null, DateTime? date = null)
             {

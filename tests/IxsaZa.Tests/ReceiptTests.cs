@@ -190,38 +190,14 @@ namespace IxsaZa.Tests
             public static Session Start(Variables.BluetoothPaperSize paper)
             {
                 AndroidHost.Boot();
-                var s = new Session();
-                for (var deadline = DateTime.UtcNow.AddMinutes(10); s.server == null; Thread.Sleep(1000))
-                {
-                    try { s.server = BackOffice.Start("http://127.0.0.1:7100"); }
-                    catch (IOException) when (DateTime.UtcNow < deadline) { }
-                }
+                var s = new Session { server = StartBackOffice() };
                 try { s.Open(paper); } catch { s.Dispose(); throw; }
                 return s;
             }
 
             void Open(Variables.BluetoothPaperSize paper)
             {
-                AndroidHost.FreshSession();
-                Ui(async () => { await DbAccess.ResetAllDataAsync(); return true; });
-                Variables.IsTappedPage = false;
-                SalesPage.ClearInstance();
-                LoginPage login = null;
-                AndroidDevice.RunOnMainThread(() => Application.Current.MainPage = login = new LoginPage());
-                WaitFor(() => TopPopup != null && Tree(TopPopup).OfType<Entry>().Any());
-                AndroidDevice.RunOnMainThread(() =>
-                {
-                    Tree(TopPopup).OfType<Entry>().First().Text = "127.0.0.1";
-                    Tree(TopPopup).OfType<MyButton>().First(b => b.Text == AppResources.OK).SendClicked();
-                });
-                WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 && Ui(() => DataAccess.DataStore.GetDataAsync("SyncedAt")) != null);
-                AndroidDevice.RunOnMainThread(() =>
-                {
-                    login.FindByName<Entry>("entUserId").Text = "admin";
-                    login.FindByName<Entry>("entPassword").Text = "admin123";
-                    login.FindByName<MyButton>("btnLogin").SendClicked();
-                });
-                WaitFor(() => Application.Current.MainPage is MainPage);
+                var main = FirstStartAndLogIn();
 
                 var bluetooth = AndroidDevice.Bluetooth;
                 bluetooth.Present = bluetooth.Enabled = true;
@@ -239,12 +215,7 @@ namespace IxsaZa.Tests
                 Variables.DefaultCustomer = new CustomerSync { customerid = "C0002", name = "Daw Aye Aye" };
                 Variables.DefaultSalePerson = new Models.SalePerson { salepersonid = "SP01", name = "Ko Min Min" };
 
-                var main = (MainPage)Application.Current.MainPage;
-                var list = ((MenuPage)main.Master).FindByName<ListView>("ListViewMenu");
-                var items = (List<HomeMenuItem>)list.ItemsSource;
-                AndroidDevice.RunOnMainThread(() => list.NotifyRowTapped(items.FindIndex(i => (int)i.Id == 3), null));
-                WaitFor(() => main.Detail is NavigationPage nav && nav.CurrentPage is SalesPage && !main.IsPresented);
-                Page = (SalesPage)((NavigationPage)main.Detail).CurrentPage;
+                Page = Menu<SalesPage>(main, MenuItemType.Sales);
                 var viewModel = (SalesViewModel)Page.BindingContext;
                 WaitFor(() => viewModel.DataItemList.Count > 0);
                 var flv = (FlowListView)typeof(SalesPage).GetField("flvItem", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Page);

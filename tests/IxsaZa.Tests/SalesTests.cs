@@ -81,7 +81,6 @@ namespace IxsaZa.Tests
             using (var s = SalesSession.Start())
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 ZXing.Net.Mobile.Forms.ZXingScannerView.CameraImagePath = BarcodeImage("8850002000027", ZXing.BarcodeFormat.CODE_128);
                 var scanner = page.Field<Image>("imgScanner");
                 Do(() => ((TapGestureRecognizer)scanner.GestureRecognizers[0]).SendTapped(scanner));
@@ -98,7 +97,6 @@ namespace IxsaZa.Tests
             })))
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 Assert.False(page.Field<Image>("imgScanner").IsVisible);
                 var search = page.Field<ClearEntry>("sbSearch");
                 Do(() => { search.Text = "8850001000999"; search.SendCompleted(); });
@@ -117,7 +115,6 @@ namespace IxsaZa.Tests
             using (var s = SalesSession.Start())
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 page.TapItem(1);
                 page.TapItem(1);
                 page.TapItem(3);
@@ -190,7 +187,6 @@ namespace IxsaZa.Tests
             using (var s = SalesSession.Start())
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 page.TapItem(1);
                 var id = page.Page.VoucherObj.voucherid;
                 page.Toolbar("Voucher Detail");
@@ -224,7 +220,6 @@ namespace IxsaZa.Tests
             using (var s = SalesSession.Start(beforeLogin: ServerPrinting))
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 page.TapItem(1);
                 var id = page.Page.VoucherObj.voucherid;
                 page.Toolbar("Voucher Detail");
@@ -271,7 +266,6 @@ namespace IxsaZa.Tests
             using (var s = SalesSession.Start())
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 Assert.False(page.Shows("lock") || page.Shows("delete"));
                 page.TapItem(1);
                 var id = page.Page.VoucherObj.voucherid;
@@ -298,7 +292,6 @@ namespace IxsaZa.Tests
             using (var s = SalesSession.Start("cashier2", "2222"))
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 page.TapItem(1);
                 Db(page.Page.VoucherObj.voucherid, v => v.voucherDetail.Length == 1);
                 Assert.False(page.Shows("lock") || page.Shows("unlock") || page.Shows("delete"));
@@ -314,7 +307,6 @@ namespace IxsaZa.Tests
             using (var s = SalesSession.Start())
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 page.TapItem(1);
                 var first = page.Page.VoucherObj.voucherid;
                 Db(first, v => v.voucherDetail.Length == 1);
@@ -358,7 +350,6 @@ namespace IxsaZa.Tests
             using (var s = SalesSession.Start())
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 page.TapItem(1);
                 page.TapItem(1);
                 page.TapItem(5);
@@ -394,7 +385,6 @@ namespace IxsaZa.Tests
             using (var s = SalesSession.Start())
             {
                 var page = s.Open(4);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 page.TapItem(6);
                 var id = page.Page.VoucherObj.voucherid;
                 Assert.Equal("r", Db(id, v => v.voucherDetail.Length == 1).invtype);
@@ -418,7 +408,6 @@ namespace IxsaZa.Tests
             })))
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 page.TapItem(1);
                 var id = page.Page.VoucherObj.voucherid;
                 page.Toolbar("Voucher Detail");
@@ -452,7 +441,6 @@ namespace IxsaZa.Tests
             using (var s = SalesSession.Start(beforeLogin: ServerPrinting))
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 page.TapItem(1);
                 var payment = OpenPayment(page);
                 var tick = Tree(payment).OfType<Image>().Single();
@@ -485,7 +473,6 @@ namespace IxsaZa.Tests
                 })))
                 {
                     var page = s.Open(3);
-                    WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                     page.TapItem(1);
                     var id = page.Page.VoucherObj.voucherid;
                     Db(id, v => v.voucherDetail.Length == 1);
@@ -509,7 +496,6 @@ namespace IxsaZa.Tests
             using (var s = SalesSession.Start())
             {
                 var page = s.Open(3);
-                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 page.TapItem(1);
                 var id = page.Page.VoucherObj.voucherid;
                 Db(id, v => v.voucherDetail.Length == 1);
@@ -622,55 +608,25 @@ namespace IxsaZa.Tests
             public static SalesSession Start(string user = "admin", string password = "admin123", Action beforeLogin = null)
             {
                 AndroidHost.Boot();
-                // Other test runs on this machine may hold port 7100 for a while: wait for it.
-                var session = new SalesSession();
-                for (var deadline = DateTime.UtcNow.AddMinutes(10); session.Server == null; )
-                {
-                    while (!PortFree(7100) && DateTime.UtcNow < deadline)
-                        Thread.Sleep(500);
-                    try { session.Server = BackOffice.Start("http://127.0.0.1:7100"); }
-                    catch (System.IO.IOException) when (DateTime.UtcNow < deadline) { Thread.Sleep(500); }
-                }
-                AndroidHost.FreshSession();
-                Ui(async () => { await DbAccess.ResetAllDataAsync(); return true; });
-                Variables.IsTappedPage = false;
-                SalesPage.ClearInstance();
-                LoginPage login = null;
-                AndroidDevice.RunOnMainThread(() => Application.Current.MainPage = login = new LoginPage());
-                WaitFor(() => TopPopup != null && Tree(TopPopup).OfType<Entry>().Any());
-                AndroidDevice.RunOnMainThread(() =>
-                {
-                    Tree(TopPopup).OfType<Entry>().First().Text = "127.0.0.1";
-                    Tree(TopPopup).OfType<MyButton>().First(b => b.Text == AppResources.OK).SendClicked();
-                });
-                WaitFor(() => PopupNavigation.Instance.PopupStack.Count == 0 && Ui(() => DataAccess.DataStore.GetDataAsync("SyncedAt")) != null);
-                beforeLogin?.Invoke();
-                AndroidDevice.RunOnMainThread(() =>
-                {
-                    login.FindByName<Entry>("entUserId").Text = user;
-                    login.FindByName<Entry>("entPassword").Text = password;
-                    login.FindByName<MyButton>("btnLogin").SendClicked();
-                });
-                WaitFor(() => Application.Current.MainPage is MainPage);
-                session.Main = (MainPage)Application.Current.MainPage;
+                var session = new SalesSession { Server = StartBackOffice() };
+                session.Main = FirstStartAndLogIn(user, password, beforeLogin);
                 return session;
             }
 
-            // Taps a menu row and returns the page it shows.
+            // Taps a menu row and returns the page it shows, once what it set going is done.
             public T Menu<T>(MenuItemType id) where T : Page
             {
-                var list = ((MenuPage)Main.Master).FindByName<ListView>("ListViewMenu");
-                var items = (List<HomeMenuItem>)list.ItemsSource;
-                AndroidDevice.RunOnMainThread(() => list.NotifyRowTapped(items.FindIndex(i => i.Id == id), null));
-                WaitFor(() => Main.Detail is NavigationPage nav && nav.CurrentPage is T && !Main.IsPresented);
+                var page = AndroidHost.Menu<T>(Main, id);
                 Settle();
-                return (T)((NavigationPage)Main.Detail).CurrentPage;
+                return page;
             }
 
-            // Taps the menu row (3 sale voucher, 4 sale return) and returns the sales page shown.
+            // Taps the menu row (3 sale voucher, 4 sale return) and returns the sales page shown,
+            // once its six item tiles are listed.
             public SalesPageHandle Open(int id)
             {
                 var page = new SalesPageHandle { Page = Menu<SalesPage>((MenuItemType)id) };
+                WaitFor(() => page.ViewModel.DataItemList.Count == 6);
                 opened.Add(page.ViewModel);
                 return page;
             }
@@ -818,27 +774,6 @@ namespace IxsaZa.Tests
         {
             AndroidDevice.RunOnMainThread(action);
             Settle();
-        }
-
-        static void Settle(int milliseconds = 700)
-        {
-            for (var end = DateTime.UtcNow.AddMilliseconds(milliseconds); DateTime.UtcNow < end; Thread.Sleep(10))
-                AndroidDevice.RunUntilIdle();
-        }
-
-        static bool PortFree(int port)
-        {
-            try
-            {
-                var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, port);
-                listener.Start();
-                listener.Stop();
-                return true;
-            }
-            catch (System.Net.Sockets.SocketException)
-            {
-                return false;
-            }
         }
 
 
