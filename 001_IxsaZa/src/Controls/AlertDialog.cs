@@ -81,6 +81,7 @@ namespace IxsaZa.Controls
 					var valid = validation(txtInput.Text);
 					if (valid == null)
 					{
+						await PopupNavigation.Instance.PopAsync();
 						tcs.TrySetResult(null);
 						return;
 					}
@@ -107,6 +108,7 @@ namespace IxsaZa.Controls
 						lblErr.IsVisible = false;
 					}
 				}
+				btnOk.IsEnabled = false;
 				await PopupNavigation.Instance.PopAsync();
 				tcs.SetResult(txtInput.Text);
 			};
