@@ -372,6 +372,7 @@ namespace IxsaZa.Controls
             // The entry shows "customerid, name", so this string comparison is how the control
             // tells that the edited row is the customer currently displayed.
             var selCus = data.customerid + ", " + data.name;
+            IsUpdatetext = false;
             if (selCus == clearEntry.Text)
             {
                 // Tells the "Save" handler to rewrite the entry text and the stored default
