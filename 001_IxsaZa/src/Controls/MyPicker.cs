@@ -2,6 +2,7 @@ using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 
@@ -121,8 +122,8 @@ namespace IxsaZa.Controls
                 SeparatorVisibility = SeparatorVisibility.None,
                 ItemTemplate = listViewTemplate
             };
-            // This assumes the source type is generic with at least one type argument.
-            var listType = ItemsSource?.GetType()?.GetGenericArguments()[0];
+            // The source type's first generic type argument, or null when it has none.
+            var listType = ItemsSource?.GetType()?.GetGenericArguments().FirstOrDefault();
             
             listView.ItemSelected += async (sd, er) =>
             {
