@@ -22,9 +22,10 @@ namespace IxsaZa.Controls
                 (bindable, oldValue, newValue) =>
                 {
                     var entry = bindable as NumericEntry;
-                    // Reparses the current text, so already formatted text that fails to parse
-                    // becomes 0.
-                    decimal.TryParse(entry.Text ?? "0", out decimal value);
+                    // Formats from NumberValue; the flag keeps TextChanged from parsing the
+                    // formatted text back into the value.
+                    decimal value = entry.NumberValue;
+                    entry.internalChanged = true;
                     if (!string.IsNullOrWhiteSpace(newValue?.ToString()))
                     {
                         entry.Text = string.Format(newValue?.ToString(), value);
@@ -33,6 +34,7 @@ namespace IxsaZa.Controls
                     {
                         entry.Text = string.Format("{0:N0}", value);
                     }
+                    entry.internalChanged = false;
                 });
 
         public static readonly BindableProperty NumberValueProperty =
@@ -118,15 +120,16 @@ namespace IxsaZa.Controls
             // fall back to "{0:N0}".
             if (!string.IsNullOrWhiteSpace(this.FormatString))
             {
+                internalChanged = true;
                 this.Text = string.Format(this.FormatString, NumberValue);
+                internalChanged = false;
             }
         }
 
         void NumericEntry_Focused(object sender, FocusEventArgs e)
         {
-            // Strips formatting for editing; with the default "{0:N0}", 1234.5 shows as "1,235"
-            // and parses to 0, so NumberValue becomes 0 on focus.
-            decimal.TryParse(this.Text, out decimal value);
+            // Strips formatting for editing by showing the raw NumberValue.
+            decimal value = NumberValue;
             this.Text = value.ToString();
         }
     }
