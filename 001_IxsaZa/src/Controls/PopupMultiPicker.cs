@@ -14,7 +14,10 @@ namespace IxsaZa.Controls
     {
         public static readonly BindableProperty TextProperty =
         BindableProperty.Create(nameof(Text), typeof(string), typeof(PopupMultiPicker),
-            defaultValue: null, defaultBindingMode: BindingMode.TwoWay);
+            defaultValue: null, defaultBindingMode: BindingMode.TwoWay, propertyChanged: (bindable, oldValue, newValue) =>
+            {
+                (bindable as PopupMultiPicker).popupEntry.Text = newValue as string;
+            });
 
         public string Text
         {
@@ -22,8 +25,8 @@ namespace IxsaZa.Controls
             set
             {
                 SetValue(TextProperty, value);
-                // SetValue does not reach the entry by itself, because TextProperty has no change
-                // callback. Only assignments made through this setter update the visible entry.
+                // The TextProperty change callback also updates the entry, so values set through a
+                // binding are shown as well.
                 popupEntry.Text = value;
             }
         }
@@ -254,6 +257,7 @@ namespace IxsaZa.Controls
             // Chips are built from the staged item before the popup is shown, so the current
             // sub-item appears highlighted on open.
             FilterSubgroup();
+            TempSelectedSubItem = SelectedSubItem;
 
             var svSubgrpups = new ScrollView
             {
