@@ -24,14 +24,18 @@ namespace IxsaZa.Controls
             returnType: typeof(string),
             declaringType: typeof(PopupPicker),
             defaultBindingMode: BindingMode.TwoWay,
-            defaultValue: null);
+            defaultValue: null,
+            propertyChanged: (bindable, oldValue, newValue) =>
+            {
+                ((PopupPicker)bindable).popupEntry.Text = newValue as string;
+            });
 
         public string Text
         {
             get => (string)GetValue(TextProperty);
-            // The setter also pushes the value into the entry, but a binding update goes through
-            // SetValue only and skips this line; the entry stays in step with bindings through the
-            // SelectedItem handler, which assigns Text via this setter.
+            // The setter also pushes the value into the entry; a binding update goes through
+            // SetValue only and skips this line, so the property's changed handler keeps the
+            // entry in step with bindings.
             set { 
                 SetValue(TextProperty, value);
                 popupEntry.Text = value;
@@ -333,10 +337,12 @@ namespace IxsaZa.Controls
                 Style = (Style)Application.Current.Resources["CancelButton"]
             };
 
-            // The item type comes from the collection's first generic argument, so ItemsSource
-            // must be a generic list such as List<T>; a non-generic IList throws here, and a null
-            // source disables search.
-            var itemType = ItemsSource?.GetType().GetGenericArguments()[0];
+            // The item type comes from the array element type or the IList<T> the collection
+            // implements; a non-generic IList or a null source disables search.
+            var sourceType = ItemsSource?.GetType();
+            var itemType = sourceType?.IsArray == true
+                ? sourceType.GetElementType()
+                : sourceType?.GetInterfaces().FirstOrDefault(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(System.Collections.Generic.IList<>))?.GetGenericArguments()[0];
 
             listView.ItemSelected += async (sd, er) =>
             {
