@@ -18,6 +18,7 @@ namespace IxsaZa.Controls
                 // With a null or blank count, the name spans columns 0 and 1.
                 if (string.IsNullOrWhiteSpace(((string)newValue)))
                 {
+                    syncFrame.grid.Children.Remove(syncFrame.lblSyncCount);
                     Grid.SetColumnSpan(syncFrame.lblFrame, 2);
                 }
                 else
