@@ -244,7 +244,7 @@ namespace IxsaZa.Controls
                 }
                 else
                 {
-                    return IsValid = task;
+                    IsValid = task;
                 }
             }
             // With no rules, this returns true and leaves IsValid unchanged.
