@@ -59,7 +59,7 @@ namespace IxsaZa.DataAccess
 			var url = $"{Variables.URL}/api/{apiName}";
 			StringContent content = new StringContent(JsonConvert.SerializeObject(data), Encoding.UTF8, "application/json");
 			var response = await client.PostAsync(url, content);
-			if (typeof(T) == typeof(string))
+			if (typeof(T) != typeof(bool))
 			{
 				if (response.IsSuccessStatusCode)
 				{
