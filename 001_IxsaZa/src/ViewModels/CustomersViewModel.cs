@@ -81,13 +81,20 @@ namespace IxsaZa.ViewModels
                                 {
                                     // The server post comes before the local write so the stored
                                     // row carries the sync flag it earned; a throw from the post
-                                    // skips the local write too.
-                                    if (await Functions.ShouldCustomerSaveToServer())
+                                    // leaves the record unsynced and it is still written locally.
+                                    try
                                     {
-                                        if (await WebAPI.PostDataAsync<bool>("customer/single", newData))
+                                        if (await Functions.ShouldCustomerSaveToServer())
                                         {
-                                            newData.sync = true;
+                                            if (await WebAPI.PostDataAsync<bool>("customer/single", newData))
+                                            {
+                                                newData.sync = true;
+                                            }
                                         }
+                                    }
+                                    catch (Exception postEx)
+                                    {
+                                        Debug.WriteLine(postEx);
                                     }
                                     await IxsaZa.DataAccess.Customer.InsertAsync(newData);
                                     AllData.Add(newData);
@@ -101,12 +108,19 @@ namespace IxsaZa.ViewModels
                             {
                                 try
                                 {
-                                    if (await Functions.ShouldCustomerSaveToServer())
+                                    try
                                     {
-                                        if (await WebAPI.PostDataAsync<bool>("customer/single", newData))
+                                        if (await Functions.ShouldCustomerSaveToServer())
                                         {
-                                            newData.sync = true;
+                                            if (await WebAPI.PostDataAsync<bool>("customer/single", newData))
+                                            {
+                                                newData.sync = true;
+                                            }
                                         }
+                                    }
+                                    catch (Exception postEx)
+                                    {
+                                        Debug.WriteLine(postEx);
                                     }
                                     await IxsaZa.DataAccess.Customer.UpdateAsync(newData);
                                     // Replaces the whole entry so bound views see the new object
