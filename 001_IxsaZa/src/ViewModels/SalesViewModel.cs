@@ -161,9 +161,11 @@ namespace IxsaZa.ViewModels
                 if (newData != null && newData.sync)
                     newData.sync = false;
                 // The shared semaphore serializes voucher writes with other users of
-                // Variables.semaphore. Every case catches its own exceptions, so execution always
+                // Variables.semaphore. Release runs in a finally block, so execution always
                 // reaches Release below.
                 await Variables.semaphore.WaitAsync();
+                try
+                {
                 switch (obj.MsgType)
                 {
                     case "Save":
@@ -217,7 +219,11 @@ namespace IxsaZa.ViewModels
                         }
                         break;
                 }
+                }
+                finally
+                {
                 Variables.semaphore.Release();
+                }
             });
         }
         /// <summary>
