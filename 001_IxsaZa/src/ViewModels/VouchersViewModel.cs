@@ -188,7 +188,7 @@ namespace IxsaZa.ViewModels
                 customer_name = d.customer != null ? d.customer.customerid + ", " + d.customer.name : "",
                 saleperson_name = d.salePerson != null ? d.salePerson.salepersonid + ", " + d.salePerson.name : "",
                 vamt = d.voucherDetail != null && d.voucherDetail.Length > 0 ? d.invtype == "s" ? d.voucherDetail.Sum(v => v.lineamount) : d.voucherDetail.Sum(v => v.lineamount) * -1 : 0,
-                discount_amount = d.invtype == "s" ? d.discount_amount + d.cashReceive.Sum(v => v.discount) : (d.discount_amount + d.cashReceive.Sum(v => v.discount)) * -1,
+                discount_amount = d.invtype == "s" ? d.discount_amount + (d.cashReceive?.Sum(v => v.discount) ?? 0) : (d.discount_amount + (d.cashReceive?.Sum(v => v.discount) ?? 0)) * -1,
                 receive = d.cashReceive != null && d.cashReceive.Length > 0 ? d.invtype == "s" ? d.cashReceive.Sum(v => v.receive) - d.cashReceive.Sum(v => v.change_given) : (d.cashReceive.Sum(v => v.receive) - d.cashReceive.Sum(v => v.change_given)) * -1 : 0,
                 balance = CalculateBalance(d),
                 sync = d.sync
@@ -221,7 +221,7 @@ namespace IxsaZa.ViewModels
             }
             else if (d.voucherDetail != null && d.voucherDetail.Length > 0)
             {
-                return d.invtype == "s" ? d.voucherDetail.Sum(v => v.lineamount) : d.voucherDetail.Sum(v => v.lineamount) * -1;
+                return d.invtype == "s" ? d.voucherDetail.Sum(v => v.lineamount) - d.discount_amount : (d.voucherDetail.Sum(v => v.lineamount) - d.discount_amount) * -1;
             }
 
             // A voucher with no line items has no balance.
