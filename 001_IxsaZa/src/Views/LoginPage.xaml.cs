@@ -128,9 +128,9 @@ namespace IxsaZa.Views
                 //SAVE GET DATA
                 await DataAccess.User.InsertAsync(users ?? new List<UserSync>());
 
-                // Only these two form permissions are kept locally. This runs on users itself, not
-                // the null-guarded value used on the line above.
-                await DataAccess.UserPermission.InsertAsync(users.SelectMany(u => u.permissions)
+                // Only these two form permissions are kept locally. A missing user list is treated
+                // as empty, as on the line above.
+                await DataAccess.UserPermission.InsertAsync((users ?? new List<UserSync>()).SelectMany(u => u.permissions)
                     .Where(p => p.formid == "SaleVoucher" || p.formid == "EditableSalePriceInVoucher"));
 
                 await DataAccess.ItemGroup.InsertAsync(itemGroups ?? new List<Models.ItemGroup>());
@@ -139,7 +139,7 @@ namespace IxsaZa.Views
                 await DataAccess.Item.InsertAsync(items ?? new List<ItemSync>());
                 // Item prices come nested inside each item and are stored in their own table after
                 // the items themselves.
-                await DataAccess.ItemPrice.InsertAsync(items.SelectMany(i => i.itemPrices));
+                await DataAccess.ItemPrice.InsertAsync((items ?? new List<ItemSync>()).SelectMany(i => i.itemPrices));
 
                 //ADD multibarcode items
                 await DataAccess.ItemMultiBarcode.InsertAsync(itemMultiBarcodes ?? new List<Models.ItemMultiBarcode>());
