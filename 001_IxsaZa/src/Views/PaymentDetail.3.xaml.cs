@@ -22,6 +22,7 @@ namespace IxsaZa.Views
             {
                 WidthRequest = 300,
                 HeightRequest = 330,
+                IsScanning = true,
             };
 
             zview.VerticalOptions = zview.HorizontalOptions = LayoutOptions.FillAndExpand;
@@ -49,11 +50,14 @@ namespace IxsaZa.Views
                 }
             };
 
-            // Fires once per decoded code; scanning is switched off and the scanner popup removed
+            // Only the first decoded code is acted on; scanning is switched off and the scanner popup removed
             // before paying, so the popup stack holds only the loading indicator while the charge
             // runs.
+            int scanHandled = 0;
             zview.OnScanResult += async result =>
             {
+                if (System.Threading.Interlocked.Exchange(ref scanHandled, 1) == 1)
+                    return;
                 zview.IsScanning = false;
                 await PopupNavigation.Instance.PopAsync();
 
