@@ -300,15 +300,20 @@ namespace IxsaZa.Views
             };
             // Scan results arrive off the UI thread. The scanner page is popped first, then the
             // payment is saved with the scan result.
+            var scanHandled = 0;
             zxingScannerView.OnScanResult += (result) =>
-                 Device.BeginInvokeOnMainThread(async () => {
+            {
+                if (System.Threading.Interlocked.Exchange(ref scanHandled, 1) == 1) return;
+                Device.BeginInvokeOnMainThread(async () => {
+                     zxingScannerView.IsScanning = false;
                      await PopupNavigation.Instance.PopAsync(true);
                      await SmartPay.Save(this.Payment, this.Voucher, result);
                 });
+            };
 
             // The overlay and the scanner view are both placed in the grid so the frame is drawn
             // on top of the camera view.
-            var scanFrame = new ZXing.Net.Mobile.Forms.ZXingDefaultOverlay { Children = { zxingScannerView } };
+            var scanFrame = new ZXing.Net.Mobile.Forms.ZXingDefaultOverlay();
 
             var grid = new Grid
             {
