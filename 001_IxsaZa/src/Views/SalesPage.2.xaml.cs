@@ -236,7 +236,7 @@ namespace IxsaZa.Views
                     viewModel.ShowLock = !obj.svlock;
                 }
                 // Delete is offered only for unlocked vouchers whose id contains "@".
-                if (viewModel.ShowLock && IsDeletePermission && obj.voucherid.Contains("@"))
+                if (!obj.svlock && IsDeletePermission && obj.voucherid.Contains("@"))
                     viewModel.ShowDelete = true;
                 else
                     viewModel.ShowDelete = false;
