@@ -379,9 +379,8 @@ namespace IxsaZa.Views
             MessagingCenter.Subscribe<string, MessageInfo>("SalePage", "SyncVoucher", (type, obj) =>
             {
                 var eobj = obj.Obj as SaleVoucherSync;
-                // When eobj is null and MsgType is not "UpdateVoucher", the next line dereferences
-                // eobj.
-                if (eobj == null && obj.MsgType == "UpdateVoucher") return;
+                // A message without a voucher object is ignored.
+                if (eobj == null) return;
                 vd.IsLock = eobj.svlock;
                 vd.Data = eobj;
                 UpdateLockDeletePrintToolbarItemVisible(eobj);
@@ -483,11 +482,11 @@ namespace IxsaZa.Views
         {
             if (slColView == null) return;
 
-            // One flow column per 450 units of width, plus one for any width of 450 or more. For
-            // example, 300 gives 0.67 and truncates to 0; 500 gives 1.11 + 1 and truncates to 2;
+            // One flow column per 450 units of width, plus one for any width of 450 or more, and
+            // at least one column. For example, 300 gives 1; 500 gives 1.11 + 1 and truncates to 2;
             // 900 gives 3.
             var d = slColView.Width / 450;
-            var fcc = d < 1 ? System.Math.Abs(d) : System.Math.Abs(d) + 1;
+            var fcc = d < 1 ? 1 : System.Math.Abs(d) + 1;
             flvItem.FlowColumnCount = (int)(fcc);
         }
 
