@@ -289,7 +289,8 @@ namespace IxsaZa.Views
             else
             {
                 SelectedCustomer = Customers.FirstOrDefault(c => c.customerid == Variables.DefaultCustomer.customerid);
-                pDfCustomer.Text = string.Join(", ", SelectedCustomer.customerid, SelectedCustomer.name);
+                if (SelectedCustomer != null)
+                    pDfCustomer.Text = string.Join(", ", SelectedCustomer.customerid, SelectedCustomer.name);
             }
         }
         public async void LoadSalePerson()
@@ -306,7 +307,8 @@ namespace IxsaZa.Views
             else
             {
                 SelectedSalePerson = SalePerson.FirstOrDefault(s => s.salepersonid == Variables.DefaultSalePerson.salepersonid);
-                pDfSalePerson.Text = string.Join(", ", SelectedSalePerson.salepersonid, SelectedSalePerson.name);
+                if (SelectedSalePerson != null)
+                    pDfSalePerson.Text = string.Join(", ", SelectedSalePerson.salepersonid, SelectedSalePerson.name);
             }
         }
         public async void LoadLocalDatabase()
