@@ -969,7 +969,7 @@ namespace IxsaZa.Views
                     return;
                 }
 
-                Discount -= 5;
+                Discount = Discount < 5 ? 0 : Discount - 5;
                 AssignAmount();
             };
             var btnDisPlus = new Button
@@ -1027,7 +1027,7 @@ namespace IxsaZa.Views
                     return;
                 }
 
-                Tax -= 5;
+                Tax = Tax < 5 ? 0 : Tax - 5;
                 AssignAmount();
             };
             var btnTaxPlus = new Button
@@ -1291,7 +1291,7 @@ namespace IxsaZa.Views
             var disc = Data.discounttype == "p" ? Math.Floor(Price * (Discount / 100) * Qty) : Discount * Qty;
             var tax = (Price * Qty - disc) * (Tax / 100);
             var amt = Price * Qty + tax - disc;
-            if (Amount != amt)
+            if (Amount != amt && Price != 0)
             {
                 Qty = (Amount + disc - tax) / Price;
 
@@ -1319,6 +1319,10 @@ namespace IxsaZa.Views
 
         private void AssignTitle()
         {
+            if (data == null)
+            {
+                return;
+            }
             VoucherId = (data.svlock ? "🔒" : "") + (Variables.isPhone ? data.voucherid : (VoucherType + " : " + data.voucherid));
         }
 
@@ -1384,11 +1388,16 @@ namespace IxsaZa.Views
 
             scanner.OnScanResult += (result) => Device.BeginInvokeOnMainThread(async () =>
             {
+                if (!scanner.IsScanning)
+                {
+                    return;
+                }
+                scanner.IsScanning = false;
                 entry.Text = result.Text;
                 await PopupNavigation.Instance.PopAsync(true);
             });
 
-            var overlay = new ZXingDefaultOverlay { Children = { scanner } };
+            var overlay = new ZXingDefaultOverlay();
 
             var grid = new Grid
             {
