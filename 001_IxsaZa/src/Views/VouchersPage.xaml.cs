@@ -413,6 +413,12 @@ namespace IxsaZa.Views
 
             IsTappedbtnSearch = true;
 
+            tempSelectedCus = viewModel.SelectedCus;
+            tempSelectedSalePerson = viewModel.SelectedSalePerson;
+            tempSelectedType = viewModel.SelectedType;
+            tempSelectedsDate = viewModel.SelectedsDate;
+            tempSelectedeDate = viewModel.SelectedeDate;
+
             // The negative vertical margin pulls the divider line into the padding of the sections
             // above and below it.
             BoxView boxfil1 = new BoxView
