@@ -118,7 +118,7 @@ namespace IxsaZa.Droid.Helpers
                         int pixelWidth = (int)(w / ratio);
                         int pixelHeight = (int)(h / ratio);
                         var pixel = (bitMap.GetPixel(pixelWidth, pixelHeight));
-                        int average = (int)((pixel.Red * 0.3) + (pixel.Green * 0.16) + (pixel.Blue * 0.114));
+                        int average = (int)((pixel.Red * 0.3) + (pixel.Green * 0.587) + (pixel.Blue * 0.114));
                         dots[index] = average < 127;
                         index++;
                     }
