@@ -22,6 +22,7 @@ namespace IxsaZa.Droid.Services
         {
             var intent = new Intent();
             intent.SetAction(Settings.ActionBluetoothSettings);
+            intent.AddFlags(ActivityFlags.NewTask);
             Application.Context.StartActivity(intent);
         }
 
