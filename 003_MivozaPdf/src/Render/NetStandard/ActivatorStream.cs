@@ -894,7 +894,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 
       var a2 = fontDictionary[PdfNames.FontBBox] as PdfCosArray;
 
-      if (a2 != null && a2.Length == 6)
+      if (a2 != null && a2.Length == 4)
       {
         type3Font.ResolveDialog = EditorQueue.FreeReference(a2);
       }
