@@ -163,15 +163,16 @@ namespace Mivoza.Pdf.Render.NetStandard
 
             PdfPoint lowerLeft = previousManager.CTM.TransformPoint(node.LLX, node.LLY);
             PdfPoint upperRight = previousManager.CTM.TransformPoint(node.URX, node.URY);
+            PdfPoint upperLeft = previousManager.CTM.TransformPoint(node.LLX, node.URY);
+            PdfPoint lowerRight = previousManager.CTM.TransformPoint(node.URX, node.LLY);
 
-            // Only two opposite corners are transformed, then ordered with Min and Max, so the box
-            // stays valid under a flip. Under rotation or skew the other two corners are not
-            // checked.
-            node.LLX = Math.Min(lowerLeft.X, upperRight.X);
-            node.LLY = Math.Min(lowerLeft.Y, upperRight.Y);
+            // All four corners are transformed, then ordered with Min and Max, so the box
+            // stays valid under a flip, rotation or skew.
+            node.LLX = Math.Min(Math.Min(lowerLeft.X, upperRight.X), Math.Min(upperLeft.X, lowerRight.X));
+            node.LLY = Math.Min(Math.Min(lowerLeft.Y, upperRight.Y), Math.Min(upperLeft.Y, lowerRight.Y));
 
-            node.URX = Math.Max(lowerLeft.X, upperRight.X);
-            node.URY = Math.Max(lowerLeft.Y, upperRight.Y);
+            node.URX = Math.Max(Math.Max(lowerLeft.X, upperRight.X), Math.Max(upperLeft.X, lowerRight.X));
+            node.URY = Math.Max(Math.Max(lowerLeft.Y, upperRight.Y), Math.Max(upperLeft.Y, lowerRight.Y));
 
             node.DisplayItem = currentCancel;
             node.CTM = new PdfMatrix(previousManager.CTM);
@@ -220,12 +221,14 @@ namespace Mivoza.Pdf.Render.NetStandard
 
             PdfPoint lowerLeft = previousManager.CTM.TransformPoint(node.LLX, node.LLY);
             PdfPoint upperRight = previousManager.CTM.TransformPoint(node.URX, node.URY);
+            PdfPoint upperLeft = previousManager.CTM.TransformPoint(node.LLX, node.URY);
+            PdfPoint lowerRight = previousManager.CTM.TransformPoint(node.URX, node.LLY);
 
-            node.LLX = Math.Min(lowerLeft.X, upperRight.X);
-            node.LLY = Math.Min(lowerLeft.Y, upperRight.Y);
+            node.LLX = Math.Min(Math.Min(lowerLeft.X, upperRight.X), Math.Min(upperLeft.X, lowerRight.X));
+            node.LLY = Math.Min(Math.Min(lowerLeft.Y, upperRight.Y), Math.Min(upperLeft.Y, lowerRight.Y));
 
-            node.URX = Math.Max(lowerLeft.X, upperRight.X);
-            node.URY = Math.Max(lowerLeft.Y, upperRight.Y);
+            node.URX = Math.Max(Math.Max(lowerLeft.X, upperRight.X), Math.Max(upperLeft.X, lowerRight.X));
+            node.URY = Math.Max(Math.Max(lowerLeft.Y, upperRight.Y), Math.Max(upperLeft.Y, lowerRight.Y));
 
             node.DisplayItem = currentCancel;
             node.CTM = new PdfMatrix(previousManager.CTM);
