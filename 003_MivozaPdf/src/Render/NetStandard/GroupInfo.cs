@@ -78,14 +78,14 @@ namespace Mivoza.Pdf.Render.NetStandard
 			return first + second - ExitForm(first, second);
 		}
 		/// <summary>
-		/// Hard light doubles the source, then screens it above 127 and multiplies it at or below
-		/// 127; a source of 200 screens with 400.
+		/// Hard light doubles the source, then screens it minus 255 above 127 and multiplies it at
+		/// or below 127; a source of 200 screens with 145.
 		/// </summary>
 		internal static int HidePane(int backdrop, int source)
 		{
 			int doubledSource = source << 1;
 			if (source > 0x7F)
-				return EditEditor(backdrop, doubledSource);
+				return EditEditor(backdrop, doubledSource - 0xFF);
 			else
 				return ExitForm(backdrop, doubledSource);
 		}
@@ -132,7 +132,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 				// Dark backdrops use a polynomial curve in integer steps; from 64 up the curve is
 				// sqrt(255*backdrop), so 64 gives 127.
 				if (backdrop < 0x40)
-					curve = ExitForm(ExitForm((backdrop << 4) - 12, backdrop) + 4, backdrop);
+					curve = ExitForm(ExitForm((backdrop << 4) - 12 * 0xff, backdrop) + 4 * 0xff, backdrop);
 				else
 					curve = (int)System.Math.Sqrt((double)(0xff * backdrop));
 
