@@ -134,9 +134,9 @@ namespace Mivoza.Pdf.Render.NetStandard {
                     // Gray is carried entirely in the black channel with no cyan, magenta or
                     // yellow; the fifth byte is alpha.
                     targetRow[5 * x] = targetRow[5 * x + 1] = targetRow[5 * x + 2] = 0;
-                    // The gray byte is copied unchanged into black, so the source value is kept,
-                    // not inverted.
-                    targetRow[5 * x + 3] = sourceRow[2 * x];
+                    // The gray byte is inverted into black, so white gives no ink and black gives
+                    // full ink.
+                    targetRow[5 * x + 3] = (byte) (255 - sourceRow[2 * x]);
                     targetRow[5 * x + 4] = sourceRow[2 * x + 1];
                 }
                 result.SetSpan(0, y, width, targetRow, 0);
