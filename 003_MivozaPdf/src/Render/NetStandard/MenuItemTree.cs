@@ -660,7 +660,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 			double keywordsToken = currentCancel.SortOutline();
 			double childHandler = currentCancel.SortOutline();
 			previousManager.OpenPath(previousManager2, 0.0, activeNode, namesInstance, outputInstance, 0.0);
-			previousManager.OpenPath(containerMap, 0.0, keywordsToken, 0.0, childHandler, 0.0);
+			previousManager.OpenPath(containerMap, 0.0, keywordsToken, -namesInstance, childHandler, 0.0);
 			currentCancel.ConnectDirectory();
 		}
 
@@ -686,9 +686,11 @@ namespace Mivoza.Pdf.Render.NetStandard
 			if (Math.Abs(num4) > Math.Abs(num5))
 			{
 				num7 = num6;
+				num8 = -num5;
 			}
 			else
 			{
+				num7 = -num4;
 				num8 = num6;
 			}
 			previousManager.OpenPath(previousManager2, num, activeNode, num2, namesInstance, outputInstance);
@@ -708,7 +710,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 			double containerMap = currentCancel.SortOutline();
 			double keywordsToken = currentCancel.SortOutline();
 			previousManager.OpenPath(previousManager2, num, activeNode, num2, namesInstance, 0.0);
-			previousManager.OpenPath(num3, 0.0, outputInstance, containerMap, keywordsToken, 0.0);
+			previousManager.OpenPath(num3, 0.0, outputInstance, containerMap, keywordsToken, -(num + num2 + containerMap));
 			currentCancel.ConnectDirectory();
 		}
 
