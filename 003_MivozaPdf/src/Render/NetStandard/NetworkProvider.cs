@@ -401,7 +401,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         internal int HidePane(byte[] currentCancel)
         {
             var position = 0;
-            var length = 0;
+            var length = -1;
             var parenthesesLevel = 1;
             var d = 0;
             var c = 0;
@@ -545,7 +545,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                 }
             }
 
-            return length;
+            return length < 0 ? position : length;
         }
 
         /// <summary>
@@ -556,7 +556,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         internal int SortOutline(byte[] currentCancel)
         {
             var position = 0;
-            var length = 0;
+            var length = -1;
             var c = 0;
             var upper = false;
             var cx = 0;
@@ -621,7 +621,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                 }
             }
 
-            return length;
+            return length < 0 ? position : length;
         }
 
         /// <summary>
