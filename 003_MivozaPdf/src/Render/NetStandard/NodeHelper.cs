@@ -136,7 +136,9 @@ namespace Mivoza.Pdf.Render.NetStandard
             }
             else
             {
-                verticalWeights = ComponentSerializer.ChangeOutline(surface.Height, y, height, filter, 1, targetHeight, surface.ChangeOutline, flipY);
+                // A one-column source goes to ResampleRows, which reads the weights in order, so
+                // they are not laid out as a ring.
+                verticalWeights = ComponentSerializer.ChangeOutline(surface.Height, y, height, filter, surface.Width == 1 ? 0 : 1, targetHeight, surface.ChangeOutline, flipY);
                 if (verticalWeights == null)
                 {
                     return null;
@@ -371,11 +373,12 @@ namespace Mivoza.Pdf.Render.NetStandard
                     }
                     while (taps-- > 0)
                     {
-                        source.GetNthPixel(sourceHeight - sourcePixel, pixel, 0);
+                        source.GetNthPixel(sourcePixel, pixel, 0);
                         for (component = 0; component < components; component++)
                         {
                             sums[component] += pixel[component] * values[index];
                         }
+                        sourcePixel--;
                         index++;
                     }
                     for (component = 0; component < components; component++)
