@@ -90,14 +90,34 @@ namespace Mivoza.Pdf.Render.NetStandard
 
 			if (includeStroke)
 			{
-				// Margin is half the larger of sin(miterLimit/2) and the line width. Example:
-				// width 2 and miter limit 10 gives max(sin 5, 2)·0.5 = 1.
-				double margin = System.Math.Max(System.Math.Sin(miterLimit * 0.5), lineWidth) * 0.5;
+				// Margin in user space is half the line width times the larger of the miter limit
+				// and sqrt(2) (square caps), then mapped through the CTM into device space.
+				double margin = lineWidth * System.Math.Max(miterLimit, System.Math.Sqrt(2.0)) * 0.5;
+				PdfPoint origin = new PdfPoint();
+				origin.X = 0;
+				origin.Y = 0;
+				origin = matrix.TransformPoint(origin);
+				double originX = origin.X;
+				double originY = origin.Y;
+				PdfPoint unitX = new PdfPoint();
+				unitX.X = 1;
+				unitX.Y = 0;
+				unitX = matrix.TransformPoint(unitX);
+				double ax = unitX.X - originX;
+				double ay = unitX.Y - originY;
+				PdfPoint unitY = new PdfPoint();
+				unitY.X = 0;
+				unitY.Y = 1;
+				unitY = matrix.TransformPoint(unitY);
+				double cx = unitY.X - originX;
+				double cy = unitY.Y - originY;
+				double marginX = margin * System.Math.Sqrt(ax * ax + cx * cx);
+				double marginY = margin * System.Math.Sqrt(ay * ay + cy * cy);
 				// Adjust BBox.
-				bounds[0] -= margin;
-				bounds[1] -= margin;
-				bounds[2] += margin;
-				bounds[3] += margin;
+				bounds[0] -= marginX;
+				bounds[1] -= marginY;
+				bounds[2] += marginX;
+				bounds[3] += marginY;
 			}
 
 			return bounds;
