@@ -266,8 +266,8 @@ namespace Mivoza.Pdf.Render.NetStandard
 				}
 			}
 			while ((num & 32) != 0);
-			// These values persist across components, so a component without scale or offset flags
-			// reuses the previous one's.
+			// These values are reset for each component, so a component without scale or offset
+			// flags uses the identity transform.
 			double xScale = 1.0;
 			double num2 = 0.0;
 			double num3 = 0.0;
@@ -277,6 +277,12 @@ namespace Mivoza.Pdf.Render.NetStandard
 			for (int i = 0; i < list.Count; i++)
 			{
 				compositeGlyph = list[i];
+				xScale = 1.0;
+				num2 = 0.0;
+				num3 = 0.0;
+				yScale = 1.0;
+				argument = 0.0;
+				argument2 = 0.0;
 				// Arguments are used as offsets only when bit 2 is set.
 				if ((compositeGlyph.Flags & 2) == 2)
 				{
