@@ -223,6 +223,18 @@ namespace Mivoza.Pdf.Render.NetStandard
                 collectionHeader.ExitForm = new long[1];
                 collectionHeader.ExitForm[0] = startPosition;
             }
+            else
+            {
+                // Skip the collection version.
+                PdfNumberReader.ReadUInt(stream, this.readBuffer);
+
+                uint numFonts = PdfNumberReader.ReadUInt(stream, this.readBuffer);
+                collectionHeader.ExitForm = new long[numFonts];
+                for (int i = 0; i < numFonts; i++)
+                {
+                    collectionHeader.ExitForm[i] = startPosition + PdfNumberReader.ReadUInt(stream, this.readBuffer);
+                }
+            }
         }
 
         /// <summary>
@@ -558,15 +570,24 @@ namespace Mivoza.Pdf.Render.NetStandard
                             idRangeOffset[j] = PdfNumberReader.ReadUShort(stream, this.readBuffer);
                         }
 
-                        for (int j = 0; j <= maxSubHeader; j++)
+                        for (int h = 0; h < subHeaderKeys.Length; h++)
                         {
+                            int j = subHeaderKeys[h] / 8;
+                            if (j == 0 && h != 0)
+                            {
+                                continue;
+                            }
+
                             int firstCodeEntry = firstCode[j];
                             stream.Seek(idRangeOffsetStart[j] + idRangeOffset[j], SeekOrigin.Begin);
                             for (int k = 0; k < entryCount[j]; k++)
                             {
-                                int code = ((j << 8) * 8) + (firstCodeEntry + k);
+                                int code = (h << 8) + (firstCodeEntry + k);
                                 int glyph = PdfNumberReader.ReadUShort(stream, this.readBuffer);
-                                glyph += idDelta[j] % 65536;
+                                if (glyph != 0)
+                                {
+                                    glyph = (ushort)((glyph + idDelta[j]) % 65536);
+                                }
                                 cmapTable.EncodingRecords[i].EncodingMap[(ushort)code] = glyph;
                             }
                         }
@@ -637,10 +658,14 @@ namespace Mivoza.Pdf.Render.NetStandard
                                     ushort element = 0;
                                     if (rangeOffset[j] > 0)
                                     {
-                                        int index = ((rangeOffset[j] + (j + 1) * 2) / 2 - (segCount + 1) + (k - startCount[j]) + idDelta4[j]) % 65536;
+                                        int index = ((rangeOffset[j] + (j + 1) * 2) / 2 - (segCount + 1) + (k - startCount[j])) % 65536;
                                         if (index >= 0 && index < glyphCode.Length)
                                         {
                                             element = glyphCode[index];
+                                            if (element != 0)
+                                            {
+                                                element = (ushort)((element + idDelta4[j]) % 65536);
+                                            }
                                         }
                                     }
                                     else
@@ -681,13 +706,11 @@ namespace Mivoza.Pdf.Render.NetStandard
 
                     case 12: // Segmented coverage.
 
-                        // Skip reserved field.
-                        PdfNumberReader.ReadUShort(stream, this.readBuffer);
-
-                        long offset = PdfNumberReader.ReadUInt(stream, this.readBuffer);
+                        // Read the low half of the 32-bit length; its high half was read as the language.
+                        long offset = ((long)cmapTable.EncodingRecords[i].Language << 16) | PdfNumberReader.ReadUShort(stream, this.readBuffer);
                         if (offset > 0)
                         {
-                            // Skip sub tables count.
+                            // Skip language field.
                             PdfNumberReader.ReadUInt(stream, this.readBuffer);
 
                             uint numGroups = PdfNumberReader.ReadUInt(stream, this.readBuffer);
