@@ -601,7 +601,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 
                 // The alpha byte is read before outputInstance advances, so it belongs to the
                 // pixel being processed.
-                ca = GroupInfo.BatchBuildAddin(255 - namesInstance[outputInstance + 1]);
+                ca = GroupInfo.BatchBuildAddin(255 - namesInstance[outputInstance]);
 
 
 
@@ -741,7 +741,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 
 
 
-                currentCancel.GetPixel(previousManager,activeNode, childHandler,128);
+                currentCancel.GetPixel(previousManager - currentCancel.X,activeNode - currentCancel.Y, childHandler,128);
 
 
 
@@ -755,7 +755,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 
                 }
 
-                currentCancel.SetPixel(previousManager,activeNode, childHandler, 0);
+                currentCancel.SetPixel(previousManager - currentCancel.X,activeNode - currentCancel.Y, childHandler, 0);
 
                 previousManager++;
 
@@ -892,7 +892,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 
 
 
-                currentCancel.GetPixel(previousManager,activeNode, nodeCount,128);
+                currentCancel.GetPixel(previousManager - currentCancel.X,activeNode - currentCancel.Y, nodeCount,128);
 
 
 
@@ -900,13 +900,13 @@ namespace Mivoza.Pdf.Render.NetStandard
 
                 {
 
-                    nodeCount[i] = (byte)GroupInfo.SplitControl(namesInstance[outputInstance++],nodeCount[i],ca);
+                    nodeCount[i] = (byte)GroupInfo.SplitControl(namesInstance[outputInstance++],nodeCount[128 + i],ca);
 
                 }
 
 
 
-                currentCancel.SetPixel(previousManager,activeNode, nodeCount,0);
+                currentCancel.SetPixel(previousManager - currentCancel.X,activeNode - currentCancel.Y, nodeCount,0);
 
 
 
@@ -1296,11 +1296,11 @@ namespace Mivoza.Pdf.Render.NetStandard
 
 
 
-                previousManager.GetPixel(namesInstance,outputInstance,srcPixel,0);
+                previousManager.GetPixel(namesInstance - previousManager.X,outputInstance - previousManager.Y,srcPixel,0);
 
-                currentCancel.GetPixel(namesInstance,outputInstance,dstPixel,0);
+                currentCancel.GetPixel(namesInstance - currentCancel.X,outputInstance - currentCancel.Y,dstPixel,0);
 
-                activeNode.GetPixel(namesInstance,outputInstance,maskPixel,0);
+                activeNode.GetPixel(namesInstance - activeNode.X,outputInstance - activeNode.Y,maskPixel,0);
 
 
 
@@ -1334,7 +1334,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 
 
 
-                currentCancel.SetPixel(namesInstance,outputInstance,dstPixel,0);
+                currentCancel.SetPixel(namesInstance - currentCancel.X,outputInstance - currentCancel.Y,dstPixel,0);
 
 
 
