@@ -413,9 +413,9 @@ namespace Mivoza.Pdf.Render.NetStandard
             if (shading.UseBackground)
             {
                 shading.ColorSpace.ConvertToRgb(shading.Background, 0, colorBuffer, 0);
-                // The background alpha goes right after the color components. For example, with 3
-                // components it lands in byte 3, the same slot drawing calls use.
-                colorBuffer[shading.ColorSpace.ColorComponentCount] = 255;
+                // The background alpha goes right after the RGB components, in byte 3, the same
+                // slot drawing calls use.
+                colorBuffer[3] = 255;
                 if (target.Type == PdfRenderingSurfaceType.GrayscaleByte || target.ChangeOutline == 2)
                 {
                     colorBuffer[0] = LineHelper.ConnectDirectory(colorBuffer, 0);
@@ -431,7 +431,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                     }
                 }
             }
-            RegistrySet.SortOutline(shading, renderingMatrix, surface, shadingBox);
+            RegistrySet.SortOutline(shading, renderingMatrix, target, shadingBox);
             if (node.Alpha < 1)
             {
                 // The alpha is truncated to a byte. For example, 0.5 gives 127.
