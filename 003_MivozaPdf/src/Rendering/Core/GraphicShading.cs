@@ -339,7 +339,7 @@ namespace Mivoza.Pdf.Rendering.Core
 
             if (shadingType == 1)
             {
-                BuildFunctionShading(data, shading, functions[0]);
+                BuildFunctionShading(data, shading, functions);
             }
 
             if (shadingType == 2)
@@ -377,7 +377,7 @@ namespace Mivoza.Pdf.Rendering.Core
 
         #region SHADIDNGN PRIVATE MEMBERS
 
-        private static void BuildFunctionShading(PdfCosDictionary data, GraphicShading shading, PdfFunctions.PdfFunction function)
+        private static void BuildFunctionShading(PdfCosDictionary data, GraphicShading shading, List<PdfFunctions.PdfFunction> functions)
         {
             double x_min, x_max, y_min, y_max;
 
@@ -451,7 +451,17 @@ namespace Mivoza.Pdf.Rendering.Core
                         xy[0] = p[i].X;
                         xy[1] = p[i].Y;
 
-                        p[i].Color = function.Calculate(xy);
+                        if (functions.Count == 1)
+                        {
+                            p[i].Color = functions[0].Calculate(xy);
+                        }
+                        else
+                        {
+                            for (var j = 0; j < functions.Count; j++)
+                            {
+                                p[i].Color[j] = functions[j].Calculate(xy)[0];
+                            }
+                        }
 
                         tmpPoint.X = p[i].X;
                         tmpPoint.Y = p[i].Y;
