@@ -119,7 +119,8 @@ namespace Mivoza.Pdf.Rendering
 			}
 
 			// The caller's surface only chooses the output format; it is cleared here so that each
-			// page gets a surface created by its own renderer.
+			// page gets a surface created by its own renderer, and restored after the last page.
+			var callerRenderingSurface = settings.RenderingSurface;
 			settings.RenderingSurface = null;
 
 			bool updateRenderingSurface = true;
@@ -175,8 +176,8 @@ namespace Mivoza.Pdf.Rendering
 					renderingSurface = settings.RenderingSurface;
 
 					var pageSize = renderer.GetPageImageSize(settings.DpiX, settings.DpiY);
-					// A surface from an earlier page is reused unless this page needs more bytes,
-					// so smaller pages render into a larger surface.
+					// A surface from an earlier page is reused unless this page needs more bytes;
+					// ConvertPageToImage then sets its width and height to this page's.
 					int requiredBufferSize = (int)(pageSize.Width * pageSize.Height * bytesPerPixel);
 					int currentBufferSize = settings.RenderingSurface.Width * settings.RenderingSurface.Height * bytesPerPixel;
 
@@ -227,8 +228,7 @@ namespace Mivoza.Pdf.Rendering
 				}
 
 				encoder.Input = renderingSurfaceData;
-				// Size comes from the surface, so a reused larger surface sets a frame larger than
-				// the page.
+				// Size comes from the surface, which matches the page image size.
 				encoder.Width = renderingSurface.Width;
 				encoder.Height = renderingSurface.Height;
 				encoder.DpiX = (int)settings.DpiX;
@@ -238,6 +238,8 @@ namespace Mivoza.Pdf.Rendering
 				encoder.BitsPerComponent = bitsPerComponent;
 				encoder.EncodeFrame(output, frameEncodingParameters, updateRenderingSurface);
 			}
+
+			settings.RenderingSurface = callerRenderingSurface;
 		}
 
 		/// <summary>
