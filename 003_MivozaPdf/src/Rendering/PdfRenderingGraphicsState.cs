@@ -50,8 +50,9 @@ namespace Mivoza.Pdf.Rendering
         internal PdfRenderingGraphicsState(PdfRenderingGraphicsState source)
             : base(source)
         {
-            // The second matrix is not copied, so the copy starts with the identity matrix set by
-            // the field initializer.
+            // The second matrix (the glyph pen) is copied, so text shown after q starts where the
+            // pen is.
+            secondMatrix    = new PdfMatrix(source.secondMatrix);
             strokePattern   = source.StrokePattern;
             fillPattern     = source.FillPattern;
             assistantStream = source.assistantStream;
