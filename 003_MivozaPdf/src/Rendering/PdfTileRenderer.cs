@@ -257,8 +257,8 @@ namespace Mivoza.Pdf.Rendering
 						object cachedImage = null;
 
 						// Locking the node keeps two threads from scaling the same image at once;
-						// the inner lock guards the shared dictionary writes.
-						lock (node)
+						// locking the cache keeps its reads, writes and Clear from running at once.
+						lock (node) lock (this.renderingCache)
 						{
 							if (!this.renderingCache.TryGetValue(node, out cachedImage))
 							{
@@ -277,8 +277,7 @@ namespace Mivoza.Pdf.Rendering
 
 							maskMatrix = (PdfMatrix)this.renderingCache[cachedImage];
 
-							// Without caching the dictionary is emptied right after reading, which
-							// drops entries that other threads may still be using.
+							// Without caching the dictionary is emptied right after reading.
 							if (!enableRenderingCache)
 								this.renderingCache.Clear();
 
@@ -295,7 +294,7 @@ namespace Mivoza.Pdf.Rendering
 					case PdfRenderCommand.ClipImageMask:
 
 						object cachedClipImage = null;
-						lock (node)
+						lock (node) lock (this.renderingCache)
 						{
 							if (!this.renderingCache.TryGetValue(node, out cachedClipImage))
 							{
@@ -329,7 +328,7 @@ namespace Mivoza.Pdf.Rendering
 						object currentMask = null;
 
 
-						lock (node)
+						lock (node) lock (this.renderingCache)
 						{
 							if (!this.renderingCache.TryGetValue(node, out cachedMaskedImage))
 							{
@@ -393,7 +392,7 @@ namespace Mivoza.Pdf.Rendering
 
 						object cachedMaskedImageWithImageMask = null;
 
-						lock (node)
+						lock (node) lock (this.renderingCache)
 						{
 
 							if (!this.renderingCache.TryGetValue(node, out cachedMaskedImageWithImageMask))
