@@ -90,16 +90,19 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
         [EditorBrowsable(EditorBrowsableState.Never)]
         public override PdfRenderingSurface CreateCompatibleSurface(int x, int y, int width, int height, bool copyData)
         {
-            // One channel, or no colour space, gives a single-channel surface; Lab gives a
-            // 2-channel surface, and everything else gives ARGB.
+            // One channel, or no colour space, gives a single-channel surface; gray (gray plus
+            // alpha) gives a 2-channel surface, five channels (CMYK plus alpha) a 5-channel one,
+            // and everything else gives ARGB.
             if (this.colorSpace == null || channelCount == 1)
             {
                 return new SingleChannelRenderingSurface(x, y, width, height);
             }
             else
             {
-                if (this.colorSpace.Type == PdfColorSpaceType.LabColorSpace)
+                if (this.colorSpace.Type == PdfColorSpaceType.DeviceGray)
                     return new NChannelRenderingSurface(x, y, width, height, 2);
+                if (channelCount == 5)
+                    return new NChannelRenderingSurface(x, y, width, height, 5);
 
                 return new PdfArgbIntRenderingSurface(x, y, width, height);
             }
