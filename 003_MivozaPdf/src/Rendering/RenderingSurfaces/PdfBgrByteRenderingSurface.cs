@@ -92,9 +92,9 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			for (int i = 0; i < bitmap.Length; i+=3)
 			{
-				bitmap[i] = red;
+				bitmap[i] = blue;
 				bitmap[i + 1] = green;
-				bitmap[i + 2] = blue;
+				bitmap[i + 2] = red;
 			}
 		}
 
