@@ -379,10 +379,9 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			for (int lengthHeight = sourceBounds.Height, i = 0; i < lengthHeight; i++)
 			{
-				// Buffer.BlockCopy counts in bytes, so the offsets and length must be byte values;
-				// the element index used for the destination offset here is not one.
-				System.Buffer.BlockCopy(source, i * targetWidth, destination, (i + startY) * destinationWidth + startX,
-					targetWidth * 4);
+				// Buffer.BlockCopy counts in bytes, so the offsets and length must be byte values.
+				System.Buffer.BlockCopy(source, i * targetWidth * 4, destination,
+					((i + startY) * destinationWidth + startX) * 4, targetWidth * 4);
 			}
 		}
 	}
