@@ -72,9 +72,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 				{
 					for (int i = 0; i < width; i++)
 					{
-						// Indexes with x and y directly, without subtracting Bounds, unlike the
-						// other surfaces.
-						resultIndex = 3 * ((j + y) * containerMap + (i + x));
+						// Indexes with x and y relative to Bounds, like the other surfaces.
+						resultIndex = 3 * ((j + y - Bounds.Y1) * containerMap + (i + x - Bounds.X1));
 						index = 4 * (j * width + i);
 
 						result.Bitmap[index] = bitmap[resultIndex];
