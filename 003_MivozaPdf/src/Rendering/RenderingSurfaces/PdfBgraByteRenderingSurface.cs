@@ -76,8 +76,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void Clear(int color)
 		{
-			// Clear reads the colour as four bytes packed from high to low, and writes them to the
-			// array in that order without swapping.
+			// Clear reads the colour as 0xRRGGBBAA, like RGBA Clear, and stores it as B, G, R, A.
 			byte red = (byte)((color >> 24) & 255);
 			byte green = (byte)((color >> 16) & 255);
 			byte blue = (byte)((color >> 8) & 255);
@@ -85,9 +84,9 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			for (int i = 0; i < bitmap.Length; i+=4)
 			{
-				bitmap[i] = red;
+				bitmap[i] = blue;
 				bitmap[i + 1] = green;
-				bitmap[i + 2] = blue;
+				bitmap[i + 2] = red;
 				bitmap[i + 3] = alpha;
 			}
 		}
