@@ -732,7 +732,10 @@ namespace Mivoza.Pdf.Render.NetStandard
                 }
             }
             pattern.Tile = tile;
-            renderingCache[pattern] = tile;
+            lock (renderingCache)
+            {
+                renderingCache[pattern] = tile;
+            }
         }
         // 渲染模式瓷砖
         [EditorBrowsable(EditorBrowsableState.Never)]
