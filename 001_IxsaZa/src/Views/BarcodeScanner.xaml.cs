@@ -21,6 +21,9 @@ namespace IxsaZa.Views
 			// marshalled to the main thread.
 			Device.BeginInvokeOnMainThread(async () =>
 			{
+				if (!IsScanning)
+					return;
+				IsScanning = false;
 				// Subscribers must listen on "BarcodeScanner" with an Object sender and string
 				// payload, or the message is missed.
 				MessagingCenter.Send<Object, string>(this, "BarcodeScanner", result.Text);
