@@ -627,13 +627,20 @@ namespace IxsaZa.Controls
                                 {
                                     // A failed or skipped push still saves the record locally with
                                     // sync false, so it can be sent later.
-                                    if (await Functions.ShouldCustomerSaveToServer())
+                                    try
                                     {
-                                        var isSuccessPush = await WebAPI.PostDataAsync<bool>("customer/single", newData);
-                                        if (isSuccessPush)
+                                        if (await Functions.ShouldCustomerSaveToServer())
                                         {
-                                            newData.sync = true;
+                                            var isSuccessPush = await WebAPI.PostDataAsync<bool>("customer/single", newData);
+                                            if (isSuccessPush)
+                                            {
+                                                newData.sync = true;
+                                            }
                                         }
+                                    }
+                                    catch (Exception postEx)
+                                    {
+                                        Debug.WriteLine(postEx);
                                     }
 
                                     // A new customer is saved, becomes the selection and closes
@@ -667,13 +674,20 @@ namespace IxsaZa.Controls
 
                                 try
                                 {
-                                    if (await Functions.ShouldCustomerSaveToServer())
+                                    try
                                     {
-                                        var isSuccessPush = await WebAPI.PostDataAsync<bool>("customer/single", newData);
-                                        if (isSuccessPush)
+                                        if (await Functions.ShouldCustomerSaveToServer())
                                         {
-                                            newData.sync = true;
+                                            var isSuccessPush = await WebAPI.PostDataAsync<bool>("customer/single", newData);
+                                            if (isSuccessPush)
+                                            {
+                                                newData.sync = true;
+                                            }
                                         }
+                                    }
+                                    catch (Exception postEx)
+                                    {
+                                        Debug.WriteLine(postEx);
                                     }
 
                                     await DataAccess.Customer.UpdateAsync(newData);
