@@ -132,7 +132,7 @@ namespace IxsaZa.Tests
             {
                 var page = (ItemsPage)session.Menu(MenuItemType.Items);
                 var vm = (ItemsViewModel)page.BindingContext;
-                WaitFor(() => vm.DataItemList.Count > 1);
+                WaitFor(() => vm.DataItemList.Count > 1 && vm.SelectedPriceType != null);
                 var list = Tree(page).OfType<ListView>().First();
                 var rows = ((IEnumerable<ItemListVir>)list.ItemsSource).ToList();
                 foreach (var row in rows.Take(2))
