@@ -338,6 +338,18 @@ namespace IxsaZa.Tests
                 AndroidDevice.RunOnMainThread(() => Tree(reconnect).OfType<Button>().Single().SendClicked());
                 WaitFor(() => !reconnect.IsVisible);
                 AssertStored("DbName", BackOffice.Store.DatabaseName);
+
+                // The default customer deleted on the Customers page: Settings still opens.
+                var customers = (CustomersPage)session.Menu(MenuItemType.Customers);
+                var cvm = (CustomersViewModel)customers.BindingContext;
+                WaitFor(() => cvm.DataList.Any(c => c.customerid == "C0002"));
+                AndroidDevice.RunOnMainThread(() => Tree(customers).OfType<ListView>().Single().SelectedItem = cvm.DataList.Single(c => c.customerid == "C0002"));
+                AndroidDevice.RunOnMainThread(() => ((CustomerDetail)TopPopup).FindByName<MyButton>("btnDelete").SendClicked());
+                WaitFor(() => Ui(() => DataAccess.Customer.GetAsync("C0002")) == null);
+                var again = (SettingsPage)session.Menu(MenuItemType.Settings);
+                var againCustomer = again.FindByName<PopupPicker>("pDfCustomer");
+                WaitFor(() => againCustomer.ItemsSource is List<CustomerSync> list && list.Count > 0 && list.All(c => c.customerid != "C0002"));
+                Assert.Null(again.SelectedCustomer);
             }
         }
 

@@ -138,6 +138,9 @@ namespace IxsaZa.Tests
                 Do(() => plus[1].SendClicked());
                 Do(() => plus[2].SendClicked());
                 Assert.Equal(1945.65m, detail.Amount);
+                // Tapping into the amount and out again changes nothing.
+                Do(() => { Focused(numbers.Last(), true); Focused(numbers.Last(), false); });
+                Assert.Equal(1945.65m, detail.Amount);
                 Do(() => Tree(editor).OfType<MyButton>().Single(b => b.Text == "Product Code").SendClicked());
                 var codes = TopPopup;
                 Do(() => Tree(codes).OfType<MyButton>().Single(b => b.Text == AppResources.AddProductCode).SendClicked());
@@ -152,6 +155,9 @@ namespace IxsaZa.Tests
 
                 // Drinking water keeps expiry dates: one date for its one unit.
                 editor = TapLine(detail, 1);
+                // A 3 % discount and "-": the discount stops at 0.
+                Do(() => Tree(editor).OfType<NumericEntry>().ElementAt(2).Text = "3");
+                Do(() => Tree(editor).OfType<Button>().Where(b => b.Text == "-").ElementAt(1).SendClicked());
                 Do(() => Tree(editor).OfType<MyButton>().Single(b => b.Text == "Expire").SendClicked());
                 var expires = TopPopup;
                 Do(() => Tree(expires).OfType<MyButton>().Single(b => b.Text == AppResources.AddExpire).SendClicked());
@@ -162,6 +168,9 @@ namespace IxsaZa.Tests
 
                 // Cream crackers: qty down to 0 removes the line; the chips go by the line's delete button.
                 editor = TapLine(detail, 2);
+                // Price 0, then an amount typed: no quantity comes of it.
+                Do(() => Tree(editor).OfType<NumericEntry>().ElementAt(0).Text = "0");
+                Do(() => Tree(editor).OfType<NumericEntry>().ElementAt(4).Text = "500");
                 Do(() => Tree(editor).OfType<Button>().First(b => b.Text == "-").SendClicked());
                 Apply(editor);
                 var chipsRow = (BaseActionViewCell)Tree(detail).OfType<ListView>().First().TemplatedItems[2];
@@ -174,6 +183,7 @@ namespace IxsaZa.Tests
                 Assert.Equal((650m, 3m, 5m, 5m, 1945.65m), (cola.price, cola.qty, cola.discount, cola.tax, cola.lineamount));
                 Assert.Equal("SN-0001", Assert.Single(cola.productCodes).product_code);
                 var water = saved.voucherDetail.Single(d => d.itemid == 3);
+                Assert.Equal(0m, water.discount);
                 var expire = Assert.Single(water.expires);
                 Assert.Equal((new DateTime(2027, 3, 31), 1m), (expire.expire.Value.Date, expire.qty));
                 Assert.Equal(1945.65m + water.lineamount, detail.TotalAmt);
@@ -256,6 +266,19 @@ namespace IxsaZa.Tests
                 WaitFor(() => Ui(() => DataAccess.Customer.GetAsync("C0100")) == null);
                 Assert.Equal(new[] { "C0001", "C0002" }, customers.DataList.Select(c => c.customerid).OrderBy(c => c));
                 Assert.Equal(new[] { "C0100", "C0100" }, BackOffice.Store.ReceivedCustomers.Select(c => (string)c["customerid"]));
+
+                // The shown customer opened and cancelled, then another one edited: the entry keeps the shown one.
+                TapRow(TopPopup, o => ((CustomerSync)o).customerid == "C0001");
+                WaitFor(() => customers.clearEntry.Text == "C0001, Walk-in Customer" && PopupNavigation.Instance.PopupStack.Count == 1);
+                Do(() => customers.clearEntry.OnTouchAction(ClearEntry.ActionType.Touch));
+                RowButton(TopPopup, o => ((CustomerSync)o).customerid == "C0001", Color.DarkOrange);
+                Do(() => Tree(TopPopup).OfType<MyButton>().Single(b => b.Style == (Style)Application.Current.Resources["CancelButton"]).SendClicked());
+                RowButton(TopPopup, o => ((CustomerSync)o).customerid == "C0002", Color.DarkOrange);
+                edit = (CustomerDetail)TopPopup;
+                Do(() => edit.FindByName<MyEntry>("CusName").Text = "Ma Hla");
+                Do(() => Tree(edit).OfType<MyButton>().Single(b => b.Style == (Style)Application.Current.Resources["SaveButton"]).SendClicked());
+                WaitFor(() => Ui(() => DataAccess.Customer.GetAsync("C0002")).name == "Ma Hla");
+                Assert.Equal("C0001, Walk-in Customer", customers.clearEntry.Text);
             }
         }
 
@@ -298,6 +321,15 @@ namespace IxsaZa.Tests
                 page.Toolbar("Voucher Detail");
                 var editor = TapLine(Tree(TopPopup).OfType<VoucherDetail>().Single(), 0);
                 Assert.False(Tree(editor).OfType<NumericEntry>().First().IsVisible);
+            }
+
+            // A cashier who may delete but not unlock is offered Delete on an unlocked voucher, not Lock.
+            using (var s = SalesSession.Start("cashier1", "1111"))
+            {
+                var page = s.Open(3);
+                page.TapItem(1);
+                Db(page.Page.VoucherObj.voucherid, v => v.voucherDetail.Length == 1);
+                Assert.True(page.Shows("delete") && !page.Shows("lock") && !page.Shows("unlock"));
             }
         }
 
