@@ -199,11 +199,11 @@ namespace IxsaZa.Tests
             font[PdfNames.Subtype] = new PdfCosName("/Type1");
             font[PdfNames.BaseFont] = new PdfCosName("/TinyCff");
             font[PdfNames.FirstChar] = new PdfCosNumber(65);
-            font[PdfNames.LastChar] = new PdfCosNumber(66);
-            font[PdfNames.Widths] = new PdfCosArray(700, 700);
+            font[PdfNames.LastChar] = new PdfCosNumber(69);
+            font[PdfNames.Widths] = new PdfCosArray(700, 700, 700, 700, 700);
             font[PdfNames.FontDescriptor] = descriptor;
 
-            SKBitmap page = RenderPng(MakePage("BT /F1 100 Tf 10 10 Td (AB) Tj ET", Resources("/Font", "/F1", font)));
+            SKBitmap page = RenderPng(MakePage("BT /F1 100 Tf 10 10 Td (ABCDE) Tj ET", Resources("/Font", "/F1", font), 400));
 
             // Square: x 20..70, y 10..60 in page space (image rows 40..90).
             Assert.True(Near(page.GetPixel(22, 42), 0, 0, 0) && Near(page.GetPixel(68, 88), 0, 0, 0) && Near(page.GetPixel(45, 65), 0, 0, 0));
@@ -211,6 +211,12 @@ namespace IxsaZa.Tests
             // Triangle: base x 90..140 at y 10, apex (115, 60).
             Assert.True(Near(page.GetPixel(115, 85), 0, 0, 0) && Near(page.GetPixel(115, 45), 0, 0, 0));
             Assert.True(Near(page.GetPixel(95, 45), 255, 255, 255) && Near(page.GetPixel(135, 45), 255, 255, 255));
+            // C, D, E (hflex, flex1, hflex1): the bump's second curve comes back down to y 40 at
+            // x 20 of the glyph, so the glyph is filled at y 20 and empty at (21.5, 47).
+            for (int x = 150; x < 360; x += 70)
+            {
+                Assert.True(Near(page.GetPixel(x + 35, 70), 0, 0, 0) && Near(page.GetPixel(x + 11, 43), 255, 255, 255), "glyph at " + x);
+            }
         }
 
         [Fact]
@@ -359,6 +365,115 @@ namespace IxsaZa.Tests
                 {
                     Assert.InRange(black, 1024 * 40 / 100, 1024 * 60 / 100);
                 }
+            }
+        }
+
+        [Fact]
+        public void GrayImageOnCmykSurfaceBecomesBlackInk()
+        {
+            // Gray samples 0 (black) and 255 (white) drawn into a CMYK (5-channel) surface.
+            PdfPage page = MakePage("q 40 0 0 10 0 0 cm /Im1 Do Q", Resources("/XObject", "/Im1", Image(new byte[] { 0, 255 }, 2, 1, "/DeviceGray", 8)), 40, 10);
+            NChannelRenderingSurface surface = new NChannelRenderingSurface(40, 10, 5);
+
+            new PdfPageRenderer(page).ConvertPageToImage(new PdfRendererSettings(72, 72, surface));
+
+            // C, M, Y, K, alpha: black gives full K, white gives none.
+            Assert.Equal(255, surface.Bitmap[(5 * 40 + 10) * 5 + 3]);
+            Assert.Equal(0, surface.Bitmap[(5 * 40 + 30) * 5 + 3]);
+        }
+
+        [Fact]
+        public void GrayImageDrawnSmallerKeepsItsShadesOnAGraySurface()
+        {
+            // 8 x 8 gray samples, black left half, white right half, drawn 4 x 4 on a 50 % gray page.
+            byte[] samples = new byte[64];
+            for (int i = 0; i < 64; i++)
+            {
+                samples[i] = (byte)(i % 8 < 4 ? 0 : 255);
+            }
+            PdfPage page = MakePage("0.5 g 0 0 40 40 re f q 4 0 0 4 10 10 cm /Im1 Do Q", Resources("/XObject", "/Im1", Image(samples, 8, 8, "/DeviceGray", 8)), 40, 40);
+            PdfPageRenderer renderer = new PdfPageRenderer(page);
+            PdfGrayscaleByteRenderingSurface surface = renderer.CreateRenderingSurface<PdfGrayscaleByteRenderingSurface>(72, 72);
+
+            renderer.ConvertPageToImage(new PdfRendererSettings(72, 72, surface));
+
+            // Image row 27 crosses the image (x 10..13).
+            Assert.InRange(surface.Bitmap[27 * 40 + 10], 0, 40);
+            Assert.InRange(surface.Bitmap[27 * 40 + 12], 215, 255);
+        }
+
+        [Fact]
+        public void RotatedPageWithAClipBecomesTiff()
+        {
+            // Red left half, blue right half, a green triangle clipped below the diagonal.
+            PdfPage page = MakePage("1 0 0 rg 0 0 36 36 re f 0 0 1 rg 36 0 36 36 re f q 0 0 m 72 0 l 72 36 l h W n 0 1 0 rg 0 0 72 36 re f Q", null, 72, 36);
+            page.Rotation = 180;
+            PdfFixedDocument document = new PdfFixedDocument();
+            document.Pages.Add(page);
+            MemoryStream tiff = new MemoryStream();
+
+            new PdfDocumentRenderer(document).ConvertToMultipageImage(new PdfRendererSettings(72, 72), tiff);
+
+            tiff.Position = 0;
+            using (Tiff reader = Tiff.ClientOpen("rotated", "r", tiff, new TiffStream()))
+            {
+                int[] abgr = new int[72 * 36];
+                reader.ReadRGBAImageOriented(72, 36, abgr, Orientation.TOPLEFT);
+                // Turned half way, page (x, y) lands at image (72 - x, y).
+                Assert.Equal(unchecked((int)0xFF0000FF), abgr[30 * 72 + 62]);
+                Assert.Equal(unchecked((int)0xFF00FF00), abgr[10 * 72 + 12]);
+                Assert.Equal(unchecked((int)0xFFFF0000), abgr[33 * 72 + 22]);
+            }
+        }
+
+        [Fact]
+        public void FunctionShadingTakesOneFunctionPerComponent()
+        {
+            PdfCosDictionary shading = new PdfCosDictionary();
+            shading[PdfNames.ShadingType] = new PdfCosNumber(1);
+            shading[PdfNames.ColorSpace] = new PdfCosName("/DeviceRGB");
+            shading[PdfNames.Matrix] = new PdfCosArray(200, 0, 0, 100, 0, 0);
+            // Red 1, green 0, blue from 0 to 1 across the page.
+            PdfCosDictionary[] functions = new PdfCosDictionary[3];
+            double[][] ends = { new double[] { 1, 1 }, new double[] { 0, 0 }, new double[] { 0, 1 } };
+            for (int i = 0; i < 3; i++)
+            {
+                functions[i] = new PdfCosDictionary();
+                functions[i]["/FunctionType"] = new PdfCosNumber(2);
+                functions[i]["/Domain"] = new PdfCosArray(0, 1);
+                functions[i]["/C0"] = new PdfCosArray(ends[i][0]);
+                functions[i]["/C1"] = new PdfCosArray(ends[i][1]);
+                functions[i]["/N"] = new PdfCosNumber(1);
+            }
+            shading[PdfNames.Function] = new PdfCosArray(functions);
+
+            SKBitmap image = RenderPng(MakePage("/Sh1 sh", Resources("/Shading", "/Sh1", shading)));
+
+            Assert.True(Near(image.GetPixel(5, 50), 255, 0, 0));
+            Assert.True(Near(image.GetPixel(100, 50), 255, 0, 128));
+            Assert.True(Near(image.GetPixel(195, 50), 255, 0, 255));
+        }
+
+        [Fact]
+        public void HalfTransparentShadingLetsThePageShowThrough()
+        {
+            PdfCosDictionary function = new PdfCosDictionary();
+            function["/FunctionType"] = new PdfCosNumber(2);
+            function[PdfNames.Domain] = new PdfCosArray(0, 1);
+            function["/C0"] = new PdfCosArray(1, 0, 0);
+            function["/C1"] = new PdfCosArray(1, 0, 0);
+            function["/N"] = new PdfCosNumber(1);
+            PdfCosDictionary shading = new PdfCosDictionary();
+            shading[PdfNames.ShadingType] = new PdfCosNumber(2);
+            shading[PdfNames.ColorSpace] = new PdfCosName("/DeviceRGB");
+            shading[PdfNames.Coords] = new PdfCosArray(0, 0, 200, 0);
+            shading[PdfNames.Function] = function;
+            PdfCosDictionary resources = Resources("/Shading", "/Sh1", shading);
+            // The ExtGState /GS1 sets the fill alpha to one half.
+            resources[PdfNames.ExtGState] = Resources("/GS1", "/ca", new PdfCosNumber(0.5));
+            using (SKBitmap bitmap = RenderPng(MakePage("/GS1 gs /Sh1 sh", resources)))
+            {
+                Assert.True(Near(bitmap.GetPixel(100, 50), 255, 128, 128));
             }
         }
     }
