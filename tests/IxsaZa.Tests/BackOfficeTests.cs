@@ -21,7 +21,7 @@ using static IxsaZa.Tests.AndroidHost;
 namespace IxsaZa.Tests
 {
     /// <summary>
-    /// Issue 5: the jobs that talk to the back-office server (the stand-in on 127.0.0.1:7100),
+    /// The jobs that talk to the back-office server (the stand-in on 127.0.0.1:7100),
     /// from the LoginPage the program shows behind the licence step.
     /// </summary>
     public class BackOfficeTests

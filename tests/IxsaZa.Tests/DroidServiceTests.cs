@@ -18,7 +18,7 @@ using static IxsaZa.Tests.AndroidHost;
 namespace IxsaZa.Tests
 {
     /// <summary>
-    /// The Android head's services (issue 9) on the Android stand-in, reached through the app's
+    /// The Android head's services on the Android stand-in, reached through the app's
     /// own callers: printing (the settings page's print test and Functions.Print with the image
     /// of a voucher), toasts, the keyboard, closing, the device id and app version, the
     /// Bluetooth permission, the toolbar badge, and the renderers and effect of the app's

@@ -22,7 +22,7 @@ using static IxsaZa.Tests.AndroidHost;
 namespace IxsaZa.Tests
 {
     /// <summary>
-    /// The licence screens (issue 6) against the licence-server stand-in, which holds no licence
+    /// The licence screens against the licence-server stand-in, which holds no licence
     /// and refuses every request: the start, registration, the licence key page and the licence
     /// details page, and Licensing's rules.
     /// </summary>

@@ -23,7 +23,7 @@ using static IxsaZa.Tests.AndroidHost;
 namespace IxsaZa.Tests
 {
     /// <summary>
-    /// The pages of the MainPage menu (issue 8): dashboard, items, vouchers, settings, the menu
+    /// The pages of the MainPage menu: dashboard, items, vouchers, settings, the menu
     /// itself and logout, reached as the program reaches them: the first-start download from
     /// the back-office stand-in on LoginPage, a login, then MainPage and its menu.
     /// </summary>

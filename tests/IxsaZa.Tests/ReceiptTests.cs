@@ -26,7 +26,7 @@ using static IxsaZa.Tests.AndroidHost;
 namespace IxsaZa.Tests
 {
     /// <summary>
-    /// Issue 13: the receipt PdfHelper lays out with Mivoza.Pdf, reached from SalesPage as the
+    /// The receipt PdfHelper lays out with Mivoza.Pdf, reached from SalesPage as the
     /// program reaches it (first-start download from the back-office stand-in, login, menu 3):
     /// the print preview, Print to a Bluetooth printer and Print through the server printer.
     /// </summary>

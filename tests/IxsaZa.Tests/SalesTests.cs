@@ -24,7 +24,7 @@ using static IxsaZa.Tests.AndroidHost;
 namespace IxsaZa.Tests
 {
     /// <summary>
-    /// Issue 7: sale and sale-return vouchers on SalesPage (menu 3 / 4), their VoucherDetail,
+    /// Sale and sale-return vouchers on SalesPage (menu 3 / 4), their VoucherDetail,
     /// PaymentDetail, the customer picker and CustomerDetail, reached as the program reaches
     /// them: the first-start download from the back-office stand-in, a login, MainPage's menu.
     /// </summary>
