@@ -1,7 +1,7 @@
 #!/usr/bin/python3
 # Writes src/Core/Encodings/glyphlist.txt, the Adobe Glyph List (glyph name;code points), from the
 # copy that Debian's python3-fonttools ships in fontTools/agl.py (apt-get install python3-fonttools).
-# Run from 003_MivozaPdf: /usr/bin/python3 tools/make-glyphlist.py
+# Run from Mivoza.Pdf: /usr/bin/python3 tools/make-glyphlist.py
 import os
 import fontTools.agl
 

@@ -8,7 +8,7 @@
 #  - CMaps/<name>.bin: the 12 predefined CMaps for ConfigProvider (ConfigProvider.Predefined.cs),
 #    taken from Debian's poppler-data (/usr/share/poppler/cMap, Adobe's BSD-licensed CMaps).
 # Needs: apt-get install -y fonts-urw-base35 poppler-data python3-fonttools
-# Run from 003_MivozaPdf: /usr/bin/python3 tools/make-render-data.py
+# Run from Mivoza.Pdf: /usr/bin/python3 tools/make-render-data.py
 import os
 import re
 import struct

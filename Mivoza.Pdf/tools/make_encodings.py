@@ -4,7 +4,7 @@
 #   StandardEncoding, Mac Roman, the 258 Macintosh glyph names: python3-fonttools
 #   WinAnsiEncoding: Python's cp1252 codec + the Adobe Glyph List names in python3-fonttools
 #   Symbol, ZapfDingbats: the built-in encodings of the URW clones in fonts-urw-base35
-# Run from 003_MivozaPdf:  python3 tools/make_encodings.py
+# Run from Mivoza.Pdf:  python3 tools/make_encodings.py
 import re, sys
 sys.path.insert(0, '/usr/lib/python3/dist-packages')
 from fontTools.encodings.StandardEncoding import StandardEncoding

@@ -2,7 +2,7 @@
 # Writes src/Render/NetStandard/AssemblyStack.Strings.cs: the 391 standard strings of the CFF format
 # (SIDs 0-390, the glyph names of predefined charsets), taken from Debian's python3-fonttools:
 #   apt-get install python3-fonttools
-# Run from 003_MivozaPdf:  python3 tools/make-cff-strings.py
+# Run from Mivoza.Pdf:  python3 tools/make-cff-strings.py
 import sys
 sys.path.insert(0, '/usr/lib/python3/dist-packages')
 from fontTools.cffLib import cffStandardStrings
