@@ -3,7 +3,7 @@
 namespace IxsaZa.Droid
 {
 	// The part of the generated resource class that the other pieces leave out: the drawables and
-	// the toolbar id the code uses, and the declarations of the Styleable arrays Resource.3 fills.
+	// the toolbar id the code uses, and the declarations of the Styleable arrays Resource.Styleable.designer.cs fills.
 	public partial class Resource
 	{
 		public partial class Drawable
