@@ -93,26 +93,9 @@ namespace Mivoza.Pdf.Render.NetStandard
 				// Margin in user space is half the line width times the larger of the miter limit
 				// and sqrt(2) (square caps), then mapped through the CTM into device space.
 				double margin = lineWidth * System.Math.Max(miterLimit, System.Math.Sqrt(2.0)) * 0.5;
-				PdfPoint origin = new PdfPoint();
-				origin.X = 0;
-				origin.Y = 0;
-				origin = matrix.TransformPoint(origin);
-				double originX = origin.X;
-				double originY = origin.Y;
-				PdfPoint unitX = new PdfPoint();
-				unitX.X = 1;
-				unitX.Y = 0;
-				unitX = matrix.TransformPoint(unitX);
-				double ax = unitX.X - originX;
-				double ay = unitX.Y - originY;
-				PdfPoint unitY = new PdfPoint();
-				unitY.X = 0;
-				unitY.Y = 1;
-				unitY = matrix.TransformPoint(unitY);
-				double cx = unitY.X - originX;
-				double cy = unitY.Y - originY;
-				double marginX = margin * System.Math.Sqrt(ax * ax + cx * cx);
-				double marginY = margin * System.Math.Sqrt(ay * ay + cy * cy);
+				// A circle of that radius maps to an ellipse whose half-extents in x and y are these.
+				double marginX = margin * System.Math.Sqrt(matrix.M11 * matrix.M11 + matrix.M21 * matrix.M21);
+				double marginY = margin * System.Math.Sqrt(matrix.M12 * matrix.M12 + matrix.M22 * matrix.M22);
 				// Adjust BBox.
 				bounds[0] -= marginX;
 				bounds[1] -= marginY;
