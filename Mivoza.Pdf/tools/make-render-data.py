@@ -27,20 +27,20 @@ UNITS = 2048  # DeviceQueue's units per em (captionID)
 # The order of the fonts in std14.bin (DeviceQueue.Data.cs reads them in this order), the builder
 # that makes each font's name map, and the URW file it is read from.
 FONTS = [
-    ("Courier", "CleanFunction", "NimbusMonoPS-Regular"),
-    ("Courier-Bold", "DisposePage", "NimbusMonoPS-Bold"),
-    ("Courier-BoldOblique", "ReplaceQueue", "NimbusMonoPS-BoldItalic"),
-    ("Courier-Oblique", "ReduceAspect", "NimbusMonoPS-Italic"),
-    ("Helvetica", "DisconnectWindow", "NimbusSans-Regular"),
-    ("Helvetica-Bold", "FreeMemory", "NimbusSans-Bold"),
-    ("Helvetica-BoldOblique", "PublishView", "NimbusSans-BoldItalic"),
-    ("Helvetica-Oblique", "AddFile", "NimbusSans-Italic"),
-    ("Times-Roman", "RegisterEmulator", "NimbusRoman-Regular"),
-    ("Times-Bold", "FindImage", "NimbusRoman-Bold"),
-    ("Times-BoldItalic", "HideMemory", "NimbusRoman-BoldItalic"),
-    ("Times-Italic", "ViewAddin", "NimbusRoman-Italic"),
-    ("Symbol", "TestTemplate", "StandardSymbolsPS"),
-    ("ZapfDingbats", "UncheckView", "D050000L"),
+    ("Courier", "BuildCourierGlyphMap", "NimbusMonoPS-Regular"),
+    ("Courier-Bold", "BuildCourierBoldGlyphMap", "NimbusMonoPS-Bold"),
+    ("Courier-BoldOblique", "BuildCourierBoldObliqueGlyphMap", "NimbusMonoPS-BoldItalic"),
+    ("Courier-Oblique", "BuildCourierObliqueGlyphMap", "NimbusMonoPS-Italic"),
+    ("Helvetica", "BuildHelveticaGlyphMap", "NimbusSans-Regular"),
+    ("Helvetica-Bold", "BuildHelveticaBoldGlyphMap", "NimbusSans-Bold"),
+    ("Helvetica-BoldOblique", "BuildHelveticaBoldObliqueGlyphMap", "NimbusSans-BoldItalic"),
+    ("Helvetica-Oblique", "BuildHelveticaObliqueGlyphMap", "NimbusSans-Italic"),
+    ("Times-Roman", "BuildTimesRomanGlyphMap", "NimbusRoman-Regular"),
+    ("Times-Bold", "BuildTimesBoldGlyphMap", "NimbusRoman-Bold"),
+    ("Times-BoldItalic", "BuildTimesBoldItalicGlyphMap", "NimbusRoman-BoldItalic"),
+    ("Times-Italic", "BuildTimesItalicGlyphMap", "NimbusRoman-Italic"),
+    ("Symbol", "BuildSymbolGlyphMap", "StandardSymbolsPS"),
+    ("ZapfDingbats", "BuildZapfDingbatsGlyphMap", "D050000L"),
 ]
 
 # Builder method in ConfigProvider.Predefined.cs -> poppler-data CMap file.

@@ -104,12 +104,12 @@ namespace Mivoza.Pdf.Render.NetStandard
       }
 
       font.ChangeOutline = (int)fontDescriptor.GetKeyValueAsNumber(PdfNames.Flags, 0);
-      font.AllocateDomain = fontDescriptor.GetKeyValueAsNumber(PdfNames.ItalicAngle, 0);
-      font.AllocateConnection = fontDescriptor.GetKeyValueAsNumber(PdfNames.Ascent, 0);
-      font.BuildDomain = fontDescriptor.GetKeyValueAsNumber(PdfNames.Descent, 0);
-      font.DisconnectBookmark = fontDescriptor.GetKeyValueAsNumber(PdfNames.CapHeight, 0);
-      font.OpenPath = fontDescriptor.GetKeyValueAsNumber(PdfNames.XHeight, 0);
-      font.UnregisterProcess = fontDescriptor.GetKeyValueAsNumber(PdfNames.MissingWidth, 0);
+      font.ItalicAngle = fontDescriptor.GetKeyValueAsNumber(PdfNames.ItalicAngle, 0);
+      font.Ascent = fontDescriptor.GetKeyValueAsNumber(PdfNames.Ascent, 0);
+      font.Descent = fontDescriptor.GetKeyValueAsNumber(PdfNames.Descent, 0);
+      font.CapHeight = fontDescriptor.GetKeyValueAsNumber(PdfNames.CapHeight, 0);
+      font.XHeight = fontDescriptor.GetKeyValueAsNumber(PdfNames.XHeight, 0);
+      font.MissingWidth = fontDescriptor.GetKeyValueAsNumber(PdfNames.MissingWidth, 0);
 
       var fontFile = fontDescriptor[PdfNames.FontFile] as PdfCosStream;
       var fontFile2 = fontDescriptor[PdfNames.FontFile2] as PdfCosStream;
@@ -559,7 +559,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 
       fontProgram.LoadOutline = names;
 
-      font.AttachMenu = glyphs;
+      font.GlyphMap = glyphs;
 
       font.ClearBitmap = ConfigProvider.AllocateConnection(true, 1);
 
@@ -579,7 +579,7 @@ namespace Mivoza.Pdf.Render.NetStandard
     {
       // Without a Widths array, the next branch replaces this default entry with the full range at
       // width 1000.
-      font.DisposeActivity[2] = (ushort)font.UnregisterProcess;
+      font.DefaultWidthRange[2] = (ushort)font.MissingWidth;
       var widths = fontDictionary[PdfNames.Widths] as PdfCosArray;
 
       if (widths != null)
@@ -597,7 +597,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         // Each width becomes one triple (first code, last code, width). For example, FirstChar 32
         // with widths [250 333] gives {32,32,250, 33,33,333}. Widths beyond the array length stay
         // zero.
-        font.CheckPlugin = new ushort[3 * (lastChar - approxFirstChar + 1)];
+        font.WidthRanges = new ushort[3 * (lastChar - approxFirstChar + 1)];
         var countWidths = lastChar - approxFirstChar + 1;
 
         if (countWidths > widths.Length) // some producer where dumb - widths, first char, last char in document for courier font, until i read, linux cups bug
@@ -610,16 +610,16 @@ namespace Mivoza.Pdf.Render.NetStandard
           dw = (ushort)(widths.GetElementAsNumber(i) * widthScale);
           // entry: first code, last code, width
 
-          font.CheckPlugin[3 * i] = (ushort)(i + approxFirstChar);
-          font.CheckPlugin[3 * i + 1] = (ushort)(i + approxFirstChar);
-          font.CheckPlugin[3 * i + 2] = dw;
+          font.WidthRanges[3 * i] = (ushort)(i + approxFirstChar);
+          font.WidthRanges[3 * i + 1] = (ushort)(i + approxFirstChar);
+          font.WidthRanges[3 * i + 2] = dw;
 
         }
 
       }
       else
       {
-        font.DisposeActivity = new ushort[] { 0, 65535, 1000 }; // default specifications - full unicode range, width - 1000
+        font.DefaultWidthRange = new ushort[] { 0, 65535, 1000 }; // default specifications - full unicode range, width - 1000
         // the default interpretation should be left to the implementation when the font program is not embedded
 
         var baseFont = fontDictionary.GetKeyValueAsString(PdfNames.BaseFont, "");
@@ -629,7 +629,7 @@ namespace Mivoza.Pdf.Render.NetStandard
           baseFont = "/Helvetica";
         }
 
-        font.CheckPlugin = DeviceQueue.ShowDatabase(baseFont, font.ToggleStore.SortOutline.LoadOutline);
+        font.WidthRanges = DeviceQueue.ShowDatabase(baseFont, font.ToggleStore.SortOutline.LoadOutline);
       }
 
     }
@@ -719,11 +719,11 @@ namespace Mivoza.Pdf.Render.NetStandard
 
         // CIDToGIDMap holds big-endian 16-bit glyph ids, one per CID. An odd trailing byte is
         // ignored.
-        font.AttachMenu = new ushort[mapStream.Length / 2];
+        font.GlyphMap = new ushort[mapStream.Length / 2];
 
-        for (int i = 0; i < font.AttachMenu.Length; i++)
+        for (int i = 0; i < font.GlyphMap.Length; i++)
         {
-          font.AttachMenu[i] = (ushort)((mapStream.ReadByte() << 8) + mapStream.ReadByte());
+          font.GlyphMap[i] = (ushort)((mapStream.ReadByte() << 8) + mapStream.ReadByte());
         }
       }
       else if (!font.TestAddin)
@@ -763,11 +763,11 @@ namespace Mivoza.Pdf.Render.NetStandard
           byte[] tempBuffer = new byte[64];
           PdfStream cidmapStream = gidMap.DecodedStream;
 
-          font.AttachMenu = new ushort[cidmapStream.Length / 2];
+          font.GlyphMap = new ushort[cidmapStream.Length / 2];
 
-          for (int i = 0; i < font.AttachMenu.Length; i++)
+          for (int i = 0; i < font.GlyphMap.Length; i++)
           {
-            font.AttachMenu[i] = PdfNumberReader.ReadUShort(cidmapStream, tempBuffer);
+            font.GlyphMap[i] = PdfNumberReader.ReadUShort(cidmapStream, tempBuffer);
           }
 
         }
@@ -775,7 +775,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 
       // DW defaults to 1000 and covers CIDs 0..65535 until the W array overrides them.
       var defaultWidth = (ushort)cidFont.GetKeyValueAsNumber(PdfNames.DW, 1000);
-      font.DisposeActivity = new ushort[] { 0, 65535, defaultWidth };
+      font.DefaultWidthRange = new ushort[] { 0, 65535, defaultWidth };
 
       // widths
       var dArr = cidFont[PdfNames.W] as PdfCosArray;
@@ -860,7 +860,7 @@ namespace Mivoza.Pdf.Render.NetStandard
           }
         }
 
-        font.CheckPlugin = ws.ToArray();
+        font.WidthRanges = ws.ToArray();
 
       }
 

@@ -12,7 +12,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         internal AssistantStream()
         {
             // The default entry covers codes 0 through 65535 with a third value of 1000. It is
-            // copied whenever no range in _cidFonts matches.
+            // copied whenever no range in _widthRanges matches.
             this._charCIDs = new ushort[] { 0, 65535, 1000 };
             this._cidMaps = new ushort[0];
             this._latin = true;
@@ -24,40 +24,40 @@ namespace Mivoza.Pdf.Render.NetStandard
             set { this._firstChar = value; }
         }
 
-        internal double AllocateDomain
+        internal double ItalicAngle
         {
-            get { return this._x; }
-            set { this._x = value; }
+            get { return this._italicAngle; }
+            set { this._italicAngle = value; }
         }
 
-        internal double AllocateConnection
+        internal double Ascent
         {
-            get { return this._minwidth; }
-            set { this._minwidth = value; }
+            get { return this._ascent; }
+            set { this._ascent = value; }
         }
 
-        internal double BuildDomain
+        internal double Descent
         {
-            get { return this._maxwidth; }
-            set { this._maxwidth = value; }
+            get { return this._descent; }
+            set { this._descent = value; }
         }
 
-        internal double DisconnectBookmark
-        {
-            get { return this._height; }
-            set { this._height = value; }
-        }
-
-        internal double OpenPath
+        internal double CapHeight
         {
             get { return this._capHeight; }
             set { this._capHeight = value; }
         }
 
-        internal double UnregisterProcess
+        internal double XHeight
         {
-            get { return this._ascent; }
-            set { this._ascent = value; }
+            get { return this._xHeight; }
+            set { this._xHeight = value; }
+        }
+
+        internal double MissingWidth
+        {
+            get { return this._missingWidth; }
+            set { this._missingWidth = value; }
         }
 
         internal PackageAttribute ToggleStore
@@ -96,10 +96,10 @@ namespace Mivoza.Pdf.Render.NetStandard
             set { this._afm = value; }
         }
 
-        internal ushort[] AttachMenu
+        internal ushort[] GlyphMap
         {
-            get { return this._widths; }
-            set { this._widths = value; }
+            get { return this._glyphMap; }
+            set { this._glyphMap = value; }
         }
 
         internal ushort[] SelectToolbar
@@ -108,22 +108,22 @@ namespace Mivoza.Pdf.Render.NetStandard
             set { this._cidMaps = value; }
         }
 
-        internal ushort[] DisposeActivity
+        internal ushort[] DefaultWidthRange
         {
             get { return this._charCIDs; }
             set { this._charCIDs = value; }
         }
 
-        internal ushort[] CheckPlugin
+        internal ushort[] WidthRanges
         {
-            get { return this._cidFonts; }
-            set { this._cidFonts = value; }
+            get { return this._widthRanges; }
+            set { this._widthRanges = value; }
         }
 
         internal void DisableSolution(int code, double[] cids)
         {
             // Without a width table, every code gets the default entry.
-            if (this._cidFonts == null)
+            if (this._widthRanges == null)
             {
                 Array.Copy(this._charCIDs, cids, 3);
                 return;
@@ -133,15 +133,15 @@ namespace Mivoza.Pdf.Render.NetStandard
             // Each entry of the width table is three values: first code, last code, then a third
             // value. The entries must be sorted by first code and must not overlap, or the binary
             // search can miss a matching range.
-            int low = 0, high = (this._cidFonts.Length / 3) - 1;
+            int low = 0, high = (this._widthRanges.Length / 3) - 1;
             while (low <= high)
             {
                 int mid = (low + high) >> 1;
-                if (code < this._cidFonts[(3 * mid)])
+                if (code < this._widthRanges[(3 * mid)])
                 {
                     high = mid - 1;
                 }
-                else if (code > this._cidFonts[(3 * mid) + 1])
+                else if (code > this._widthRanges[(3 * mid) + 1])
                 {
                     low = mid + 1;
                 }
@@ -150,7 +150,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                     // This copies the whole matching entry (first code, last code, third value)
                     // into the caller's array, so the array needs room for at least three
                     // elements.
-                    Array.Copy(this._cidFonts, (3 * mid), cids, 0, 3);
+                    Array.Copy(this._widthRanges, (3 * mid), cids, 0, 3);
                     found = true;
                     break;
                 }
@@ -169,28 +169,28 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// </summary>
         internal void Uncheck(int code, double[] cids)
         {
-            if (this._cidFonts == null)
+            if (this._widthRanges == null)
             {
                 Array.Copy(this._charCIDs, cids, 3);
                 return;
             }
 
             bool found = false;
-            int low = 0, high = (this._cidFonts.Length / 3) - 1;
+            int low = 0, high = (this._widthRanges.Length / 3) - 1;
             while (low <= high)
             {
                 int mid = (low + high) >> 1;
-                if (code < this._cidFonts[(3 * mid)])
+                if (code < this._widthRanges[(3 * mid)])
                 {
                     high = mid - 1;
                 }
-                else if (code > this._cidFonts[(3 * mid) + 1])
+                else if (code > this._widthRanges[(3 * mid) + 1])
                 {
                     low = mid + 1;
                 }
                 else
                 {
-                    Array.Copy(this._cidFonts, (3 * mid), cids, 0, 3);
+                    Array.Copy(this._widthRanges, (3 * mid), cids, 0, 3);
                     found = true;
                     break;
                 }
@@ -215,11 +215,11 @@ namespace Mivoza.Pdf.Render.NetStandard
                     code = this._afm.ChangeOutline(code);
                     code = this._fontProgram.SortOutline.EditAddin(code);
                 }
-                // _widths is indexed by the mapped code here. A code that is negative or out of
+                // _glyphMap is indexed by the mapped code here. A code that is negative or out of
                 // range is returned as it is instead of failing.
-                if (this._widths != null && code < this._widths.Length && code >= 0)
+                if (this._glyphMap != null && code < this._glyphMap.Length && code >= 0)
                 {
-                    return this._widths[code];
+                    return this._glyphMap[code];
                 }
                 return code;
             }
@@ -232,17 +232,17 @@ namespace Mivoza.Pdf.Render.NetStandard
 
         private int _firstChar;
 
-        private double _x;
+        private double _italicAngle;
 
-        private double _minwidth;
+        private double _ascent;
 
-        private double _maxwidth;
-
-        private double _height;
+        private double _descent;
 
         private double _capHeight;
 
-        private double _ascent;
+        private double _xHeight;
+
+        private double _missingWidth;
 
         private PackageAttribute _fontProgram;
 
@@ -256,13 +256,13 @@ namespace Mivoza.Pdf.Render.NetStandard
 
         private ConfigProvider _afm;
 
-        private ushort[] _widths;
+        private ushort[] _glyphMap;
 
         private ushort[] _cidMaps;
 
         private ushort[] _charCIDs;
 
-        private ushort[] _cidFonts;
+        private ushort[] _widthRanges;
         #endregion Fields
     }
 }

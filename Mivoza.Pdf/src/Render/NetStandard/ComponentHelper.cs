@@ -14,12 +14,12 @@ namespace Mivoza.Pdf.Render.NetStandard
         {
         }
 
-        internal static void BatchBuildAddin(MemoryLayout v, PdfFillMode fillMode, BoundingBox b, PdfRenderingSurface surface, byte[] shadeData, bool antialiasing)
+        internal static void BatchBuildAddin(MemoryLayout v, PdfFillMode fillMode, BoundingBox b, PdfRenderingSurface surface, byte[] shadeData, bool snapToGrid)
         {
-            FreeReference(v, fillMode, b, surface, shadeData, antialiasing);
+            FreeReference(v, fillMode, b, surface, shadeData, snapToGrid);
         }
 
-        internal static void FreeReference(MemoryLayout v, PdfFillMode fillMode, BoundingBox b, PdfRenderingSurface surface, byte[] shadeData, bool antialiasing)
+        internal static void FreeReference(MemoryLayout v, PdfFillMode fillMode, BoundingBox b, PdfRenderingSurface surface, byte[] shadeData, bool snapToGrid)
         {
             int curY, curListID, curScans;
             // Reused work buffer passed to every solid-colour blend call for this fill.
@@ -55,7 +55,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                 {
                     if ((curScans >= b.Y1) && (curScans < b.Y2))
                     {
-                        ViewForm(temp, line, dataStart + dataWidth, antialiasing);
+                        ViewForm(temp, line, dataStart + dataWidth, snapToGrid);
                         SplitControl(surface,rowStart + dataStart, curScans, temp, dataStart, dataWidth, shadeData, span);
                         // Clearing only the written length keeps the next group's running sums
                         // from carrying over the finished group's deltas.
@@ -85,7 +85,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             // here.
             if ((curScans >= b.Y1) && (curScans < b.Y2))
             {
-                ViewForm(temp, line, dataStart + dataWidth, antialiasing);
+                ViewForm(temp, line, dataStart + dataWidth, snapToGrid);
                 SplitControl(surface, rowStart + dataStart, curScans, temp, dataStart, dataWidth, shadeData, span);
             }
         }
@@ -199,16 +199,16 @@ namespace Mivoza.Pdf.Render.NetStandard
         }
 
         /// <summary>
-        /// Prefix-sums the deltas into coverage bytes. The antialiasing branch writes 255 for every
+        /// Prefix-sums the deltas into coverage bytes. The snapToGrid branch writes 255 for every
         /// cell and ignores line.
         /// </summary>
-        internal static void ViewForm(byte[] temp, int[] line, int width, bool antialiasing)
+        internal static void ViewForm(byte[] temp, int[] line, int width, bool snapToGrid)
         {
             int curIndex = 0;
             int value = 0;
             int k = 0;
 
-            if (antialiasing)
+            if (snapToGrid)
             {
                 while (width-- > 0)
                 {

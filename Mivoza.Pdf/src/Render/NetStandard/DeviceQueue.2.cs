@@ -27,7 +27,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// added to the previous dictionary after it was built are not carried over into the new
         /// one.
         /// </summary>
-        private static void CleanFunction()
+        private static void BuildCourierGlyphMap()
         {
             // The initializer uses index assignments, not Add, so a repeated name overwrites its
             // earlier entry instead of throwing ArgumentException. Only the last code for a name
@@ -274,9 +274,9 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// called. It does not merge into an existing table, and it reads none of the class's other
         /// fields.
         /// </summary>
-        private static void DisposePage()
+        private static void BuildCourierBoldGlyphMap()
         {
-            // Entry for entry, this table is the same as the one built in CleanFunction, including
+            // Entry for entry, this table is the same as the one built in BuildCourierGlyphMap, including
             // the repeated "hyphen" and "bullet" names. Its key count is therefore also 216 rather
             // than 223, with "hyphen" mapped to 140 and "bullet" to 125. The three tables in this
             // class agree only as long as each edit is made to all of them. Adding a name here
@@ -515,7 +515,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// Running it more than once is allowed by the shown code and yields an equal but distinct
         /// dictionary each time.
         /// </summary>
-        private static void ReplaceQueue()
+        private static void BuildCourierBoldObliqueGlyphMap()
         {
             // This is the third copy of the same table, with the same repeated names and the same
             // last-one-wins outcome: "hyphen" maps to 140, "bullet" to 125, and there are 216

@@ -6,7 +6,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 		/// Fills previousUrl with 223 writes numbered 0 through 222 in list order. "bullet" and
 		/// "hyphen" appear more than once, so the dictionary ends with 216 entries, not 223.
 		/// </summary>
-		private static void FreeMemory()
+		private static void BuildHelveticaBoldGlyphMap()
 		{
 			// A new dictionary is created on every call and replaces the field. Code still holding
 			// the previous instance keeps that one, unchanged.
@@ -251,11 +251,11 @@ namespace Mivoza.Pdf.Render.NetStandard
 			previousUrl["ydieresis"] = 222;
 		}
 		/// <summary>
-		/// Fills addressSet with the same 223 writes as FreeMemory, leaving 216 entries. The three
-		/// lists must stay entry-for-entry equal, so an edit here has to be repeated in FreeMemory
-		/// and AddFile.
+		/// Fills addressSet with the same 223 writes as BuildHelveticaBoldGlyphMap, leaving 216 entries. The three
+		/// lists must stay entry-for-entry equal, so an edit here has to be repeated in BuildHelveticaBoldGlyphMap
+		/// and BuildHelveticaObliqueGlyphMap.
 		/// </summary>
-		private static void PublishView()
+		private static void BuildHelveticaBoldObliqueGlyphMap()
 		{
 			// A fresh dictionary replaces the field on each call; earlier instances are left as
 			// they were.
@@ -355,7 +355,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 			addressSet["bar"] = 92;
 			addressSet["braceright"] = 93;
 			addressSet["asciitilde"] = 94;
-			// As in FreeMemory, this is the first of seven "bullet" writes, and only the last one,
+			// As in BuildHelveticaBoldGlyphMap, this is the first of seven "bullet" writes, and only the last one,
 			// 125, remains in the table.
 			addressSet["bullet"] = 95;
 			addressSet["Euro"] = 96;
@@ -488,11 +488,11 @@ namespace Mivoza.Pdf.Render.NetStandard
 			addressSet["ydieresis"] = 222;
 		}
 		/// <summary>
-		/// Fills optionsPosition with the same 223 writes as FreeMemory and PublishView, leaving
+		/// Fills optionsPosition with the same 223 writes as BuildHelveticaBoldGlyphMap and BuildHelveticaBoldObliqueGlyphMap, leaving
 		/// 216 entries. Any change to a name or number here needs the same change in both of those
 		/// methods.
 		/// </summary>
-		private static void AddFile()
+		private static void BuildHelveticaObliqueGlyphMap()
 		{
 			// Each call builds a new dictionary and swaps it into the field; the previous instance
 			// is not cleared or modified.

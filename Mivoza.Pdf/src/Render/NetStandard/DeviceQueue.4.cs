@@ -10,7 +10,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// the earlier value without throwing and the last write is the one kept. Statement order
         /// therefore matters wherever a name appears twice.
         /// </summary>
-        private static void TestTemplate()
+        private static void BuildSymbolGlyphMap()
         {
             // A new instance replaces whatever an earlier call built. Calling this again rebuilds
             // the table from scratch, and anything added to the old instance is not carried over.
@@ -384,7 +384,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// the last value is kept. It uses the indexer, so a repeat overwrites the earlier value
         /// instead of throwing.
         /// </summary>
-        private static void RegisterEmulator()
+        private static void BuildTimesRomanGlyphMap()
         {
             // Like previousOptions, this gets a fresh dictionary on each call. A name not written
             // below has no entry, and reading it through the indexer throws KeyNotFoundException,

@@ -10,7 +10,7 @@ namespace Mivoza.Pdf.Render.NetStandard
     /// call drops anything added to the earlier instance. Keys use the default comparer, which is
     /// ordinal and case-sensitive, so "Scaron" and "scaron" are separate entries.
     /// </summary>
-    private static void FindImage()
+    private static void BuildTimesBoldGlyphMap()
     {
         // A new dictionary is assigned before any entry is added. The entries below go into this
         // instance, not into whatever the field held before.
@@ -263,7 +263,7 @@ namespace Mivoza.Pdf.Render.NetStandard
     /// instances, so a change made to one is not reflected in the others. It is replaced on each
     /// call, and its keys are case-sensitive in the same way.
     /// </summary>
-    private static void HideMemory()
+    private static void BuildTimesBoldItalicGlyphMap()
     {
         // Assigned before filling, like the other two tables. Entries added to an earlier instance
         // are lost.
@@ -507,7 +507,7 @@ namespace Mivoza.Pdf.Render.NetStandard
     /// 0 to 222, and a repeated name keeps its last value. As with the other two, a call discards
     /// the previous dictionary, and lookups are ordinal and case-sensitive.
     /// </summary>
-    private static void ViewAddin()
+    private static void BuildTimesItalicGlyphMap()
     {
         // Replaced with a fresh dictionary before filling, so repeated calls do not add to an
         // older instance.

@@ -10,7 +10,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 		/// carry two names, one from the "a" series and one descriptive name. A name therefore
 		/// finds one code, but a code does not lead back to a single name.
 		/// </summary>
-		private static void UncheckView()
+		private static void BuildZapfDingbatsGlyphMap()
 		{
 			// Every call replaces the table with a fresh dictionary, so nothing survives from an
 			// earlier run. The default comparer is ordinal and case-sensitive, which keeps "A"

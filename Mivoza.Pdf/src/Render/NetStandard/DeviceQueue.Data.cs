@@ -14,20 +14,20 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// </summary>
         static DeviceQueue()
         {
-            CleanFunction();
-            DisposePage();
-            ReplaceQueue();
-            ReduceAspect();
-            DisconnectWindow();
-            FreeMemory();
-            PublishView();
-            AddFile();
-            RegisterEmulator();
-            FindImage();
-            HideMemory();
-            ViewAddin();
-            TestTemplate();
-            UncheckView();
+            BuildCourierGlyphMap();
+            BuildCourierBoldGlyphMap();
+            BuildCourierBoldObliqueGlyphMap();
+            BuildCourierObliqueGlyphMap();
+            BuildHelveticaGlyphMap();
+            BuildHelveticaBoldGlyphMap();
+            BuildHelveticaBoldObliqueGlyphMap();
+            BuildHelveticaObliqueGlyphMap();
+            BuildTimesRomanGlyphMap();
+            BuildTimesBoldGlyphMap();
+            BuildTimesBoldItalicGlyphMap();
+            BuildTimesItalicGlyphMap();
+            BuildSymbolGlyphMap();
+            BuildZapfDingbatsGlyphMap();
 
             using (Stream resource = typeof(DeviceQueue).Assembly.GetManifestResourceStream("Mivoza.Pdf.Render.NetStandard.Resources.std14.bin"))
             using (BinaryReader reader = new BinaryReader(new DeflateStream(resource, CompressionMode.Decompress)))

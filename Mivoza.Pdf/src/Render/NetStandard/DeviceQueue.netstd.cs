@@ -382,7 +382,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 		/// Courier-Oblique tables. Each index is a position in that font's width and outline
 		/// arrays.
 		/// </summary>
-		private static void ReduceAspect()
+		private static void BuildCourierObliqueGlyphMap()
 		{
 			dataHandle = new System.Collections.Generic.Dictionary<string, int>();
 			dataHandle["space"] = 0;
@@ -619,7 +619,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 		/// ShowDatabase. Duplicate keys resolve the same way: "hyphen" ends at 140 and "bullet" at
 		/// 125.
 		/// </summary>
-		private static void DisconnectWindow()
+		private static void BuildHelveticaGlyphMap()
 		{
 			parentAddress = new System.Collections.Generic.Dictionary<string, int>();
 			parentAddress["space"] = 0;

@@ -273,10 +273,10 @@ namespace Mivoza.Pdf.Render.NetStandard
             mgr.managerLength += new ConnectionType(OnStateEnd);
             mgr.syncObjectHeader += new PluginManager(OnStrokePath);
             mgr.rootWrapper += new ConfigService(OnFill);
-            mgr.dataHandle += new NodeInvoker(OnRenderText);
-            mgr.valuesHeader += new DeploymentScope(OnShade);
+            mgr.dataHandle += new NodeInvoker(OnClipPath);
+            mgr.valuesHeader += new DeploymentScope(OnEndClip);
             mgr.parentId += new TemplateStream(OnPatternFill);
-            mgr.keywordsID += new TextFile(OnNewPage);
+            mgr.keywordsID += new TextFile(OnSoftMaskSet);
             mgr.parentAddress += new CommandDesigner(OnImage);
             mgr.pathInstance += new CommandDesigner(OnInlineImage);
             mgr.nextCaption += new CommandDesigner(OnTextClip);
@@ -291,10 +291,10 @@ namespace Mivoza.Pdf.Render.NetStandard
             mgr.managerLength -= new ConnectionType(OnStateEnd);
             mgr.syncObjectHeader -= new PluginManager(OnStrokePath);
             mgr.rootWrapper -= new ConfigService(OnFill);
-            mgr.dataHandle -= new NodeInvoker(OnRenderText);
-            mgr.valuesHeader -= new DeploymentScope(OnShade);
+            mgr.dataHandle -= new NodeInvoker(OnClipPath);
+            mgr.valuesHeader -= new DeploymentScope(OnEndClip);
             mgr.parentId -= new TemplateStream(OnPatternFill);
-            mgr.keywordsID -= new TextFile(OnNewPage);
+            mgr.keywordsID -= new TextFile(OnSoftMaskSet);
             mgr.parentAddress -= new CommandDesigner(OnImage);
             mgr.pathInstance -= new CommandDesigner(OnInlineImage);
             mgr.nextCaption -= new CommandDesigner(OnTextClip);
@@ -386,7 +386,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             }
         }
 
-        private void OnRenderText(GraphicPath path, PdfRenderingGraphicsState gstate, PdfFillMode fillMode, bool evenoddRule)
+        private void OnClipPath(GraphicPath path, PdfRenderingGraphicsState gstate, PdfFillMode fillMode, bool evenoddRule)
         {
             PdfMatrix ctm = new PdfMatrix(gstate.CTM);
             ctm.Multiply(cropMatrix, true);
@@ -394,7 +394,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             rootContainer.SortOutline(path, gstate, ctm, fillMode, evenoddRule);
         }
 
-        private void OnShade()
+        private void OnEndClip()
         {
             rootContainer.ResolveProcess();
         }
@@ -527,7 +527,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                         HideToken(coords, xobjectparseState, trGroup);
                     }
 
-                    OnRenderText(path, xobjectparseState, PdfFillMode.Winding, false);
+                    OnClipPath(path, xobjectparseState, PdfFillMode.Winding, false);
 
                     QueueManager formProc = new QueueManager(xobjectparseState);
                     formProc.lockHandle = textPrimitive;
@@ -558,7 +558,7 @@ namespace Mivoza.Pdf.Render.NetStandard
 
                     this.processors.Remove(formProc);
 
-                    OnShade();
+                    OnEndClip();
 
                     if (trGroup != null)
                     {
@@ -573,7 +573,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             }
         }
 
-        private void OnNewPage(PdfRenderingGraphicsState gstate)
+        private void OnSoftMaskSet(PdfRenderingGraphicsState gstate)
         {
             if (gstate.EditMenuItem != null)
             {
@@ -776,25 +776,25 @@ namespace Mivoza.Pdf.Render.NetStandard
                     case PdfTextRenderingMode.FillClipText:
                         {
                             OnFill(region, gstate, PdfFillMode.Winding, true);
-                            OnRenderText(region, gstate, PdfFillMode.Winding, true);
+                            OnClipPath(region, gstate, PdfFillMode.Winding, true);
                             break;
                         }
                     case PdfTextRenderingMode.StrokeClipText:
                         {
                             OnStrokePath(region, gstate);
-                            OnRenderText(region, gstate, PdfFillMode.Winding, true);
+                            OnClipPath(region, gstate, PdfFillMode.Winding, true);
                             break;
                         }
                     case PdfTextRenderingMode.FillStrokeClipText:
                         {
                             OnFill(region, gstate, PdfFillMode.Winding, true);
                             OnStrokePath(region, gstate);
-                            OnRenderText(region, gstate, PdfFillMode.Winding, true);
+                            OnClipPath(region, gstate, PdfFillMode.Winding, true);
                             break;
                         }
                     case PdfTextRenderingMode.ClipText:
                         {
-                            OnRenderText(region, gstate, PdfFillMode.Winding, true);
+                            OnClipPath(region, gstate, PdfFillMode.Winding, true);
                             break;
                         }
                     default:
