@@ -1,11 +1,11 @@
 #!/usr/bin/python3
 # Writes the renderer's embedded data under src/Render/NetStandard/Resources/:
-#  - std14.bin: widths and outlines of the 14 standard fonts for DeviceQueue (DeviceQueue.Data.cs),
+#  - std14.bin: widths and outlines of the 14 standard fonts for StandardFontProgram (StandardFontProgram.Data.cs),
 #    taken from Debian's fonts-urw-base35 (the free metric-compatible clones: NimbusSans = Helvetica,
 #    NimbusRoman = Times, NimbusMonoPS = Courier, StandardSymbolsPS = Symbol, D050000L = ZapfDingbats).
 #    Widths come from the .afm files, outlines from the .otf files (read with fontTools' pens, cubic
-#    curves kept). Glyphs are put in the index order of the 14 name maps in DeviceQueue*.cs.
-#  - CMaps/<name>.bin: the 12 predefined CMaps for ConfigProvider (ConfigProvider.Predefined.cs),
+#    curves kept). Glyphs are put in the index order of the 14 name maps in StandardFontProgram*.cs.
+#  - CMaps/<name>.bin: the 12 predefined CMaps for PdfCMap (PdfCMap.Predefined.cs),
 #    taken from Debian's poppler-data (/usr/share/poppler/cMap, Adobe's BSD-licensed CMaps).
 # Needs: apt-get install -y fonts-urw-base35 poppler-data python3-fonttools
 # Run from Mivoza.Pdf: /usr/bin/python3 tools/make-render-data.py
@@ -22,9 +22,9 @@ OUT = os.path.join(SRC, "Resources")
 AFM_DIR = "/usr/share/fonts/type1/urw-base35"
 OTF_DIR = "/usr/share/fonts/opentype/urw-base35"
 CMAP_DIR = "/usr/share/poppler/cMap"
-UNITS = 2048  # DeviceQueue's units per em (captionID)
+UNITS = 2048  # StandardFontProgram's units per em (captionID)
 
-# The order of the fonts in std14.bin (DeviceQueue.Data.cs reads them in this order), the builder
+# The order of the fonts in std14.bin (StandardFontProgram.Data.cs reads them in this order), the builder
 # that makes each font's name map, and the URW file it is read from.
 FONTS = [
     ("Courier", "BuildCourierGlyphMap", "NimbusMonoPS-Regular"),
@@ -43,7 +43,7 @@ FONTS = [
     ("ZapfDingbats", "BuildZapfDingbatsGlyphMap", "D050000L"),
 ]
 
-# Builder method in ConfigProvider.Predefined.cs -> poppler-data CMap file.
+# Builder method in PdfCMap.Predefined.cs -> poppler-data CMap file.
 CMAPS = [
     "Adobe-CNS1/Adobe-CNS1-UCS2",
     "Adobe-GB1/Adobe-GB1-UCS2",
@@ -70,7 +70,7 @@ def builder_maps():
     maps = {}
     method = None
     for fn in sorted(os.listdir(SRC)):
-        if not fn.startswith("DeviceQueue"):
+        if not fn.startswith("StandardFontProgram"):
             continue
         with open(os.path.join(SRC, fn), encoding="utf-8-sig") as f:
             for line in f:
@@ -162,7 +162,7 @@ HEX = re.compile(r"<([0-9A-Fa-f]+)>")
 
 
 def cmap_text(path):
-    """The CMap as the ConfigProvider reader takes it: codes of one or two bytes, CIDs or UCS-2 values
+    """The CMap as the PdfCMap reader takes it: codes of one or two bytes, CIDs or UCS-2 values
     in decimal. bfchar/bfrange blocks (the Adobe-*-UCS2 maps) become cidchar/cidrange with the
     Unicode value in place of the CID; four-byte codes and values outside one UTF-16 unit (which the
     reader's 16-bit tables cannot hold) are left out."""

@@ -17,7 +17,7 @@ namespace Mivoza.Pdf.Rendering
 		/// <summary>
 		/// Fonts loaded during rendering, kept by name so they are not loaded again.
 		/// </summary>
-		private Dictionary<string, AssistantStream> _fontCache;
+		private Dictionary<string, PdfRenderingFont> _fontCache;
 
 		/// <summary>
 		/// Initializes new instance of PdfFontSubstitution
@@ -25,10 +25,10 @@ namespace Mivoza.Pdf.Rendering
 		public PdfFontSubstitution()
 		{
 			_mappings = new Dictionary<string, Stream>();
-			_fontCache = new Dictionary<string, AssistantStream>();
+			_fontCache = new Dictionary<string, PdfRenderingFont>();
 		}
 
-		internal Dictionary<string, AssistantStream> DeletePage
+		internal Dictionary<string, PdfRenderingFont> DeletePage
 		{
 			get
 			{

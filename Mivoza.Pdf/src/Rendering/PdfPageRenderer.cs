@@ -19,7 +19,7 @@ namespace Mivoza.Pdf.Rendering
 
         private PdfMatrix pageTransform;
 
-        private ReferenceSet renderListBuilder;
+        private PageRenderListBuilder renderListBuilder;
 
         /// <summary>
         /// Volatile because StopPageToRenderListConversion is meant to be called from another
@@ -174,7 +174,7 @@ namespace Mivoza.Pdf.Rendering
             tileRenderer.GraphicRenderer = graphicRenderer;
             tileRenderer.EditEditor(pdfRenderingSurface, boundingBox, pdfStandardRectangle, pdfStandardRectangle, settings, page.Rotation);
             // Stored in a field so StopPageToRenderListConversion can cancel it while it runs.
-            renderListBuilder = new ReferenceSet(page);
+            renderListBuilder = new PageRenderListBuilder(page);
             // With no graphic renderer, an empty capability set is passed.
             Dictionary<string, string>  capabilities  = ((graphicRenderer == null) ? new Dictionary<string, string>() : graphicRenderer.Capabilities);
             PdfRenderNode           pdfRenderNode      = renderListBuilder.EditEditor(tileRenderer, settings.DpiX / 72.0, settings.DpiY / 72.0, settings, capabilities);
@@ -216,7 +216,7 @@ namespace Mivoza.Pdf.Rendering
             {
                 settings = new PdfRendererSettings();
             }
-            renderListBuilder = new ReferenceSet(page);
+            renderListBuilder = new PageRenderListBuilder(page);
             if (stopRequested)
             {
                 return null;

@@ -25,7 +25,7 @@ namespace Mivoza.Pdf.Rendering
 
         private int stateLevel;
 
-        private AssistantStream assistantStream;
+        private PdfRenderingFont assistantStream;
 
         private List<GlyphDisplayContext> glyphContexts;
 
@@ -128,7 +128,7 @@ namespace Mivoza.Pdf.Rendering
             set { stateLevel = value; }
         }
 
-        internal AssistantStream SortBuilder
+        internal PdfRenderingFont SortBuilder
         {
             get { return assistantStream; }
             set { assistantStream = value; }

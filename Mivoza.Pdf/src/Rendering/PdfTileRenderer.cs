@@ -101,7 +101,7 @@ namespace Mivoza.Pdf.Rendering
 			{
 				surface = new PdfArgbIntRenderingSurface(tileSurface, x, y, width, height);
 
-				renderer = new WindowSettings(surface, tileBounds);
+				renderer = new RasterGraphicRenderer(surface, tileBounds);
 
 			}
 			else
@@ -142,7 +142,7 @@ namespace Mivoza.Pdf.Rendering
 			var bounds = rs.Bounds;
 
 			if (renderer == null)
-				renderer = new WindowSettings(rs, bounds);
+				renderer = new RasterGraphicRenderer(rs, bounds);
 
 			// PDF units are 1/72 inch, so 144 DPI gives a scale of 2 on that axis.
 			renderer.Init(rs, drawingBounds, pageBox, rotation, settings.DpiX / 72, settings.DpiY / 72, settings.SnapRectanglesToGrid);

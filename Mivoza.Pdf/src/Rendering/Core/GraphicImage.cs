@@ -90,13 +90,13 @@ namespace Mivoza.Pdf.Rendering.Core
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void ConvertToColorSpace(PdfColorSpace colorSpace)
 		{
-			this.image = LineHelper.BatchBuildAddin(this.image, this.image.containerMap, this.image.keywordsToken, colorSpace);
+			this.image = SurfaceColorConverter.BatchBuildAddin(this.image, this.image.containerMap, this.image.keywordsToken, colorSpace);
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public GraphicImage TransformImage(PdfMatrix m, int x, int y, int dx, int dy)
 		{
-			return new GraphicImage(NodeHelper.BatchBuildAddin(this.image, m, x, y, dx, dy, true))
+			return new GraphicImage(SurfaceResampler.BatchBuildAddin(this.image, m, x, y, dx, dy, true))
 			{
 				Interpolate = interpolate
 			};
@@ -105,7 +105,7 @@ namespace Mivoza.Pdf.Rendering.Core
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public GraphicImage ScaleImage(double x, double y, double w, double h)
 		{
-			return new GraphicImage(NodeHelper.FreeReference(this.image, x, y, w, h, true))
+			return new GraphicImage(SurfaceResampler.FreeReference(this.image, x, y, w, h, true))
 			{
 				Interpolate = interpolate
 			};

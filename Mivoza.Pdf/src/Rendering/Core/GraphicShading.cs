@@ -294,14 +294,14 @@ namespace Mivoza.Pdf.Rendering.Core
             if (bg != null)
             {
                 shading.UseBackground = true;
-                shading.Background = EditorQueue.FreeReference(bg);
+                shading.Background = CosNumberArrayReader.FreeReference(bg);
             }
 
             PdfCosArray box = data[PdfNames.BBox] as PdfCosArray;
 
             if (box != null)
             {
-                shading.Bbox = EditorQueue.FreeReference(box);
+                shading.Bbox = CosNumberArrayReader.FreeReference(box);
             }
 
             PdfCosDictionary func = data[PdfNames.Function] as PdfCosDictionary;
@@ -397,7 +397,7 @@ namespace Mivoza.Pdf.Rendering.Core
             {
                 if (domain.Length == 4)
                 {
-                    double[] coords = EditorQueue.FreeReference(domain);
+                    double[] coords = CosNumberArrayReader.FreeReference(domain);
 
                     x_min = coords[0];
                     x_max = coords[1];
@@ -414,7 +414,7 @@ namespace Mivoza.Pdf.Rendering.Core
             {
                 if (matrix_data.Length == 6)
                 {
-                    double[] coords = EditorQueue.FreeReference(matrix_data);
+                    double[] coords = CosNumberArrayReader.FreeReference(matrix_data);
 
                     m = new PdfMatrix(coords[0], coords[1], coords[2], coords[3], coords[4], coords[5]);
                 }
@@ -489,7 +489,7 @@ namespace Mivoza.Pdf.Rendering.Core
             {
                 if (coords_array.Length == 4)
                 {
-                    double[] coords = EditorQueue.FreeReference(coords_array);
+                    double[] coords = CosNumberArrayReader.FreeReference(coords_array);
 
                     x0 = coords[0];
                     y0 = coords[1];
@@ -509,7 +509,7 @@ namespace Mivoza.Pdf.Rendering.Core
             {
                 if (domain.Length == 2)
                 {
-                    double[] d = EditorQueue.FreeReference(domain);
+                    double[] d = CosNumberArrayReader.FreeReference(domain);
 
                     t0 = d[0];
                     t1 = d[1];
@@ -563,7 +563,7 @@ namespace Mivoza.Pdf.Rendering.Core
             {
                 if (coords_array.Length == 6)
                 {
-                    double[] coords = EditorQueue.FreeReference(coords_array);
+                    double[] coords = CosNumberArrayReader.FreeReference(coords_array);
 
                     x0 = coords[0];
                     y0 = coords[1];
@@ -585,7 +585,7 @@ namespace Mivoza.Pdf.Rendering.Core
             {
                 if (domain.Length == 2)
                 {
-                    double[] d = EditorQueue.FreeReference(domain);
+                    double[] d = CosNumberArrayReader.FreeReference(domain);
 
                     t0 = d[0];
                     t1 = d[1];
@@ -795,7 +795,7 @@ namespace Mivoza.Pdf.Rendering.Core
         {
             bool done, start;
 
-            double[][] pc = RegistrySet.CreateRectangularArray<double>(4, StackDepth);
+            double[][] pc = ShadingTriangleRasterizer.CreateRectangularArray<double>(4, StackDepth);
 
             int num_comp;
 
@@ -829,7 +829,7 @@ namespace Mivoza.Pdf.Rendering.Core
                 p0[i] = new PatchPoint();
             }
 
-            double[][] cc = RegistrySet.CreateRectangularArray<double>(4, StackDepth);
+            double[][] cc = ShadingTriangleRasterizer.CreateRectangularArray<double>(4, StackDepth);
 
             while (ms.MoreData)
             {
@@ -934,7 +934,7 @@ namespace Mivoza.Pdf.Rendering.Core
         {
             bool done, start;
 
-            double[][] pc = RegistrySet.CreateRectangularArray<double>(4, StackDepth);
+            double[][] pc = ShadingTriangleRasterizer.CreateRectangularArray<double>(4, StackDepth);
 
             int num_comp;
 
@@ -968,7 +968,7 @@ namespace Mivoza.Pdf.Rendering.Core
                 p0[i] = new PatchPoint();
             }
 
-            double[][] cc = RegistrySet.CreateRectangularArray<double>(4, StackDepth);
+            double[][] cc = ShadingTriangleRasterizer.CreateRectangularArray<double>(4, StackDepth);
 
             while (ms.MoreData)
             {
@@ -1184,7 +1184,7 @@ namespace Mivoza.Pdf.Rendering.Core
             {
                 if (decode_array.Length >= 6)
                 {
-                    double[] arr = EditorQueue.FreeReference(decode_array);
+                    double[] arr = CosNumberArrayReader.FreeReference(decode_array);
 
                     num = Math.Min((arr.Length - 4) / 2, gd.ComponentMin.Length);
 

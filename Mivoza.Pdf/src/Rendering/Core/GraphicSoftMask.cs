@@ -65,7 +65,7 @@ namespace Mivoza.Pdf.Rendering.Core
         PdfCosArray backdrop = softMaskDictionary[PdfNames.BC] as PdfCosArray;
         if (backdrop != null)
         {
-          softMask.BackdropColor = EditorQueue.FreeReference (backdrop);
+          softMask.BackdropColor = CosNumberArrayReader.FreeReference (backdrop);
         }
         else
         {

@@ -18,8 +18,8 @@ namespace Mivoza.Pdf.Rendering.Core
 
         internal PatchData()
         {
-            Coordinate = RegistrySet.CreateRectangularArray<PatchPoint>(4, 4);
-            Function = RegistrySet.CreateRectangularArray<double>(4, GraphicShading.StackDepth);
+            Coordinate = ShadingTriangleRasterizer.CreateRectangularArray<PatchPoint>(4, 4);
+            Function = ShadingTriangleRasterizer.CreateRectangularArray<double>(4, GraphicShading.StackDepth);
         }
     }
 }

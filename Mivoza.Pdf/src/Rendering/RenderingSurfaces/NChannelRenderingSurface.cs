@@ -7,7 +7,7 @@ using Mivoza.Pdf.Render.NetStandard;
 namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 {
     [EditorBrowsable(EditorBrowsableState.Never)]
-    public class NChannelRenderingSurface : PdfRenderingSurface, NodeScope
+    public class NChannelRenderingSurface : PdfRenderingSurface, IByteBitmapSurface
     {
         private byte[] pixelData;
 

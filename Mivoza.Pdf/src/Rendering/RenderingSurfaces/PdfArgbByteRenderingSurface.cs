@@ -12,7 +12,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		/// Stores pixels as A, R, G, B bytes, while the get and set methods exchange R, G, B, A
 		/// order.
 		/// </summary>
-		public class PdfArgbByteRenderingSurface : PdfRenderingSurface, NodeScope
+		public class PdfArgbByteRenderingSurface : PdfRenderingSurface, IByteBitmapSurface
 	{
 		private byte[] bitmap;
 
@@ -205,14 +205,14 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 		}
 
-		internal override AddinToken UnregisterServer()
+		internal override RgbaPixelStream UnregisterServer()
 		{
-			return new ResourceSettings(this);
+			return new ArgbByteToRgbaStream(this);
 		}
 
-		internal override FunctionManager TestEditor()
+		internal override SurfacePixelStream TestEditor()
 		{
-			return new ResourceSettings(this);
+			return new ArgbByteToRgbaStream(this);
 		}
 
 		internal override bool GenerateBookmark(int xx, int i)

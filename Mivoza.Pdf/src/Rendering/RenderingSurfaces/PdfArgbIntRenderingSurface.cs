@@ -9,7 +9,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 	/// Stores one pixel per int with alpha in the top byte and red, green and blue below it;
 	/// callers exchange pixels as four bytes in R, G, B, A order.
 	/// </summary>
-	public class PdfArgbIntRenderingSurface : PdfRenderingSurface, Render.NetStandard.ServerSerializer
+	public class PdfArgbIntRenderingSurface : PdfRenderingSurface, Render.NetStandard.IIntBitmapSurface
 	{
 		int[] bitmap;
 
@@ -186,14 +186,14 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			}
 		}
 
-		internal override Render.NetStandard.AddinToken UnregisterServer()
+		internal override Render.NetStandard.RgbaPixelStream UnregisterServer()
 		{
-			return new Render.NetStandard.DeviceOptions(this);
+			return new Render.NetStandard.ArgbIntToRgbaStream(this);
 		}
 
-		internal override Render.NetStandard.FunctionManager TestEditor()
+		internal override Render.NetStandard.SurfacePixelStream TestEditor()
 		{
-			return new Render.NetStandard.DeviceOptions(this);
+			return new Render.NetStandard.ArgbIntToRgbaStream(this);
 		}
 
 		internal override bool GenerateBookmark(int x, int y)

@@ -8,7 +8,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 	/// Stores three bytes per pixel in B, G, R order, with no alpha; callers still pass four bytes
 	/// per pixel.
 	/// </summary>
-	public class PdfBgrByteRenderingSurface : PdfRenderingSurface, Render.NetStandard.NodeScope
+	public class PdfBgrByteRenderingSurface : PdfRenderingSurface, Render.NetStandard.IByteBitmapSurface
 	{
 		byte[] bitmap;
 
@@ -157,14 +157,14 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			stream.Write(bitmap, 0, stride*rows * 3);
 		}
 
-		internal override Render.NetStandard.AddinToken UnregisterServer()
+		internal override Render.NetStandard.RgbaPixelStream UnregisterServer()
 		{
-			return new Render.NetStandard.AspectTree(this);
+			return new Render.NetStandard.BgrByteToRgbaStream(this);
 		}
 
-		internal override Render.NetStandard.FunctionManager TestEditor()
+		internal override Render.NetStandard.SurfacePixelStream TestEditor()
 		{
-			return new Render.NetStandard.ViewSettings(this);
+			return new Render.NetStandard.BgrByteToRgbStream(this);
 		}
 
 		internal override bool GenerateBookmark(int x,int y)

@@ -9,7 +9,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 	/// Stores four bytes per pixel in B, G, R, A order; GetPixel, SetPixel and the span calls swap
 	/// red and blue so callers see R, G, B, A.
 	/// </summary>
-	public class PdfBgraByteRenderingSurface : PdfRenderingSurface, Render.NetStandard.NodeScope
+	public class PdfBgraByteRenderingSurface : PdfRenderingSurface, Render.NetStandard.IByteBitmapSurface
 	{
 		byte[] bitmap;
 
@@ -168,14 +168,14 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			}
 		}
 
-		internal override Render.NetStandard.AddinToken UnregisterServer()
+		internal override Render.NetStandard.RgbaPixelStream UnregisterServer()
 		{
-			return new Render.NetStandard.DeploymentDictionary(this);
+			return new Render.NetStandard.BgraByteToRgbaStream(this);
 		}
 
-		internal override Render.NetStandard.FunctionManager TestEditor()
+		internal override Render.NetStandard.SurfacePixelStream TestEditor()
 		{
-			return new Render.NetStandard.DeploymentDictionary(this);
+			return new Render.NetStandard.BgraByteToRgbaStream(this);
 		}
 
 		internal override bool GenerateBookmark(int x,int y)

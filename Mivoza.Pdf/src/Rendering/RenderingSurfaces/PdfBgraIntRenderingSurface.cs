@@ -9,7 +9,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 	/// Stores one pixel per int with blue in the top byte, then green, red and alpha in the lowest
 	/// byte.
 	/// </summary>
-	public class PdfBgraIntRenderingSurface : PdfRenderingSurface, Render.NetStandard.ServerSerializer
+	public class PdfBgraIntRenderingSurface : PdfRenderingSurface, Render.NetStandard.IIntBitmapSurface
 	{
 		int[] bitmap;
 
@@ -170,14 +170,14 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			}
 		}
 
-		internal override Render.NetStandard.AddinToken UnregisterServer()
+		internal override Render.NetStandard.RgbaPixelStream UnregisterServer()
 		{
-			return new Render.NetStandard.BuilderSerializer(this);
+			return new Render.NetStandard.BgraIntToRgbaStream(this);
 		}
 
-		internal override Render.NetStandard.FunctionManager TestEditor()
+		internal override Render.NetStandard.SurfacePixelStream TestEditor()
 		{
-			return new Render.NetStandard.BuilderSerializer(this);
+			return new Render.NetStandard.BgraIntToRgbaStream(this);
 		}
 
 		internal override bool GenerateBookmark(int x,int y)

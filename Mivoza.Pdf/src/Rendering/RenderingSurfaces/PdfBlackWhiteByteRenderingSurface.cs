@@ -10,7 +10,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 	/// <summary>
 	/// Packs eight pixels into each byte of a row; a row is rounded up to whole bytes.
 	/// </summary>
-	public class PdfBlackWhiteByteRenderingSurface : PdfRenderingSurface, Render.NetStandard.NodeScope
+	public class PdfBlackWhiteByteRenderingSurface : PdfRenderingSurface, Render.NetStandard.IByteBitmapSurface
 	{
 		byte[] bitmap;
 
@@ -121,14 +121,14 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			stream.Write(bitmap, 0, bitmap.Length);
 		}
 
-		internal override Render.NetStandard.AddinToken UnregisterServer()
+		internal override Render.NetStandard.RgbaPixelStream UnregisterServer()
 		{
 			return null;
 		}
 
-		internal override Render.NetStandard.FunctionManager TestEditor()
+		internal override Render.NetStandard.SurfacePixelStream TestEditor()
 		{
-			return new Render.NetStandard.ConfigToken(this);
+			return new Render.NetStandard.BlackWhiteBytePixelStream(this);
 		}
 
 		internal override bool GenerateBookmark(int x,int y)

@@ -7,7 +7,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 	/// <summary>
 	/// Stores one gray byte per pixel; callers exchange pixels as two bytes, gray and alpha.
 	/// </summary>
-	public class PdfGrayscaleByteRenderingSurface : PdfRenderingSurface, Render.NetStandard.NodeScope
+	public class PdfGrayscaleByteRenderingSurface : PdfRenderingSurface, Render.NetStandard.IByteBitmapSurface
 	{
 		byte[] bitmap;
 
@@ -125,14 +125,14 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			stream.Write(bitmap, 0, stride*rows);
 		}
 
-		internal override Render.NetStandard.AddinToken UnregisterServer()
+		internal override Render.NetStandard.RgbaPixelStream UnregisterServer()
 		{
-			return new Render.NetStandard.NodeLoader(this);
+			return new Render.NetStandard.GrayscaleByteToRgbaStream(this);
 		}
 
-		internal override Render.NetStandard.FunctionManager TestEditor()
+		internal override Render.NetStandard.SurfacePixelStream TestEditor()
 		{
-			return new Render.NetStandard.ContextInfo(this);
+			return new Render.NetStandard.GrayscaleBytePixelStream(this);
 		}
 
 		internal override bool GenerateBookmark(int x,int y)

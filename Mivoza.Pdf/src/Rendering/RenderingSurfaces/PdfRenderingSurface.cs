@@ -53,11 +53,11 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		/// </summary>
 		public PdfRenderingSurfaceType Type => type;
 
-		internal ToolboxToken BuildDomain
+		internal SurfaceStorageFamily BuildDomain
 		{
 			get
 			{
-				ToolboxToken result = ToolboxToken.activeNode;
+				SurfaceStorageFamily result = SurfaceStorageFamily.activeNode;
 
 				// Groups the surface types by storage family; any new type must be added here or
 				// the getter throws.
@@ -67,14 +67,14 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 					case PdfRenderingSurfaceType.RgbaInt:
 					case PdfRenderingSurfaceType.BgraInt:
 
-						result = ToolboxToken.currentCancel;
+						result = SurfaceStorageFamily.currentCancel;
 						break;
 
 					case PdfRenderingSurfaceType.ArgbByte:
 					case PdfRenderingSurfaceType.RgbaByte:
 					case PdfRenderingSurfaceType.BgraByte:
 
-						result = ToolboxToken.previousManager;
+						result = SurfaceStorageFamily.previousManager;
 						break;
 
 					case PdfRenderingSurfaceType.RgbByte:
@@ -82,7 +82,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 					case PdfRenderingSurfaceType.GrayscaleByte:
 					case PdfRenderingSurfaceType.BlackWhiteByte:
 
-						result = ToolboxToken.activeNode;
+						result = SurfaceStorageFamily.activeNode;
 						break;
 
 					default:
@@ -284,12 +284,12 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		{
 		}
 
-		internal virtual AddinToken UnregisterServer()
+		internal virtual RgbaPixelStream UnregisterServer()
 		{
 			return null;
 		}
 
-		internal virtual FunctionManager TestEditor()
+		internal virtual SurfacePixelStream TestEditor()
 		{
 			return null;
 		}
@@ -320,7 +320,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			{
 				// Byte-backed surfaces go down this branch; any other surface is treated as
 				// int-backed, and a type that is neither fails in the else branch.
-				NodeScope targetSurfaceIndexed = this as NodeScope;
+				IByteBitmapSurface targetSurfaceIndexed = this as IByteBitmapSurface;
 
 				if (targetSurfaceIndexed != null)
 				{
@@ -334,7 +334,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 				}
 				else
 				{
-					ServerSerializer targetSurfaceDirect = this as ServerSerializer;
+					IIntBitmapSurface targetSurfaceDirect = this as IIntBitmapSurface;
 					int[] newBitmap = new int[newBounds.Width * newBounds.Height];
 
 					CopyBitmap(newBitmap, newBounds, targetSurfaceDirect.Bitmap, Bounds);

@@ -7,7 +7,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 	/// <summary>
 	///     A 24-bit rendering surface in byte format in the order RED-GREEN-BLUE
 	/// </summary>
-	public class PdfRgbByteRenderingSurface : PdfRenderingSurface, NodeScope
+	public class PdfRgbByteRenderingSurface : PdfRenderingSurface, IByteBitmapSurface
 	{
 		private byte[] bitmap;
 
@@ -161,14 +161,14 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			stream.Write(bitmap, 0, containerMap * keywordsToken * 3);
 		}
 
-		internal override AddinToken UnregisterServer()
+		internal override RgbaPixelStream UnregisterServer()
 		{
-			return new ClientScope(this);
+			return new RgbByteToRgbaStream(this);
 		}
 
-		internal override FunctionManager TestEditor()
+		internal override SurfacePixelStream TestEditor()
 		{
-			return new ActivatorHelper(this);
+			return new RgbBytePixelStream(this);
 		}
 
 		internal override bool GenerateBookmark(int width, int height)

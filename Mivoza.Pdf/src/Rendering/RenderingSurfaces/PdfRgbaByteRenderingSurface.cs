@@ -8,7 +8,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 	/// <summary>
 	///     A 32-bit rendering surface in byte format in the order RED-GREEN-BLUE-ALPHA
 	/// </summary>
-	public class PdfRgbaByteRenderingSurface : PdfRenderingSurface, NodeScope
+	public class PdfRgbaByteRenderingSurface : PdfRenderingSurface, IByteBitmapSurface
 	{
 		private byte[] bitmap;
 
@@ -141,14 +141,14 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			stream.Write(bitmap, 0, containerMap * keywordsToken * 4);
 		}
 
-		internal override AddinToken UnregisterServer()
+		internal override RgbaPixelStream UnregisterServer()
 		{
-			return new ComponentLoader(this);
+			return new RgbaBytePixelStream(this);
 		}
 
-		internal override FunctionManager TestEditor()
+		internal override SurfacePixelStream TestEditor()
 		{
-			return new ComponentLoader(this);
+			return new RgbaBytePixelStream(this);
 		}
 
 		internal override bool GenerateBookmark(int width, int height)

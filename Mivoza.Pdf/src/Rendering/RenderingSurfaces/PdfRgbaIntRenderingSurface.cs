@@ -9,7 +9,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 	/// <summary>
 	///     A 32-bit rendering surface in integer format with the channels RED-GREEN-BLUE-ALPHA from the lowest byte
 	/// </summary>
-	public class PdfRgbaIntRenderingSurface : PdfRenderingSurface, ServerSerializer
+	public class PdfRgbaIntRenderingSurface : PdfRenderingSurface, IIntBitmapSurface
 	{
 		private int[] bitmap;
 
@@ -200,14 +200,14 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			}
 		}
 
-		internal override AddinToken UnregisterServer()
+		internal override RgbaPixelStream UnregisterServer()
 		{
-			return new ProcessList(this);
+			return new RgbaIntToRgbaStream(this);
 		}
 
-		internal override FunctionManager TestEditor()
+		internal override SurfacePixelStream TestEditor()
 		{
-			return new ProcessList(this);
+			return new RgbaIntToRgbaStream(this);
 		}
 
 		internal override bool GenerateBookmark(int width, int height)

@@ -8,7 +8,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 	///     An 8-bit single channel rendering surface in byte format
 	/// </summary>
 	[EditorBrowsable(EditorBrowsableState.Never)]
-	public class SingleChannelRenderingSurface : PdfRenderingSurface, NodeScope
+	public class SingleChannelRenderingSurface : PdfRenderingSurface, IByteBitmapSurface
 	{
 		private byte[] bitmap;
 

@@ -83,23 +83,23 @@ namespace Mivoza.Pdf.Rendering.Core.PixelProviders
 			{
 				case PdfColorSpaceType.DeviceRgb:
 				case PdfColorSpaceType.CalRgb:
-					result = new MenuItemType(image);
+					result = new RgbPixelProvider(image);
 					break;
 				case PdfColorSpaceType.DeviceCmyk:
-					result = new DatabaseDictionary(image);
+					result = new CmykPixelProvider(image);
 					break;
 				case PdfColorSpaceType.DeviceGray:
 				case PdfColorSpaceType.CalGray:
-					result = new ConnectionInvoker(image, isMask);
+					result = new GrayPixelProvider(image, isMask);
 					break;
 				case PdfColorSpaceType.Indexed:
-					result = new Menu(image);
+					result = new IndexedPixelProvider(image);
 					break;
 				case PdfColorSpaceType.Separation:
-					result = new GroupEditor(image);
+					result = new SeparationPixelProvider(image);
 					break;
 				case PdfColorSpaceType.DeviceN:
-					result = new DiskOptions(image);
+					result = new DeviceNPixelProvider(image);
 					break;
 				case PdfColorSpaceType.Icc:
 					break;

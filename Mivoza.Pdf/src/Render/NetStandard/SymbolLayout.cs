@@ -1,9 +1,0 @@
-using Mivoza.Pdf.Rendering;
-
-namespace Mivoza.Pdf.Render.NetStandard
-{
-    /// <summary>
-    /// Takes only the graphics state and returns nothing, so any output goes through side effects.
-    /// </summary>
-    internal delegate void SymbolLayout(PdfRenderingGraphicsState gs);
-}
