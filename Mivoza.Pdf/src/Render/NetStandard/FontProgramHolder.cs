@@ -107,7 +107,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             try
             {
                 // Any exception while loading is swallowed, so SortOutline stays null on failure.
-                // Callers such as PdfRenderingFont.CID check it for null before use.
+                // Callers such as PdfRenderingFontLoader check it for null before use.
                 info.SortOutline = FontProgram.RebuildVector(reader, streamPassword, password, pageNumPos, missingNextOperator, missingNextParameter);
             }
             catch

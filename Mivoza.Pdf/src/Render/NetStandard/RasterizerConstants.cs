@@ -2,7 +2,7 @@ using System;
 
 namespace Mivoza.Pdf.Render.NetStandard {
     /// <summary>
-    /// Shared numeric constants for the interpreter.
+    /// Shared numeric constants for the rasterizer.
     /// </summary>
     internal class RasterizerConstants {
         /// <summary>

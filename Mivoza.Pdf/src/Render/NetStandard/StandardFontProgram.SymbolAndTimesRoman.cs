@@ -379,7 +379,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         }
 
         /// <summary>
-        /// Fills keywordsList, the table for the Western text encoding, with one name per position
+        /// Fills keywordsList, the Times-Roman glyph-name map, with one name per position
         /// from 0 to 222. The exceptions are the repeated "bullet" and "hyphen" writes, where only
         /// the last value is kept. It uses the indexer, so a repeat overwrites the earlier value
         /// instead of throwing.

@@ -5,7 +5,7 @@ using Mivoza.Pdf.Rendering.RenderingSurfaces;
 namespace Mivoza.Pdf.Render.NetStandard
 {
     /// <summary>
-    /// Holds one saved drawing-group state; the stack in SurfaceStateStack keeps one of these per open
+    /// Holds one saved drawing-group state; RasterGraphicRenderer's surface stack keeps one of these per open
     /// group so it can be restored when the group ends.
     /// </summary>
     internal class SurfaceStackEntry
