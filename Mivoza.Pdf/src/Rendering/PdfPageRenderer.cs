@@ -168,8 +168,8 @@ namespace Mivoza.Pdf.Rendering
                 throw new ArgumentException("Rendering surface is too small for the page.");
             }
             pdfRenderingSurface.Bounds        = new BoundingBox(boundingBox);
-            pdfRenderingSurface.containerMap  = boundingBox.X2 - boundingBox.X1;
-            pdfRenderingSurface.keywordsToken = boundingBox.Y2 - boundingBox.Y1;
+            pdfRenderingSurface.pixelWidth  = boundingBox.X2 - boundingBox.X1;
+            pdfRenderingSurface.pixelHeight = boundingBox.Y2 - boundingBox.Y1;
             PdfTileRenderer tileRenderer      = new PdfTileRenderer(settings.EnableRenderingCache);
             tileRenderer.GraphicRenderer = graphicRenderer;
             tileRenderer.EditEditor(pdfRenderingSurface, boundingBox, pdfStandardRectangle, pdfStandardRectangle, settings, page.Rotation);
@@ -273,8 +273,8 @@ namespace Mivoza.Pdf.Rendering
                 throw new ArgumentException("Rendering surface is too small for the page.");
             }
             pdfRenderingSurface.Bounds        = new BoundingBox(boundingBox);
-            pdfRenderingSurface.containerMap  = boundingBox.X2 - boundingBox.X1;
-            pdfRenderingSurface.keywordsToken = boundingBox.Y2 - boundingBox.Y1;
+            pdfRenderingSurface.pixelWidth  = boundingBox.X2 - boundingBox.X1;
+            pdfRenderingSurface.pixelHeight = boundingBox.Y2 - boundingBox.Y1;
             PdfTileRenderer pdfTileRenderer = new PdfTileRenderer();
             pdfTileRenderer.GraphicRenderer = graphicRenderer;
             pdfTileRenderer.RenderSurface(pdfRenderingSurface, boundingBox, pdfStandardRectangle, pdfStandardRectangle, settings, renderList, page.Rotation);
@@ -314,7 +314,7 @@ namespace Mivoza.Pdf.Rendering
                     surface = blackWhitePdfRenderingSurface;
                 }
             }
-            Mivoza.Pdf.Imaging.Png.PngEncoder pngEncoder = new Mivoza.Pdf.Imaging.Png.PngEncoder(surface.containerMap, surface.keywordsToken, surface.TestEditor());
+            Mivoza.Pdf.Imaging.Png.PngEncoder pngEncoder = new Mivoza.Pdf.Imaging.Png.PngEncoder(surface.pixelWidth, surface.pixelHeight, surface.TestEditor());
             pngEncoder.BitsPerComponent                   = bitsPerComponent;
             pngEncoder.Encode(stream);
         }
@@ -340,7 +340,7 @@ namespace Mivoza.Pdf.Rendering
                     surface       = blackWhitePdfRenderingSurface;
                     // Black-and-white output is CCITT encoded here, so the encoder's own
                     // compression is turned off so the data is not compressed twice.
-                    surfaceData   = new Mivoza.Pdf.Core.Filters.CcittEncoder(blackWhitePdfRenderingSurface.containerMap, blackWhitePdfRenderingSurface.keywordsToken, blackWhitePdfRenderingSurface.TestEditor()).Encode();
+                    surfaceData   = new Mivoza.Pdf.Core.Filters.CcittEncoder(blackWhitePdfRenderingSurface.pixelWidth, blackWhitePdfRenderingSurface.pixelHeight, blackWhitePdfRenderingSurface.TestEditor()).Encode();
                     compress      = false;
                 }
             }

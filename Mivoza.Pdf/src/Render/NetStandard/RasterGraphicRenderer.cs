@@ -449,7 +449,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             GraphicImage image = node.DisplayItem as GraphicImage;
             // A zero-width or zero-height image yields null. Callers must handle null:
             // RenderImageMask returns, and RenderClipImageMask clips everything away.
-            if (image.Image.containerMap == 0 || image.Image.keywordsToken == 0)
+            if (image.Image.pixelWidth == 0 || image.Image.pixelHeight == 0)
             {
                 return null;
             }
@@ -477,9 +477,9 @@ namespace Mivoza.Pdf.Render.NetStandard
             // The image is resampled only when it is larger than its device size in both
             // directions, so there is never upscaling. Sizes are clamped to at least 1 px, so thin
             // images do not vanish.
-            if (width < image.Image.containerMap)
+            if (width < image.Image.pixelWidth)
             {
-                if (height < image.Image.keywordsToken)
+                if (height < image.Image.pixelHeight)
                 {
                     if (width < 1)
                     {
@@ -526,7 +526,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         public GraphicImage ScaleClipImageMask(PdfRenderNode node, PdfMatrix renderingMatrix, PdfMatrix imageMatrix)
         {
             GraphicImage image = node.DisplayItem as GraphicImage;
-            if (image.Image.containerMap == 0 || image.Image.keywordsToken == 0)
+            if (image.Image.pixelWidth == 0 || image.Image.pixelHeight == 0)
             {
                 return null;
             }
@@ -536,9 +536,9 @@ namespace Mivoza.Pdf.Render.NetStandard
             BoundingBox.Intersect(new BoundingBox(rect[0], rect[1], rect[2], rect[3]), clipBox);
             int width = (int)Math.Sqrt(matrix.M11 * matrix.M11 + matrix.M12 * matrix.M12);
             int height = (int)Math.Sqrt(matrix.M21 * matrix.M21 + matrix.M22 * matrix.M22);
-            if (width < image.Image.containerMap)
+            if (width < image.Image.pixelWidth)
             {
-                if (height < image.Image.keywordsToken)
+                if (height < image.Image.pixelHeight)
                 {
                     BoundingBox bounds = surface.Bounds;
                     if (width < 1)
@@ -609,7 +609,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         public GraphicImage ScaleImageMask(PdfRenderNode node, PdfMatrix renderingMatrix, PdfMatrix imageMatrix)
         {
             GraphicImage image = node.DisplayItem as GraphicImage;
-            if (image.Image.containerMap == 0 || image.Image.keywordsToken == 0)
+            if (image.Image.pixelWidth == 0 || image.Image.pixelHeight == 0)
             {
                 return null;
             }
@@ -618,7 +618,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             double[] rect = matrix.TransformRectangle(0, 0, 1, 1);
             int width = (int)Math.Sqrt(matrix.M11 * matrix.M11 + matrix.M12 * matrix.M12);
             int height = (int)Math.Sqrt(matrix.M21 * matrix.M21 + matrix.M22 * matrix.M22);
-            if (width < image.Image.containerMap && height < image.Image.keywordsToken)
+            if (width < image.Image.pixelWidth && height < image.Image.pixelHeight)
             {
                 BoundingBox bounds = surface.Bounds;
                 if (width < 1)
@@ -662,7 +662,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         public void ConnectDirectory(PdfRenderNode node, PdfMatrix renderingMatrix)
         {
             GraphicImage image = node.DisplayItem as GraphicImage;
-            if (image.Image.containerMap == 0 || image.Image.keywordsToken == 0)
+            if (image.Image.pixelWidth == 0 || image.Image.pixelHeight == 0)
             {
                 return;
             }
@@ -673,7 +673,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             BeginGroup(bbox, node.SoftMask, node.BlendMode);
             int width = (int)Math.Sqrt(matrix.M11 * matrix.M11 + matrix.M12 * matrix.M12);
             int height = (int)Math.Sqrt(matrix.M21 * matrix.M21 + matrix.M22 * matrix.M22);
-            if (width < image.Image.containerMap && height < image.Image.keywordsToken)
+            if (width < image.Image.pixelWidth && height < image.Image.pixelHeight)
             {
                 BoundingBox bounds = surface.Bounds;
                 if (width < 1)

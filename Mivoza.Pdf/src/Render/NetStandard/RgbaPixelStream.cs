@@ -229,7 +229,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         internal RgbaPixelStream(PdfRenderingSurface bitmap)
             : base(bitmap)
         {
-            _length = bitmap._width * bitmap._height * 4;
+            _length = bitmap.pixelWidth * bitmap.pixelHeight * 4;
         }
 
         /// <summary>
@@ -237,8 +237,8 @@ namespace Mivoza.Pdf.Render.NetStandard
         /// </summary>
         public override void WriteTo(Stream stream)
         {
-            byte[] buf = new byte[_surface._width * 4];
-            int i = _surface._height;
+            byte[] buf = new byte[_surface.pixelWidth * 4];
+            int i = _surface.pixelHeight;
             long pos = this.Position;
 
             while (i-- > 0)
@@ -258,7 +258,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         {
             // Three bytes per pixel, matching the BGR source, so data is copied and swapped in
             // place rather than expanded.
-            _length = bitmap._width * bitmap._height * 3;
+            _length = bitmap.pixelWidth * bitmap.pixelHeight * 3;
         }
 
         public override int Read(byte[] buffer, int offset, int count)
@@ -337,7 +337,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         {
             // Rows are packed 1 bit per pixel and padded to whole bytes. A width of 10 gives 2
             // bytes per row.
-            _length = ((bitmap._width + 7) / 8) * bitmap._height;
+            _length = ((bitmap.pixelWidth + 7) / 8) * bitmap.pixelHeight;
         }
 
         public override int Read(byte[] buffer, int offset, int count)
@@ -360,7 +360,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             : base(bitmap)
         {
             // One byte per pixel, copied unchanged.
-            _length = bitmap._width * bitmap._height;
+            _length = bitmap.pixelWidth * bitmap.pixelHeight;
         }
 
         public override int Read(byte[] buffer, int offset, int count)
@@ -491,7 +491,7 @@ namespace Mivoza.Pdf.Render.NetStandard
         internal RgbBytePixelStream(PdfRgbByteRenderingSurface bitmap)
             : base(bitmap)
         {
-            _length = bitmap._width * bitmap._height * 3;
+            _length = bitmap.pixelWidth * bitmap.pixelHeight * 3;
         }
 
         public override int Read(byte[] buffer, int offset, int count)

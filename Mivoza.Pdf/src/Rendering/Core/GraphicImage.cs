@@ -90,7 +90,7 @@ namespace Mivoza.Pdf.Rendering.Core
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void ConvertToColorSpace(PdfColorSpace colorSpace)
 		{
-			this.image = SurfaceColorConverter.BatchBuildAddin(this.image, this.image.containerMap, this.image.keywordsToken, colorSpace);
+			this.image = SurfaceColorConverter.BatchBuildAddin(this.image, this.image.pixelWidth, this.image.pixelHeight, colorSpace);
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]

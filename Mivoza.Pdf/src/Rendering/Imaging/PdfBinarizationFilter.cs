@@ -77,13 +77,13 @@ namespace Mivoza.Pdf.Rendering.Imaging
             int error = 0;
 
             // Bytes per destination row, padded to a whole byte.
-            int k = (destination._width + 7) / 8;
+            int k = (destination.pixelWidth + 7) / 8;
 
-            for (j = 0; j < source._height; j++)	// Y ================
+            for (j = 0; j < source.pixelHeight; j++)	// Y ================
             {
-                for (i = 0; i < source._width; i++)	// X =======
+                for (i = 0; i < source.pixelWidth; i++)	// X =======
                 {
-                    srcByte = source.Bitmap[j * source._width + i];
+                    srcByte = source.Bitmap[j * source.pixelWidth + i];
 
                     // The error is the distance to the chosen level. A value of 200 becomes white
                     // with error -55, and a value of 90 becomes black with error 90.
@@ -100,7 +100,7 @@ namespace Mivoza.Pdf.Rendering.Imaging
 
                     // Spreads the error into neighbours not yet visited. This changes the source
                     // bitmap in place, so the source does not keep its original values.
-                    Update(error, source.Bitmap, i, j, source._width, source._height);
+                    Update(error, source.Bitmap, i, j, source.pixelWidth, source.pixelHeight);
 
                     // Only 1 bits are written, so the destination must start zeroed. Bits are
                     // packed most significant first: pixel i sets bit 7-(i%8).
@@ -239,14 +239,14 @@ namespace Mivoza.Pdf.Rendering.Imaging
             byte srcByte = 0;
             byte destBit = 0;
 
-            int k = (destination._width + 7) / 8;
+            int k = (destination.pixelWidth + 7) / 8;
 
-            for (j = 0; j < source._height; j++)
+            for (j = 0; j < source.pixelHeight; j++)
             {
-                for (i = 0; i < source._width; i++)
+                for (i = 0; i < source.pixelWidth; i++)
                 {
                     // j%height and i%width repeat the matrix across the whole image.
-                    destBit = source.Bitmap[j * source._width + i] < matrix[j % height, i % width] ? (byte)0 : (byte)1;
+                    destBit = source.Bitmap[j * source.pixelWidth + i] < matrix[j % height, i % width] ? (byte)0 : (byte)1;
 
                     // Only sets bits, so the destination must start zeroed. Bits are packed most
                     // significant bit first.
@@ -303,15 +303,15 @@ namespace Mivoza.Pdf.Rendering.Imaging
             byte srcByte = 0;
             byte destBit = 0;
 
-            int k = (destination._width + 7) / 8;
+            int k = (destination.pixelWidth + 7) / 8;
 
-            for (j = 0; j < source._height; j++)
+            for (j = 0; j < source.pixelHeight; j++)
             {
-                for (i = 0; i < source._width; i++)
+                for (i = 0; i < source.pixelWidth; i++)
                 {
                     // Values greater than or equal to the threshold become white (1). A threshold
                     // of 0 makes every pixel white.
-                    destBit = source.Bitmap[j * source._width + i] < _value ? (byte)0 : (byte)1;
+                    destBit = source.Bitmap[j * source.pixelWidth + i] < _value ? (byte)0 : (byte)1;
 
                     if (destBit == 1)
                     {

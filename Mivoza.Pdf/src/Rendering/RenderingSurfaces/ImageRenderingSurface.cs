@@ -35,8 +35,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
             }
 
 
-            this.width = image.Width;
-            this.height = image.Height;
+            this.pixelWidth = image.Width;
+            this.pixelHeight = image.Height;
 
             // A missing colour space is treated as one channel; non-mask images get one extra
             // channel, so RGB gives 4.
@@ -45,7 +45,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
             if (!isMask)
                 this.channelCount++;
 
-            Bounds = new BoundingBox(0, 0, this.width, this.height);
+            Bounds = new BoundingBox(0, 0, this.pixelWidth, this.pixelHeight);
 
             this.interpolate = image.Interpolate;
             imageProvider = PixelProvider.ConnectDirectory(image, isMask);

@@ -21,8 +21,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
         [EditorBrowsable(EditorBrowsableState.Never)]
         public NChannelRenderingSurface(int x, int y, int width, int height, int channelCount)
         {
-            this.width = width;
-            this.height = height;
+            this.pixelWidth = width;
+            this.pixelHeight = height;
 
             // The buffer is width × height × channels in size; for example 10×10 with 5 channels
             // is 500 bytes.
@@ -72,7 +72,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
                 {
                     // Source offsets are made relative to this surface's origin, so x and y are
                     // page coordinates inside these bounds.
-                    Array.Copy(this.pixelData, ((y - Bounds.Y1 + i) * this.width + (x - Bounds.X1)) * channelCount, surface.pixelData, i * width * channelCount, width * channelCount);
+                    Array.Copy(this.pixelData, ((y - Bounds.Y1 + i) * this.pixelWidth + (x - Bounds.X1)) * channelCount, surface.pixelData, i * width * channelCount, width * channelCount);
                 }
             }
 
@@ -95,7 +95,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
         public override int GetPixel(int x, int y, byte[] color, int colorOffset)
         {
             // Pixel access uses coordinates local to the buffer and does no bounds checks.
-            var offset = (y * this.width + x) * channelCount;
+            var offset = (y * this.pixelWidth + x) * channelCount;
 
             Array.Copy(this.pixelData, offset, color, colorOffset, channelCount);
 
@@ -105,7 +105,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
         [EditorBrowsable(EditorBrowsableState.Never)]
         public override void SetPixel(int x, int y, byte[] color, int colorOffset)
         {
-            var offset = (y * this.width + x) * channelCount;
+            var offset = (y * this.pixelWidth + x) * channelCount;
             Array.Copy(color, colorOffset, this.pixelData, offset, channelCount);
 
         }
@@ -113,7 +113,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
         [EditorBrowsable(EditorBrowsableState.Never)]
         public override void GetSpan(int x, int y, int width, byte[] span, int spanOffset)
         {
-            var offset = (y * this.width + x) * channelCount;
+            var offset = (y * this.pixelWidth + x) * channelCount;
 
 
             Array.Copy(this.pixelData, offset, span, spanOffset, width * channelCount);
@@ -122,7 +122,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
         [EditorBrowsable(EditorBrowsableState.Never)]
         public override void SetSpan(int x, int y, int width, byte[] span, int spanOffset)
         {
-            var offset = (y * this.width + x) * channelCount;
+            var offset = (y * this.pixelWidth + x) * channelCount;
 
             Array.Copy(span, spanOffset, this.pixelData, offset, width * channelCount);
 

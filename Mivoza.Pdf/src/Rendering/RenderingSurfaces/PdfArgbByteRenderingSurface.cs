@@ -50,8 +50,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			this.hasAlphaChannel = true;
 
-			this.width = width;
-			this.height = height;
+			this.pixelWidth = width;
+			this.pixelHeight = height;
 
 			this.bitmap = new byte[width * height * 4];
 			this.channelCount = 4;
@@ -86,7 +86,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 				{
 					// Rows are copied 4 bytes per pixel, with offsets made relative to this
 					// surface's bounds.
-					Array.Copy(this.bitmap, ((y - Bounds.Y1 + i) * this.width + (x - Bounds.X1)) * 4, surface.bitmap, i * width * 4, width * 4);
+					Array.Copy(this.bitmap, ((y - Bounds.Y1 + i) * this.pixelWidth + (x - Bounds.X1)) * 4, surface.bitmap, i * width * 4, width * 4);
 				}
 
 			}
@@ -117,7 +117,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override int GetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			var offset = 4 * (y * this.width + x);
+			var offset = 4 * (y * this.pixelWidth + x);
 			// Stored as A, R, G, B but returned as R, G, B, A.
 			color[colorOffset] = this.bitmap[offset + 1];
 			color[colorOffset + 1] = this.bitmap[offset + 2];
@@ -129,7 +129,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			var offset = 4 * (y * this.width + x);
+			var offset = 4 * (y * this.pixelWidth + x);
 			this.bitmap[offset] = color[colorOffset + 3];
 			this.bitmap[offset + 1] = color[colorOffset];
 			this.bitmap[offset + 2] = color[colorOffset + 1];
@@ -141,7 +141,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void GetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			var offset = 4 * (y * this.width + x);
+			var offset = 4 * (y * this.pixelWidth + x);
 
 			byte b3;
 			byte b0;
@@ -168,7 +168,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			var offset = 4 * (y * this.width + x);
+			var offset = 4 * (y * this.pixelWidth + x);
 
 			while (width-- > 0)
 			{
@@ -186,13 +186,13 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		internal override void ChangeVector(Stream stream)
 		{
 			int currentPosition = 0;
-			var t = new byte[4 * this.width];
+			var t = new byte[4 * this.pixelWidth];
 
-			for (int y = 0; y < this.height; y++)
+			for (int y = 0; y < this.pixelHeight; y++)
 			{
 				// Each row is written in R, G, B, A order, one row-sized buffer at a time.
-				currentPosition = 4 * y * this.width;
-				for (int i = 0; i < this.width; i++)
+				currentPosition = 4 * y * this.pixelWidth;
+				for (int i = 0; i < this.pixelWidth; i++)
 				{
 					t[4 * i] = bitmap[currentPosition + 1];
 					t[4 * i + 1] = bitmap[currentPosition + 2];

@@ -53,8 +53,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			hasAlphaChannel = true;
 
 			// Stride is counted in pixels, not bytes, because each int holds one whole pixel.
-			stride = width;
-			rows = height;
+			pixelWidth = width;
+			pixelHeight = height;
 
 			this.bitmap = bitmap;
 
@@ -73,7 +73,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			// Bounds are in the parent's coordinates, so a sub-surface at (10, 20) of size 5x5
 			// covers (10, 20)-(15, 25).
-			Bounds = new Rendering.Core.BoundingBox(x, y, x + stride, y + rows);
+			Bounds = new Rendering.Core.BoundingBox(x, y, x + pixelWidth, y + pixelHeight);
 		}
 
 		internal override PdfRenderingSurface ResolveProcess()
@@ -96,7 +96,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 						// The source offset is taken relative to this surface's own origin: with
 						// Bounds at (10, 20), stride 100, a request at (12, 25) starts row 0 at
 						// 5*100 + 2 = 502.
-						Array.Copy(bitmap, ((y - Bounds.Y1) + i) * stride + (x - Bounds.X1), surface.bitmap, i * width, width);
+						Array.Copy(bitmap, ((y - Bounds.Y1) + i) * pixelWidth + (x - Bounds.X1), surface.bitmap, i * width, width);
 					}
 				}
 			}
@@ -116,7 +116,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override int GetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			int pixel = bitmap[y * stride + x];
+			int pixel = bitmap[y * pixelWidth + x];
 			color[colorOffset] = (byte)((pixel >> 16) & 255);
 			color[colorOffset + 1] = (byte)((pixel >> 8) & 255);
 			color[colorOffset + 2] = (byte)(pixel & 255);
@@ -130,7 +130,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			// The bytes are rebuilt in the same A, R, G, B order that GetPixel splits them into,
 			// so a round trip keeps the value.
 			int pixel = (color[colorOffset + 3] << 24) + (color[colorOffset] << 16) + (color[colorOffset + 1] << 8) + color[colorOffset + 2];
-			bitmap[y * stride + x] = pixel;
+			bitmap[y * pixelWidth + x] = pixel;
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
@@ -139,7 +139,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			for (int i = 0; i < width; i++)
 			{
-				int pixel = bitmap[y * stride + x + i];
+				int pixel = bitmap[y * pixelWidth + x + i];
 				span[spanOffset] = (byte)((pixel >> 16) & 255);
 				span[spanOffset + 1] = (byte)((pixel >> 8) & 255);
 				span[spanOffset + 2] = (byte)(pixel & 255);

@@ -32,8 +32,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 		internal override void EnableOutline(int x, int y, int width, int height)
 		{
-			stride = width;
-			rows = height;
+			pixelWidth = width;
+			pixelHeight = height;
 
 			// Three bytes per pixel: a 10x2 surface holds 60 bytes.
 			bitmap = new byte[width * height * 3];
@@ -44,7 +44,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			type = PdfRenderingSurfaceType.BgrByte;
 
-			Bounds = new Rendering.Core.BoundingBox(x, y, x + stride, y + rows);
+			Bounds = new Rendering.Core.BoundingBox(x, y, x + pixelWidth, y + pixelHeight);
 		}
 
 		internal override PdfRenderingSurface ResolveProcess()
@@ -64,7 +64,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 				{
 					// The source offset is in pixels relative to Bounds, times three; the target
 					// advances four bytes per pixel.
-					int source = 3 * ((y - Bounds.Y1 + j) * stride + (x - Bounds.X1));
+					int source = 3 * ((y - Bounds.Y1 + j) * pixelWidth + (x - Bounds.X1));
 					int target = 4 * j * width;
 					for (int i = 0; i < width; i++)
 					{
@@ -101,7 +101,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override int GetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			int index = 3*(y * stride + x);
+			int index = 3*(y * pixelWidth + x);
 			color[colorOffset] = bitmap[index + 2];
 			color[colorOffset + 1] = bitmap[index + 1];
 			color[colorOffset + 2] = bitmap[index];
@@ -114,7 +114,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			int index = 3 * (y * stride + x);
+			int index = 3 * (y * pixelWidth + x);
 			bitmap[index] = color[colorOffset + 2];
 			bitmap[index + 1] = color[colorOffset + 1];
 			bitmap[index + 2] = color[colorOffset];
@@ -123,7 +123,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void GetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			int index = 3 * (y * stride + x);
+			int index = 3 * (y * pixelWidth + x);
 			for (int i = 0; i < width; i++)
 			{
 				span[spanOffset] = bitmap[index + 2];
@@ -138,7 +138,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			int index = 3 * (y * stride + x);
+			int index = 3 * (y * pixelWidth + x);
 			while (width-- > 0)
 			{
 				bitmap[index] = span[spanOffset + 2];
@@ -154,7 +154,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		internal override void ChangeVector(Stream stream)
 		{
 			// The array is already in stored order, so it is written out unchanged.
-			stream.Write(bitmap, 0, stride*rows * 3);
+			stream.Write(bitmap, 0, pixelWidth*pixelHeight * 3);
 		}
 
 		internal override Render.NetStandard.RgbaPixelStream UnregisterServer()

@@ -36,8 +36,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		internal override void EnableOutline(int x, int y, int width, int height)
 		{
 			hasAlphaChannel = true;
-			stride = width;
-			rows = height;
+			pixelWidth = width;
+			pixelHeight = height;
 
 			// Each pixel takes four bytes, so a 10x2 surface needs 80 bytes.
 			bitmap = new byte[width * height*4];
@@ -48,7 +48,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			type = PdfRenderingSurfaceType.BgraByte;
 
-			Bounds = new Rendering.Core.BoundingBox(x, y, x + stride, y + rows);
+			Bounds = new Rendering.Core.BoundingBox(x, y, x + pixelWidth, y + pixelHeight);
 		}
 
 		internal override PdfRenderingSurface ResolveProcess()
@@ -66,7 +66,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 				{
 					// Offsets are computed in pixels against this surface's Bounds and then
 					// multiplied by four to reach bytes.
-					Array.Copy(bitmap, (((y - Bounds.Y1) + i) * stride + (x - Bounds.X1))*4, surface.bitmap, i * width*4, width*4);
+					Array.Copy(bitmap, (((y - Bounds.Y1) + i) * pixelWidth + (x - Bounds.X1))*4, surface.bitmap, i * width*4, width*4);
 				}
 			}
 
@@ -94,7 +94,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override int GetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			int index = 4*(y * stride + x);
+			int index = 4*(y * pixelWidth + x);
 			color[colorOffset] = bitmap[index + 2];
 			color[colorOffset + 1] = bitmap[index + 1];
 			color[colorOffset + 2] = bitmap[index];
@@ -106,7 +106,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			int index = 4 * (y * stride + x);
+			int index = 4 * (y * pixelWidth + x);
 			bitmap[index] = color[colorOffset + 2];
 			bitmap[index + 1] = color[colorOffset + 1];
 			bitmap[index + 2] = color[colorOffset];
@@ -116,7 +116,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void GetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			int index = 4 * (y * stride + x);
+			int index = 4 * (y * pixelWidth + x);
 			for (int i = 0; i < width; i++)
 			{
 				span[spanOffset] = bitmap[index + 2];
@@ -132,7 +132,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			int index = 4 * (y * stride + x);
+			int index = 4 * (y * pixelWidth + x);
 			while (width-- > 0)
 			{
 				bitmap[index] = span[spanOffset + 2];
@@ -150,12 +150,12 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			int index = 0;
 			// The buffer holds one row; every row is rewritten in R, G, B, A order before it goes
 			// to the stream.
-			byte[] buffer = new byte[4 * stride];
+			byte[] buffer = new byte[4 * pixelWidth];
 			int column;
-			for (int row = 0; row < rows; row++)
+			for (int row = 0; row < pixelHeight; row++)
 			{
-				index = 4 * row * stride;
-				for (column = 0; column < stride; column++)
+				index = 4 * row * pixelWidth;
+				for (column = 0; column < pixelWidth; column++)
 				{
 					buffer[4 * column] = bitmap[index + 2];
 					buffer[4 * column + 1] = bitmap[index + 1];

@@ -46,8 +46,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		internal void AllocateConnection(int[] bitmap, int x, int y, int width, int height)
 		{
 			hasAlphaChannel = true;
-			stride = width;
-			rows = height;
+			pixelWidth = width;
+			pixelHeight = height;
 
 			this.bitmap = bitmap;
 
@@ -64,7 +64,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			type = PdfRenderingSurfaceType.BgraInt;
 
-			Bounds = new Rendering.Core.BoundingBox(x, y, x + stride, y + rows);
+			Bounds = new Rendering.Core.BoundingBox(x, y, x + pixelWidth, y + pixelHeight);
 		}
 
 		internal override PdfRenderingSurface ResolveProcess()
@@ -82,7 +82,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 				{
 					// Same per-row copy as the other int surface, but without a length check on
 					// the source.
-					Array.Copy(bitmap, ((y - Bounds.Y1) + i) * stride + (x - Bounds.X1), surface.bitmap, i * width, width);
+					Array.Copy(bitmap, ((y - Bounds.Y1) + i) * pixelWidth + (x - Bounds.X1), surface.bitmap, i * width, width);
 				}
 			}
 
@@ -101,7 +101,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override int GetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			int pixel = bitmap[y * stride + x];
+			int pixel = bitmap[y * pixelWidth + x];
 			color[colorOffset] = (byte)((pixel >> 8) & 255);
 			color[colorOffset + 1] = (byte)((pixel >> 16) & 255);
 			color[colorOffset + 2] = (byte)((pixel >> 24) & 255);
@@ -116,7 +116,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			// Blue goes to bits 24-31 and alpha to bits 0-7, the reverse of the ARGB surface, so
 			// GetPixel must read the same shifts back.
 			int pixel = (color[colorOffset + 2] << 24) + (color[colorOffset + 1] << 16) + (color[colorOffset] << 8) + color[colorOffset + 3];
-			bitmap[y * stride + x] = pixel;
+			bitmap[y * pixelWidth + x] = pixel;
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]

@@ -60,8 +60,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			// Every surface starts with Floyd-Steinberg dithering as its filter.
 			binarizationFilter = new PdfFloydSteinbergDitheringFilter();
 
-			stride = width;
-			rows = height;
+			pixelWidth = width;
+			pixelHeight = height;
 
 			// A 10-pixel row takes (10 + 7) / 8 = 2 bytes, so a 10x3 surface needs 6 bytes.
 			bitmap = new byte[((width + 7)/8)*height];
@@ -72,7 +72,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			type = PdfRenderingSurfaceType.BlackWhiteByte;
 
-			Bounds = new Rendering.Core.BoundingBox(x, y, x + stride, y + rows);
+			Bounds = new Rendering.Core.BoundingBox(x, y, x + pixelWidth, y + pixelHeight);
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]

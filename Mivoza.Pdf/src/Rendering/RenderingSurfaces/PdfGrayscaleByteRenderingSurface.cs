@@ -31,8 +31,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 		internal override void EnableOutline(int x, int y, int width, int height)
 		{
-			stride = width;
-			rows = height;
+			pixelWidth = width;
+			pixelHeight = height;
 
 			bitmap = new byte[width * height];
 
@@ -44,7 +44,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			type = PdfRenderingSurfaceType.GrayscaleByte;
 
-			Bounds = new Rendering.Core.BoundingBox(x, y, x + stride, y + rows);
+			Bounds = new Rendering.Core.BoundingBox(x, y, x + pixelWidth, y + pixelHeight);
 		}
 
 		internal override PdfRenderingSurface ResolveProcess()
@@ -65,7 +65,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 					for (int i = 0; i < width; i++)
 					{
 						// The source index is taken relative to Bounds, one byte per pixel.
-						surface.Bitmap[(j * width + i) * 2] = bitmap[((y - Bounds.Y1 + j) * stride + (x - Bounds.X1 + i))];
+						surface.Bitmap[(j * width + i) * 2] = bitmap[((y - Bounds.Y1 + j) * pixelWidth + (x - Bounds.X1 + i))];
 						surface.Bitmap[(j * width + i) * 2 + 1] = 255;
 					}
 				}
@@ -87,7 +87,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override int GetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			color[colorOffset] = bitmap[y * stride + x];
+			color[colorOffset] = bitmap[y * pixelWidth + x];
 			color[colorOffset + 1] = 255;
 			return channelCount;
 		}
@@ -95,7 +95,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			bitmap[y * stride + x] = color[colorOffset];
+			bitmap[y * pixelWidth + x] = color[colorOffset];
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
@@ -103,7 +103,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		{
 			for (int i = 0; i < width; i++)
 			{
-				span[spanOffset] = bitmap[y * stride + x + i];
+				span[spanOffset] = bitmap[y * pixelWidth + x + i];
 				span[spanOffset + 1] = 255;
 				spanOffset += 2;
 			}
@@ -114,7 +114,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		{
 			for (int i = 0; i < width; i++)
 			{
-				bitmap[y * stride + x + i] = span[spanOffset];
+				bitmap[y * pixelWidth + x + i] = span[spanOffset];
 				// The span advances two bytes per pixel; the alpha byte is ignored on write.
 				spanOffset += 2;
 			}
@@ -122,7 +122,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 		internal override void ChangeVector(Stream stream)
 		{
-			stream.Write(bitmap, 0, stride*rows);
+			stream.Write(bitmap, 0, pixelWidth*pixelHeight);
 		}
 
 		internal override Render.NetStandard.RgbaPixelStream UnregisterServer()

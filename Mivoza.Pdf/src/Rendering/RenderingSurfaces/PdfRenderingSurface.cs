@@ -19,14 +19,12 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		/// Width in pixels; kept equal to Bounds.Width by every setup path and by
 		/// DisconnectBookmark.
 		/// </summary>
-		internal int containerMap;
+		internal int pixelWidth;
 		/// <summary>
 		/// Height in pixels; kept equal to Bounds.Height by every setup path and by
 		/// DisconnectBookmark.
 		/// </summary>
-		internal int keywordsToken;
-		internal int _width { get => containerMap; set => containerMap = value; } internal int width { get => containerMap; set => containerMap = value; } internal int stride { get => containerMap; set => containerMap = value; }
-		internal int _height { get => keywordsToken; set => keywordsToken = value; } internal int height { get => keywordsToken; set => keywordsToken = value; } internal int rows { get => keywordsToken; set => keywordsToken = value; }
+		internal int pixelHeight;
 		/// <summary>
 		/// Bytes per pixel as seen by callers of GetPixel and GetSpan, which is not always the
 		/// stored size (RgbByte stores 3 but reports 4).
@@ -100,9 +98,9 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public int Y => Bounds.Y1;
 
-		public int Width => containerMap;
+		public int Width => pixelWidth;
 
-		public int Height => keywordsToken;
+		public int Height => pixelHeight;
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public virtual int ChangeOutline
@@ -184,8 +182,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			result.Bounds.X2 = Bounds.X2;
 			result.Bounds.Y2 = Bounds.Y2;
 
-			result.containerMap = containerMap;
-			result.keywordsToken = keywordsToken;
+			result.pixelWidth = pixelWidth;
+			result.pixelHeight = pixelHeight;
 			result.type = type;
 			result.channelCount = channelCount;
 			result.colorSpace = colorSpace;
@@ -247,8 +245,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		{
 			// Turns a flat row-major index into coordinates; with a width of 100, index 250 gives
 			// x = 50 and y = 2. A surface of zero width throws DivideByZeroException here.
-			int x = pixelIndex % containerMap;
-			int y = pixelIndex / containerMap;
+			int x = pixelIndex % pixelWidth;
+			int y = pixelIndex / pixelWidth;
 
 			return GetPixel(x, y, color, colorOffset);
 		}
@@ -256,8 +254,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void GetNthPixels(int pixelIndex, int width, byte[] color, int colorOffset)
 		{
-			int x = pixelIndex % containerMap;
-			int y = pixelIndex / containerMap;
+			int x = pixelIndex % pixelWidth;
+			int y = pixelIndex / pixelWidth;
 
 			GetSpan(x, y, width, color, colorOffset);
 		}
@@ -265,8 +263,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void SetNthPixel(int pixelIndex, byte[] color, int colorOffset)
 		{
-			int x = pixelIndex % containerMap;
-			int y = pixelIndex / containerMap;
+			int x = pixelIndex % pixelWidth;
+			int y = pixelIndex / pixelWidth;
 
 			SetPixel(x, y, color, colorOffset);
 		}
@@ -274,8 +272,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public void SetNthPixels(int pixelIndex, int width, byte[] color, int colorOffset)
 		{
-			int x = pixelIndex % containerMap;
-			int y = pixelIndex / containerMap;
+			int x = pixelIndex % pixelWidth;
+			int y = pixelIndex / pixelWidth;
 
 			SetSpan(x, y, width, color, colorOffset);
 		}
@@ -345,8 +343,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 				// Bounds and the size fields must be updated after the copy, because CopyBitmap
 				// reads the old Bounds.
 				Bounds = newBounds;
-				containerMap = newBounds.Width;
-				keywordsToken = newBounds.Height;
+				pixelWidth = newBounds.Width;
+				pixelHeight = newBounds.Height;
 			}
 		}
 

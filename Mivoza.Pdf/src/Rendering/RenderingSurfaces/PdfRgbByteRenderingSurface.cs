@@ -37,8 +37,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 		internal override void EnableOutline(int x, int y, int width, int height)
 		{
-			containerMap = width;
-			keywordsToken = height;
+			pixelWidth = width;
+			pixelHeight = height;
 			// Stores 3 bytes per pixel, while channelCount is 4, because the accessors expand each
 			// pixel to RGBA with alpha 255.
 			bitmap = new byte[width * height * 3];
@@ -46,8 +46,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			channelCount = 4;
 			colorSpace = new PdfRgbColorSpace();
 			type = PdfRenderingSurfaceType.RgbByte;
-			Bounds = new Rendering.Core.BoundingBox(x, y, x + containerMap,
-				y + keywordsToken);
+			Bounds = new Rendering.Core.BoundingBox(x, y, x + pixelWidth,
+				y + pixelHeight);
 		}
 
 		internal override PdfRenderingSurface ResolveProcess()
@@ -73,7 +73,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 					for (int i = 0; i < width; i++)
 					{
 						// Indexes with x and y relative to Bounds, like the other surfaces.
-						resultIndex = 3 * ((j + y - Bounds.Y1) * containerMap + (i + x - Bounds.X1));
+						resultIndex = 3 * ((j + y - Bounds.Y1) * pixelWidth + (i + x - Bounds.X1));
 						index = 4 * (j * width + i);
 
 						result.Bitmap[index] = bitmap[resultIndex];
@@ -107,7 +107,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override int GetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			int index = 3 * (y * containerMap + x);
+			int index = 3 * (y * pixelWidth + x);
 
 			System.Array.Copy(bitmap, index, color, colorOffset, 3);
 
@@ -119,7 +119,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			int index = 3 * (y * containerMap + x);
+			int index = 3 * (y * pixelWidth + x);
 
 			System.Array.Copy(color, colorOffset, bitmap, index, 3);
 		}
@@ -127,7 +127,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void GetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			int index = 3 * (y * containerMap + x);
+			int index = 3 * (y * pixelWidth + x);
 
 			for (int i = 0; i < width; i++)
 			{
@@ -144,7 +144,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			int index = 3 * (y * containerMap + x);
+			int index = 3 * (y * pixelWidth + x);
 
 			for (int i = 0; i < width; i++)
 			{
@@ -158,7 +158,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 		internal override void ChangeVector(System.IO.Stream stream)
 		{
-			stream.Write(bitmap, 0, containerMap * keywordsToken * 3);
+			stream.Write(bitmap, 0, pixelWidth * pixelHeight * 3);
 		}
 
 		internal override RgbaPixelStream UnregisterServer()

@@ -39,8 +39,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			// channelCount is 4.
 			hasAlphaChannel = true;
 
-			containerMap = width;
-			keywordsToken = height;
+			pixelWidth = width;
+			pixelHeight = height;
 			bitmap = new byte[width * height * 4];
 
 			channelCount = 4;
@@ -49,8 +49,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			// rawBitmap points to the array as it is allocated here; ReduceReference later
 			// replaces bitmap but leaves rawBitmap unchanged.
 			rawBitmap = bitmap;
-			Bounds = new Rendering.Core.BoundingBox(x, y, x + containerMap,
-				y + keywordsToken);
+			Bounds = new Rendering.Core.BoundingBox(x, y, x + pixelWidth,
+				y + pixelHeight);
 		}
 
 		internal override PdfRenderingSurface ResolveProcess()
@@ -74,7 +74,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 				{
 					// The offsets are relative to Bounds, so the requested area must lie inside
 					// this surface or Array.Copy throws.
-					System.Array.Copy(bitmap, ((y - Bounds.Y1 + i) * containerMap + (x - Bounds.X1)) * 4, result.bitmap,
+					System.Array.Copy(bitmap, ((y - Bounds.Y1 + i) * pixelWidth + (x - Bounds.X1)) * 4, result.bitmap,
 						i * width * 4, width * 4);
 				}
 			}
@@ -104,7 +104,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override int GetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			int index = 4 * (y * containerMap + x);
+			int index = 4 * (y * pixelWidth + x);
 
 			System.Array.Copy(bitmap, index, color, colorOffset, 4);
 
@@ -114,7 +114,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			int index = 4 * (y * containerMap + x);
+			int index = 4 * (y * pixelWidth + x);
 
 			System.Array.Copy(color, colorOffset, bitmap, index, 4);
 		}
@@ -122,7 +122,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void GetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			int index = 4 * (y * containerMap + x);
+			int index = 4 * (y * pixelWidth + x);
 
 			System.Array.Copy(bitmap, index, span, spanOffset, 4 * width);
 		}
@@ -130,7 +130,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			int index = 4 * (y * containerMap + x);
+			int index = 4 * (y * pixelWidth + x);
 
 			System.Array.Copy(span, spanOffset, bitmap, index, 4 * width);
 		}
@@ -138,7 +138,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		internal override void ChangeVector(System.IO.Stream stream)
 		{
 			// Writes raw RGBA bytes, row by row, with no header.
-			stream.Write(bitmap, 0, containerMap * keywordsToken * 4);
+			stream.Write(bitmap, 0, pixelWidth * pixelHeight * 4);
 		}
 
 		internal override RgbaPixelStream UnregisterServer()

@@ -53,8 +53,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			// A caller-supplied array is used as is, with no size check against width * height;
 			// null gets a new zeroed array.
-			containerMap = width;
-			keywordsToken = height;
+			pixelWidth = width;
+			pixelHeight = height;
 			this.bitmap = bitmap;
 
 			if (bitmap == null)
@@ -65,8 +65,8 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			channelCount = 4;
 			colorSpace = new PdfRgbColorSpace();
 			type = PdfRenderingSurfaceType.RgbaInt;
-			Bounds = new Rendering.Core.BoundingBox(x, y, x + containerMap,
-				y + keywordsToken);
+			Bounds = new Rendering.Core.BoundingBox(x, y, x + pixelWidth,
+				y + pixelHeight);
 		}
 
 		internal override PdfRenderingSurface ResolveProcess()
@@ -88,7 +88,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			{
 				for (int i = 0; i < height; i++)
 				{
-					Array.Copy(bitmap, (y - Bounds.Y1 + i) * containerMap + (x - Bounds.X1), result.bitmap,
+					Array.Copy(bitmap, (y - Bounds.Y1 + i) * pixelWidth + (x - Bounds.X1), result.bitmap,
 						i * width, width);
 				}
 			}
@@ -108,7 +108,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override int GetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			int tmp = bitmap[y * containerMap + x];
+			int tmp = bitmap[y * pixelWidth + x];
 
 			// The lowest byte is red, so unpacking gives R,G,B,A in the same order as the byte
 			// surfaces.
@@ -128,7 +128,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			int tmp = (color[colorOffset + 3] << 24) + (color[colorOffset + 2] << 16) +
 			          (color[colorOffset + 1] << 8) + color[colorOffset];
 
-			bitmap[y * containerMap + x] = tmp;
+			bitmap[y * pixelWidth + x] = tmp;
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
@@ -138,7 +138,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 			for (int i = 0; i < width; i++)
 			{
-				tmp = bitmap[y * containerMap + x + i];
+				tmp = bitmap[y * pixelWidth + x + i];
 
 				span[spanOffset] = (byte) (tmp & 0xFF);
 				span[spanOffset + 1] = (byte) ((tmp >> 8) & 0xFF);
@@ -161,7 +161,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			{
 				tmp = (span[spanOffset + 3] << 24) + (span[spanOffset + 2] << 16) + (span[spanOffset + 1] << 8) + span[spanOffset];
 
-				bitmap[y * containerMap + x + j] = tmp;
+				bitmap[y * pixelWidth + x + j] = tmp;
 
 				j++;
 				spanOffset += 4;

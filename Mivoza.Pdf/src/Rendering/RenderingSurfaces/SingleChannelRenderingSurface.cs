@@ -34,13 +34,13 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		{
 			// Leaves type at its default value, so BuildDomain depends on what that default maps
 			// to.
-			containerMap = width;
-			keywordsToken = height;
+			pixelWidth = width;
+			pixelHeight = height;
 			bitmap = new byte[width * height];
 
 			channelCount = 1;
 			colorSpace = new PdfGrayColorSpace();
-			Bounds = new Rendering.Core.BoundingBox(x, y, x + containerMap, y + keywordsToken);
+			Bounds = new Rendering.Core.BoundingBox(x, y, x + pixelWidth, y + pixelHeight);
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
@@ -63,7 +63,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 			{
 				for (int i = 0; i < height; i++)
 				{
-					System.Array.Copy(bitmap, (y - Bounds.Y1 + i) * containerMap + (x - Bounds.X1), result.bitmap,
+					System.Array.Copy(bitmap, (y - Bounds.Y1 + i) * pixelWidth + (x - Bounds.X1), result.bitmap,
 						i * width, width);
 				}
 			}
@@ -84,7 +84,7 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override int GetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			color[colorOffset] = bitmap[y * containerMap + x];
+			color[colorOffset] = bitmap[y * pixelWidth + x];
 
 			return channelCount;
 		}
@@ -92,19 +92,19 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetPixel(int x, int y, byte[] color, int colorOffset)
 		{
-			bitmap[y * containerMap + x] = color[colorOffset];
+			bitmap[y * pixelWidth + x] = color[colorOffset];
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void GetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			System.Array.Copy(bitmap, y * containerMap + x, span, spanOffset, width);
+			System.Array.Copy(bitmap, y * pixelWidth + x, span, spanOffset, width);
 		}
 
 		[EditorBrowsable(EditorBrowsableState.Never)]
 		public override void SetSpan(int x, int y, int width, byte[] span, int spanOffset)
 		{
-			System.Array.Copy(span, spanOffset, bitmap, y * containerMap + x, width);
+			System.Array.Copy(span, spanOffset, bitmap, y * pixelWidth + x, width);
 		}
 
 		internal override void ChangeVector(System.IO.Stream stream)
