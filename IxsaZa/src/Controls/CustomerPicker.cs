@@ -627,21 +627,7 @@ namespace IxsaZa.Controls
                                 {
                                     // A failed or skipped push still saves the record locally with
                                     // sync false, so it can be sent later.
-                                    try
-                                    {
-                                        if (await Functions.ShouldCustomerSaveToServer())
-                                        {
-                                            var isSuccessPush = await WebAPI.PostDataAsync<bool>("customer/single", newData);
-                                            if (isSuccessPush)
-                                            {
-                                                newData.sync = true;
-                                            }
-                                        }
-                                    }
-                                    catch (Exception postEx)
-                                    {
-                                        Debug.WriteLine(postEx);
-                                    }
+                                    await Functions.PushCustomerToServer(newData);
 
                                     // A new customer is saved, becomes the selection and closes
                                     // the popup, all in one step.
@@ -674,21 +660,7 @@ namespace IxsaZa.Controls
 
                                 try
                                 {
-                                    try
-                                    {
-                                        if (await Functions.ShouldCustomerSaveToServer())
-                                        {
-                                            var isSuccessPush = await WebAPI.PostDataAsync<bool>("customer/single", newData);
-                                            if (isSuccessPush)
-                                            {
-                                                newData.sync = true;
-                                            }
-                                        }
-                                    }
-                                    catch (Exception postEx)
-                                    {
-                                        Debug.WriteLine(postEx);
-                                    }
+                                    await Functions.PushCustomerToServer(newData);
 
                                     await DataAccess.Customer.UpdateAsync(newData);
                                     Customers[index] = newData;

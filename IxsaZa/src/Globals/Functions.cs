@@ -182,6 +182,25 @@ namespace IxsaZa.Globals {
             return false;
         }
 
+        /// <summary>
+        /// Sends a saved customer to the server when it should go there and marks it synced when
+        /// the server takes it. A failed or throwing post leaves it unsynced, for Sync to send later.
+        /// </summary>
+        public static async Task PushCustomerToServer(CustomerSync customer)
+        {
+            try
+            {
+                if (await ShouldCustomerSaveToServer() && await WebAPI.PostDataAsync<bool>("customer/single", customer))
+                {
+                    customer.sync = true;
+                }
+            }
+            catch (Exception e)
+            {
+                System.Diagnostics.Debug.WriteLine(e);
+            }
+        }
+
         // ===================== Get Long IP Address http://<Ip Address>:7100 ======================
         public static string GetLongIP(string ip)
         {

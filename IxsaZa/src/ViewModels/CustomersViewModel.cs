@@ -82,20 +82,7 @@ namespace IxsaZa.ViewModels
                                     // The server post comes before the local write so the stored
                                     // row carries the sync flag it earned; a throw from the post
                                     // leaves the record unsynced and it is still written locally.
-                                    try
-                                    {
-                                        if (await Functions.ShouldCustomerSaveToServer())
-                                        {
-                                            if (await WebAPI.PostDataAsync<bool>("customer/single", newData))
-                                            {
-                                                newData.sync = true;
-                                            }
-                                        }
-                                    }
-                                    catch (Exception postEx)
-                                    {
-                                        Debug.WriteLine(postEx);
-                                    }
+                                    await Functions.PushCustomerToServer(newData);
                                     await IxsaZa.DataAccess.Customer.InsertAsync(newData);
                                     AllData.Add(newData);
                                 }
@@ -108,20 +95,7 @@ namespace IxsaZa.ViewModels
                             {
                                 try
                                 {
-                                    try
-                                    {
-                                        if (await Functions.ShouldCustomerSaveToServer())
-                                        {
-                                            if (await WebAPI.PostDataAsync<bool>("customer/single", newData))
-                                            {
-                                                newData.sync = true;
-                                            }
-                                        }
-                                    }
-                                    catch (Exception postEx)
-                                    {
-                                        Debug.WriteLine(postEx);
-                                    }
+                                    await Functions.PushCustomerToServer(newData);
                                     await IxsaZa.DataAccess.Customer.UpdateAsync(newData);
                                     // Replaces the whole entry so bound views see the new object
                                     // rather than a mutated old one.
