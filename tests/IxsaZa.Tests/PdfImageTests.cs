@@ -67,6 +67,18 @@ namespace IxsaZa.Tests
             return resources;
         }
 
+        /// <summary>A type 2 function over 0..1 going linearly from c0 to c1.</summary>
+        private static PdfCosDictionary LinearFunction(PdfCosArray c0, PdfCosArray c1)
+        {
+            PdfCosDictionary function = new PdfCosDictionary();
+            function["/FunctionType"] = new PdfCosNumber(2);
+            function[PdfNames.Domain] = new PdfCosArray(0, 1);
+            function["/C0"] = c0;
+            function["/C1"] = c1;
+            function["/N"] = new PdfCosNumber(1);
+            return function;
+        }
+
         private static SKBitmap RenderPng(PdfPage page, double dpi = 72)
         {
             MemoryStream png = new MemoryStream();
@@ -434,18 +446,8 @@ namespace IxsaZa.Tests
             shading[PdfNames.ColorSpace] = new PdfCosName("/DeviceRGB");
             shading[PdfNames.Matrix] = new PdfCosArray(200, 0, 0, 100, 0, 0);
             // Red 1, green 0, blue from 0 to 1 across the page.
-            PdfCosDictionary[] functions = new PdfCosDictionary[3];
-            double[][] ends = { new double[] { 1, 1 }, new double[] { 0, 0 }, new double[] { 0, 1 } };
-            for (int i = 0; i < 3; i++)
-            {
-                functions[i] = new PdfCosDictionary();
-                functions[i]["/FunctionType"] = new PdfCosNumber(2);
-                functions[i]["/Domain"] = new PdfCosArray(0, 1);
-                functions[i]["/C0"] = new PdfCosArray(ends[i][0]);
-                functions[i]["/C1"] = new PdfCosArray(ends[i][1]);
-                functions[i]["/N"] = new PdfCosNumber(1);
-            }
-            shading[PdfNames.Function] = new PdfCosArray(functions);
+            shading[PdfNames.Function] = new PdfCosArray(LinearFunction(new PdfCosArray(1), new PdfCosArray(1)),
+                LinearFunction(new PdfCosArray(0), new PdfCosArray(0)), LinearFunction(new PdfCosArray(0), new PdfCosArray(1)));
 
             SKBitmap image = RenderPng(MakePage("/Sh1 sh", Resources("/Shading", "/Sh1", shading)));
 
@@ -457,17 +459,11 @@ namespace IxsaZa.Tests
         [Fact]
         public void HalfTransparentShadingLetsThePageShowThrough()
         {
-            PdfCosDictionary function = new PdfCosDictionary();
-            function["/FunctionType"] = new PdfCosNumber(2);
-            function[PdfNames.Domain] = new PdfCosArray(0, 1);
-            function["/C0"] = new PdfCosArray(1, 0, 0);
-            function["/C1"] = new PdfCosArray(1, 0, 0);
-            function["/N"] = new PdfCosNumber(1);
             PdfCosDictionary shading = new PdfCosDictionary();
             shading[PdfNames.ShadingType] = new PdfCosNumber(2);
             shading[PdfNames.ColorSpace] = new PdfCosName("/DeviceRGB");
             shading[PdfNames.Coords] = new PdfCosArray(0, 0, 200, 0);
-            shading[PdfNames.Function] = function;
+            shading[PdfNames.Function] = LinearFunction(new PdfCosArray(1, 0, 0), new PdfCosArray(1, 0, 0));
             PdfCosDictionary resources = Resources("/Shading", "/Sh1", shading);
             // The ExtGState /GS1 sets the fill alpha to one half.
             resources[PdfNames.ExtGState] = Resources("/GS1", "/ca", new PdfCosNumber(0.5));
