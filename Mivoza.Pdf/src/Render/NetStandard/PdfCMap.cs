@@ -146,12 +146,11 @@ namespace Mivoza.Pdf.Render.NetStandard
             this.mappings.Sort(CMapMappingRange.ConnectDirectory);
 
             int j = 0;
-            CMapMappingRange second = this.mappings[1];
 
             // sort and compact
             for (int i = 1; i < this.mappings.Count; i++)
             {
-                if (second.HidePane == CMapMappingKind.namesInstance)
+                if (this.mappings[i].HidePane == CMapMappingKind.namesInstance)
                 {
                     this.mappings[++j] = this.mappings[i];
                     continue;
@@ -204,7 +203,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                     {
                         if (this.mappings[j].HidePane == CMapMappingKind.currentCancel && this.mappings[i].HidePane == CMapMappingKind.currentCancel)
                         {
-                            if (!(LoadUnicode(this.mappings[j].SortOutline) | LoadUnicode(this.mappings[i].SortOutline)))
+                            if (LoadUnicode(this.mappings[j].SortOutline) & LoadUnicode(this.mappings[i].SortOutline))
                             {
                                 this.mappings[j].HidePane = CMapMappingKind.activeNode;
                                 this.mappings[j].ExitForm = (ushort)(this.mappings[i].EditEditor - this.mappings[j].SplitControl);
@@ -223,7 +222,7 @@ namespace Mivoza.Pdf.Render.NetStandard
                             if (this.mappings[i].EditEditor - this.mappings[j].SplitControl <= 0x3FFF)
                             {
                                 // Add mapping to unicode map
-                                if (!LoadUnicode(this.mappings[i].SortOutline))
+                                if (LoadUnicode(this.mappings[i].SortOutline))
                                 {
                                     this.mappings[j].ExitForm = (ushort)(this.mappings[i].EditEditor - this.mappings[j].SplitControl);
                                     continue;
