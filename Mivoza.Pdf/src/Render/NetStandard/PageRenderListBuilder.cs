@@ -128,6 +128,10 @@ namespace Mivoza.Pdf.Render.NetStandard
 
             if (isCancelled) return rootContainer.ResolveMethod;
 
+            bool renderText = settings.RenderText;
+            bool renderImages = settings.RenderImages;
+            bool renderPaths = settings.RenderGraphics;
+
             try
             {
                 if (conteents != null)
@@ -151,10 +155,6 @@ namespace Mivoza.Pdf.Render.NetStandard
                     this.processors.Remove(cproc);
                 }
 
-                bool renderText = settings.RenderText;
-                bool renderImages = settings.RenderImages;
-                bool renderPaths = settings.RenderGraphics;
-
                 settings.RenderText = true;
                 settings.RenderImages = true;
                 settings.RenderGraphics = true;
@@ -170,14 +170,16 @@ namespace Mivoza.Pdf.Render.NetStandard
 
                     RenderAnnotation(activePage.Annotations[i]);
                 }
-
-                settings.RenderText = renderText;
-                settings.RenderImages = renderImages;
-                settings.RenderGraphics = renderPaths;
             }
             catch (PdfInvalidPageContentException)
             {
                 if (settings.ErrorHandling == PdfRenderingErrorHandling.ThrowPageContentErrors) throw;
+            }
+            finally
+            {
+                settings.RenderText = renderText;
+                settings.RenderImages = renderImages;
+                settings.RenderGraphics = renderPaths;
             }
 
             return rootContainer.ResolveMethod;
