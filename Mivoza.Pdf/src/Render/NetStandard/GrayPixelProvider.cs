@@ -77,7 +77,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             }
             else if (base.image.BitsPerComponent == 2)
             {
-                int byteCount = (count + 3) / 4;
+                int byteCount = (x % 4 + count + 3) / 4;
                 byte[] data = new byte[byteCount];
                 dataIndex = y * dataLength + x / 4;
                 base.image.ImageStream.Position = dataIndex;
@@ -100,7 +100,7 @@ namespace Mivoza.Pdf.Render.NetStandard
             }
             else if (base.image.BitsPerComponent == 4)
             {
-                int byteCount = (count + 1) / 2;
+                int byteCount = (x % 2 + count + 1) / 2;
                 byte[] data = new byte[byteCount];
                 dataIndex = y * dataLength + x / 2;
                 base.image.ImageStream.Position = dataIndex;

@@ -47,40 +47,40 @@ namespace Mivoza.Pdf.Render.NetStandard
             }
             if (base.image.BitsPerComponent == 1)
             {
-                int byteCount = (count + 7) / 8;
+                int byteCount = (x % 8 + count + 7) / 8;
                 byte[] data = new byte[byteCount];
                 dataIndex = y * dataLength + x / 8;
                 base.image.ImageStream.Position = dataIndex;
                 base.image.ImageStream.Read(data, 0, byteCount);
                 for (int i = 0; i < count; i++)
                 {
-                    buffer[offset + 2 * i] = (byte)(data[i / 8] >> 7 - i % 8 & 1);
+                    buffer[offset + 2 * i] = (byte)(data[(x % 8 + i) / 8] >> 7 - (x + i) % 8 & 1);
                     buffer[offset + 2 * i + 1] = ((buffer[offset + 2 * i] >= chromaKeyMask[0] && buffer[offset + 2 * i] <= chromaKeyMask[1]) ? ((byte)0) : byte.MaxValue);
                 }
             }
             else if (base.image.BitsPerComponent == 2)
             {
-                int byteCount = (count + 3) / 4;
+                int byteCount = (x % 4 + count + 3) / 4;
                 byte[] data = new byte[byteCount];
                 dataIndex = y * dataLength + x / 4;
                 base.image.ImageStream.Position = dataIndex;
                 base.image.ImageStream.Read(data, 0, byteCount);
                 for (int i = 0; i < count; i++)
                 {
-                    buffer[offset + 2 * i] = (byte)(data[i / 4] >> 2 * (3 - (i + x) % 4) & 3);
+                    buffer[offset + 2 * i] = (byte)(data[(x % 4 + i) / 4] >> 2 * (3 - (i + x) % 4) & 3);
                     buffer[offset + 2 * i + 1] = ((buffer[offset + 2 * i] >= chromaKeyMask[0] && buffer[offset + 2 * i] <= chromaKeyMask[1]) ? ((byte)0) : byte.MaxValue);
                 }
             }
             else if (base.image.BitsPerComponent == 4)
             {
-                int byteCount = (count + 1) / 2;
+                int byteCount = (x % 2 + count + 1) / 2;
                 byte[] data = new byte[byteCount];
                 dataIndex = y * dataLength + x / 2;
                 base.image.ImageStream.Position = dataIndex;
                 base.image.ImageStream.Read(data, 0, byteCount);
                 for (int i = 0; i < count; i++)
                 {
-                    buffer[offset + 2 * i] = (byte)(data[i / 2] >> 4 * (1 - i % 2) & 0xF);
+                    buffer[offset + 2 * i] = (byte)(data[(x % 2 + i) / 2] >> 4 * (1 - (x + i) % 2) & 0xF);
                     buffer[offset + 2 * i + 1] = ((buffer[offset + 2 * i] >= chromaKeyMask[0] && buffer[offset + 2 * i] <= chromaKeyMask[1]) ? ((byte)0) : byte.MaxValue);
                 }
             }
