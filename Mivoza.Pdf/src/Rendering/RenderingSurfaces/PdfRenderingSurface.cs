@@ -322,11 +322,15 @@ namespace Mivoza.Pdf.Rendering.RenderingSurfaces
 
 				if (targetSurfaceIndexed != null)
 				{
+					// The stored size, not channelCount: gray stores 1 byte a pixel but reports 2, RGB
+					// and BGR store 3 but report 4.
+					int bytesPerPixel = type == PdfRenderingSurfaceType.GrayscaleByte ? 1
+						: type == PdfRenderingSurfaceType.RgbByte || type == PdfRenderingSurfaceType.BgrByte ? 3 : channelCount;
 					byte[] newBitmap =
-						new byte[newBounds.Width * newBounds.Height * channelCount];
+						new byte[newBounds.Width * newBounds.Height * bytesPerPixel];
 
 					CopyBitmap(newBitmap, newBounds, targetSurfaceIndexed.Bitmap, Bounds,
-						channelCount);
+						bytesPerPixel);
 
 					ReduceReference(newBitmap);
 				}
