@@ -40,8 +40,8 @@ namespace IxsaZa.Tests
                 Assert.Equal(printer.Address, page.SelectedBluetoothPrinter.Address);
 
                 Ui(() => page.FindByName<Button>("btnPrintTest").SendClicked());
-                // "Print Test" as the driver encodes it (UTF-16), five line feeds, then the cut.
-                var expected = Encoding.Unicode.GetBytes("Print Test").Concat(new byte[] { 0x0A, 0x0A, 0x0A, 0x0A, 0x0A, 0x1B, 0x69 }).ToArray();
+                // "Print Test" one byte a character, five line feeds, then the cut.
+                var expected = Encoding.ASCII.GetBytes("Print Test").Concat(new byte[] { 0x0A, 0x0A, 0x0A, 0x0A, 0x0A, 0x1B, 0x69 }).ToArray();
                 Assert.Equal(expected, File.ReadAllBytes(OutputOf(printer)));
 
                 // The Sunmi command prints the test the same way; without the cutter, no cut.

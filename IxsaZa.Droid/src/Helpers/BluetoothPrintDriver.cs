@@ -128,7 +128,7 @@ namespace IxsaZa.Droid.Helpers
 
         public void PrintString(string str)
         {
-            BT_Write(Encoding.Unicode.GetBytes(str));
+            BT_Write(Encoding.ASCII.GetBytes(str));
             // These line feeds advance the paper five lines after the text.
             BT_Write(new byte[] { 0x0A });
             BT_Write(new byte[] { 0x0A });
@@ -230,7 +230,7 @@ namespace IxsaZa.Droid.Helpers
                 else
                 {
                     // The last band carries the remaining rows, so 100 rows leave 10.
-                    byte lastHeight = (byte)(bitmap.Height % heightForSplit);
+                    byte lastHeight = (byte)(bitmap.Height - index * heightForSplit);
                     byte lastHeightL = 0x00;
 
                     BT_Write(new byte[] { 0x1D, 0x76, 0x30, 0x00, nL, nH, lastHeight, lastHeightL });
